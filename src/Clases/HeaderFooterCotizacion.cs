@@ -92,25 +92,25 @@ namespace NormeRia.Clases
 
 
             Paragraph rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk(rz, FontFactory.GetFont("Arial", 14, Font.BOLD, BaseColor.BLACK)));
+            rtablecabe.Add(new Chunk(rz, FontFactory.GetFont("Arial", 14, Font.BOLD, BaseColor.Black)));
             rtablecabe.Alignment = Element.ALIGN_CENTER;
 
             Paragraph rtablecabe2 = new Paragraph();
-            rtablecabe2.Add(new Chunk("\nGIRO: "+gir , FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.BLACK)));
+            rtablecabe2.Add(new Chunk("\nGIRO: "+gir , FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.Black)));
             rtablecabe2.SetLeading(0, 1); //0 1, espacio interlieado
             rtablecabe2.Alignment = Element.ALIGN_CENTER;
 
             Paragraph rtablecabe3 = new Paragraph();
-            rtablecabe3.Add(new Chunk("CASA MATRIZ: " + cm, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.BLACK)));
+            rtablecabe3.Add(new Chunk("CASA MATRIZ: " + cm, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.Black)));
             rtablecabe3.Alignment = Element.ALIGN_CENTER;
 
             Paragraph rtablecabe4 = new Paragraph();
-            rtablecabe4.Add(new Chunk("EMAIL: " + corr, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.BLACK)));
+            rtablecabe4.Add(new Chunk("EMAIL: " + corr, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.Black)));
             rtablecabe4.Alignment = Element.ALIGN_CENTER;
             rtablecabe4.Leading = 15;
 
             Paragraph rtablecabe5 = new Paragraph();
-            rtablecabe5.Add(new Chunk("FONO: " + tele, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.BLACK)));
+            rtablecabe5.Add(new Chunk("FONO: " + tele, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.Black)));
             rtablecabe5.Alignment = Element.ALIGN_CENTER;
 
             Paragraph rtablecabeK = new Paragraph();
@@ -147,15 +147,15 @@ namespace NormeRia.Clases
             Header2Table.SetWidths(hedetc23);
 
             Paragraph rutk = new Paragraph();
-            rutk.Add(new Chunk("RUT: " + rut, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            rutk.Add(new Chunk("RUT: " + rut, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             rutk.Alignment = Element.ALIGN_CENTER;
 
             Paragraph rutk6 = new Paragraph();
-            rutk6.Add(new Chunk(modeloDoc.nombretipodocumento, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            rutk6.Add(new Chunk(modeloDoc.nombretipodocumento, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             rutk6.Alignment = Element.ALIGN_CENTER;
 
             Paragraph rutk7 = new Paragraph();
-            rutk7.Add(new Chunk("N°: "+modeloDoc.numero_doc, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            rutk7.Add(new Chunk("N°: "+modeloDoc.numero_doc, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             rutk7.Alignment = Element.ALIGN_CENTER;
 
             Paragraph RTABLE02 = new Paragraph();
@@ -175,7 +175,7 @@ namespace NormeRia.Clases
             Header2Table.AddCell(cell);
 
             Header = new Paragraph();
-            Header.Add(new Chunk(tituloheader1, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            Header.Add(new Chunk(tituloheader1, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             Header.Alignment = Element.ALIGN_CENTER;
             cell = new PdfPCell();
             cell.AddElement(Header);
@@ -215,7 +215,7 @@ namespace NormeRia.Clases
             recepTable.TotalWidth = document.PageSize.Width - document.LeftMargin - document.RightMargin;
 
             Header = new Paragraph();
-            Header.Add(new Chunk("Señores"+"  : "+modeloDoc.nombre_cliente, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            Header.Add(new Chunk("Señores"+"  : "+modeloDoc.nombre_cliente, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             Header.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0f;
@@ -229,7 +229,7 @@ namespace NormeRia.Clases
             recepTable.AddCell(cell);
 
             Header = new Paragraph();
-            Header.Add(new Chunk("Teléfono" + ": " + modeloDoc.telefonoscliente, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            Header.Add(new Chunk("Teléfono" + ": " + modeloDoc.telefonoscliente, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             Header.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.PaddingTop = -4;
@@ -242,7 +242,7 @@ namespace NormeRia.Clases
             recepTable.AddCell(cell);
 
             Header = new Paragraph();
-            Header.Add(new Chunk("Dirección"+" : " + modeloDoc.direccioncliente, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            Header.Add(new Chunk("Dirección"+" : " + modeloDoc.direccioncliente, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             Header.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0f;
@@ -254,7 +254,7 @@ namespace NormeRia.Clases
             recepTable.AddCell(cell);
 
             Header = new Paragraph();
-            Header.Add(new Chunk("Ciudad" + "    " + ": " + modeloDoc.ciudadcliente, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            Header.Add(new Chunk("Ciudad" + "    " + ": " + modeloDoc.ciudadcliente, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             Header.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0f;
@@ -265,7 +265,7 @@ namespace NormeRia.Clases
             recepTable.AddCell(cell);
 
             Header = new Paragraph();
-            Header.Add(new Chunk("Comuna" + "    " + ": " + modeloDoc.comunacliente, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            Header.Add(new Chunk("Comuna" + "    " + ": " + modeloDoc.comunacliente, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             Header.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 1f;
@@ -279,7 +279,7 @@ namespace NormeRia.Clases
             Header = new Paragraph();
             // Empty cell kept only so its bottom border continues the box's bottom line under the
             // middle column.
-            Header.Add(new Chunk("", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            Header.Add(new Chunk("", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             Header.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 1f;
@@ -295,7 +295,7 @@ namespace NormeRia.Clases
             Header = new Paragraph();
             // Emails are cut to 46 characters so they fit the single column. A null email throws
             // at Length.
-            Header.Add(new Chunk("Email" + ": " + (modeloDoc.emailcliente.Length > 46 ? modeloDoc.emailcliente.Substring(0, 46) : modeloDoc.emailcliente), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            Header.Add(new Chunk("Email" + ": " + (modeloDoc.emailcliente.Length > 46 ? modeloDoc.emailcliente.Substring(0, 46) : modeloDoc.emailcliente), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             Header.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 1f;
@@ -326,7 +326,7 @@ namespace NormeRia.Clases
             recepTable2.TotalWidth = document.PageSize.Width - document.LeftMargin - document.RightMargin;
 
             Paragraph observa = new Paragraph();
-            observa.Add(new Chunk("OBSERVACIÓN: " + modeloDoc.observacion, FontFactory.GetFont("Arial", 7, Font.NORMAL, BaseColor.BLACK)));
+            observa.Add(new Chunk("OBSERVACIÓN: " + modeloDoc.observacion, FontFactory.GetFont("Arial", 7, Font.NORMAL, BaseColor.Black)));
             observa.Alignment = Element.ALIGN_LEFT;
 
             // salto2 stays empty. It only adds a leading line above the remark text.
@@ -366,7 +366,7 @@ namespace NormeRia.Clases
 
 
             rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk("Subtotal", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            rtablecabe.Add(new Chunk("Subtotal", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;
             cell.PaddingTop = 0;
@@ -378,7 +378,7 @@ namespace NormeRia.Clases
 
 
             rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk(modeloDoc.subtotal, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));      
+            rtablecabe.Add(new Chunk(modeloDoc.subtotal, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));      
             cell = new PdfPCell();
             cell.PaddingTop = 0;
             rtablecabe.Alignment = Element.ALIGN_RIGHT;
@@ -397,7 +397,7 @@ namespace NormeRia.Clases
             {
                
                 rtablecabe = new Paragraph();
-                rtablecabe.Add(new Chunk("Descuento", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+                rtablecabe.Add(new Chunk("Descuento", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
                 cell = new PdfPCell();
                 cell.BorderWidthLeft = 0f;
                 cell.BorderWidthTop = 0f;
@@ -407,7 +407,7 @@ namespace NormeRia.Clases
                 recepTable23.AddCell(cell);
 
                 rtablecabe = new Paragraph();
-                rtablecabe.Add(new Chunk(modeloDoc.descuento, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));      
+                rtablecabe.Add(new Chunk(modeloDoc.descuento, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));      
                 cell = new PdfPCell();
                 rtablecabe.Alignment = Element.ALIGN_RIGHT;
                 cell.BorderWidthLeft = 1f;
@@ -423,7 +423,7 @@ namespace NormeRia.Clases
 
 
             rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk("Afecto", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            rtablecabe.Add(new Chunk("Afecto", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;
             cell.BorderWidthTop = 0f;
@@ -434,7 +434,7 @@ namespace NormeRia.Clases
 
 
             rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk(modeloDoc.afecto, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));      
+            rtablecabe.Add(new Chunk(modeloDoc.afecto, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));      
             cell = new PdfPCell();
             rtablecabe.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 1f;
@@ -446,7 +446,7 @@ namespace NormeRia.Clases
 
 
             rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk("Exento", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            rtablecabe.Add(new Chunk("Exento", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;
             cell.BorderWidthTop = 0f;
@@ -457,7 +457,7 @@ namespace NormeRia.Clases
 
 
             rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk(modeloDoc.exento, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));      
+            rtablecabe.Add(new Chunk(modeloDoc.exento, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));      
             cell = new PdfPCell();
             rtablecabe.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 1f;
@@ -470,7 +470,7 @@ namespace NormeRia.Clases
             rtablecabe = new Paragraph();
             // The label carries the tax rate text next to "Iva", and the amount goes in the next
             // cell.
-            rtablecabe.Add(new Chunk("Iva " + modeloDoc.iva, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            rtablecabe.Add(new Chunk("Iva " + modeloDoc.iva, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;
             cell.BorderWidthTop = 0f;
@@ -481,7 +481,7 @@ namespace NormeRia.Clases
 
 
             rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk(modeloDoc.mnttotalIva, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));      
+            rtablecabe.Add(new Chunk(modeloDoc.mnttotalIva, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));      
             cell = new PdfPCell();
             rtablecabe.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 1f;
@@ -494,7 +494,7 @@ namespace NormeRia.Clases
 
 
             rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk("Total", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            rtablecabe.Add(new Chunk("Total", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;
             // The top border on both Total cells draws the line above the total.
@@ -506,7 +506,7 @@ namespace NormeRia.Clases
 
 
             rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk(modeloDoc.total, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));      
+            rtablecabe.Add(new Chunk(modeloDoc.total, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));      
             cell = new PdfPCell();
             rtablecabe.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 0f;
@@ -520,7 +520,7 @@ namespace NormeRia.Clases
             // The two empty full-width rows add a small blank space under the total inside the
             // framed footer.
             rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk("", FontFactory.GetFont("Arial", 5, Font.NORMAL, BaseColor.BLACK)));
+            rtablecabe.Add(new Chunk("", FontFactory.GetFont("Arial", 5, Font.NORMAL, BaseColor.Black)));
             rtablecabe.SetLeading(0, 1);     
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;
@@ -533,7 +533,7 @@ namespace NormeRia.Clases
 
 
             rtablecabe = new Paragraph();
-            rtablecabe.Add(new Chunk("", FontFactory.GetFont("Arial", 5, Font.NORMAL, BaseColor.BLACK)));
+            rtablecabe.Add(new Chunk("", FontFactory.GetFont("Arial", 5, Font.NORMAL, BaseColor.Black)));
             rtablecabe.SetLeading(0, 1);
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;

@@ -70,27 +70,27 @@ namespace NormeRia.Clases
             linea.Alignment = Element.ALIGN_CENTER;
 
             Paragraph prempresa = new Paragraph();
-            prempresa.Add(new Chunk(empresa, FontFactory.GetFont("Arial", 14, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            prempresa.Add(new Chunk(empresa, FontFactory.GetFont("Arial", 14, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             prempresa.Alignment = Element.ALIGN_CENTER;
 
 
             Paragraph prrubro = new Paragraph();
-            prrubro.Add(new Chunk("\nGIRO: " + giro, FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            prrubro.Add(new Chunk("\nGIRO: " + giro, FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             prrubro.Alignment = Element.ALIGN_CENTER;
             prrubro.SetLeading(0, 1);
 
             Paragraph prCasa = new Paragraph();
-            prCasa.Add(new Chunk("CASA MATRIZ: " + casamatriz, FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            prCasa.Add(new Chunk("CASA MATRIZ: " + casamatriz, FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             prCasa.Alignment = Element.ALIGN_CENTER;
             prCasa.SetLeading(0, 1);
 
             Paragraph prEmail = new Paragraph();
-            prEmail.Add(new Chunk("EMAIL: " + email, FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            prEmail.Add(new Chunk("EMAIL: " + email, FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             prEmail.Alignment = Element.ALIGN_CENTER;
             prEmail.Leading = 15;
 
             Paragraph prTelefono = new Paragraph();
-            prTelefono.Add(new Chunk("FONO: " + fono, FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            prTelefono.Add(new Chunk("FONO: " + fono, FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             prTelefono.Alignment = Element.ALIGN_CENTER;
 
             Paragraph prDatosEmpresa = new Paragraph();
@@ -122,15 +122,15 @@ namespace NormeRia.Clases
             nested.SetWidths(widthsOrd);
 
             Paragraph parrafoRut = new Paragraph();
-            parrafoRut.Add(new Chunk("RUT: " + rut_head, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            parrafoRut.Add(new Chunk("RUT: " + rut_head, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             parrafoRut.Alignment = Element.ALIGN_CENTER;
 
             Paragraph parrafoCotizacion = new Paragraph();
-            parrafoCotizacion.Add(new Chunk("AJUSTE INVENTARIO", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            parrafoCotizacion.Add(new Chunk("AJUSTE INVENTARIO", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             parrafoCotizacion.Alignment = Element.ALIGN_CENTER;
 
             Paragraph parrafoCotNo = new Paragraph();
-            parrafoCotNo.Add(new Chunk("N°: " + InventarioMaestro.numero, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            parrafoCotNo.Add(new Chunk("N°: " + InventarioMaestro.numero, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             parrafoCotNo.Alignment = Element.ALIGN_CENTER;
 
             Paragraph pardatosCot = new Paragraph();
@@ -147,7 +147,7 @@ namespace NormeRia.Clases
             nested.AddCell(cellhead);
 
             prrafohead = new Paragraph();
-            prrafohead.Add(new Chunk(ciudadFechaInv, FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            prrafohead.Add(new Chunk(ciudadFechaInv, FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             prrafohead.Alignment = Element.ALIGN_CENTER;
             cellhead = new PdfPCell();
             cellhead.AddElement(prrafohead);
@@ -178,7 +178,7 @@ namespace NormeRia.Clases
 
             Paragraph prrafoobs = new Paragraph();
             // obs is put in a Chunk as is, so a null value yields an empty observations box.
-            prrafoobs.Add(new Chunk(InventarioMaestro.obs, FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            prrafoobs.Add(new Chunk(InventarioMaestro.obs, FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             prrafoobs.Alignment = 0;
 
             Paragraph prrafonada = new Paragraph();
@@ -211,7 +211,7 @@ namespace NormeRia.Clases
             nested2.SetWidths(widthstabla);
 
             Paragraph prrafoTotal = new Paragraph();
-            prrafoTotal.Add(new Chunk("Total", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            prrafoTotal.Add(new Chunk("Total", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             PdfPCell celNomTotal = new PdfPCell();
             celNomTotal.BorderWidthLeft = 0f;
             celNomTotal.BorderWidthTop = 0f;
@@ -223,7 +223,7 @@ namespace NormeRia.Clases
             Paragraph prrafoTotalNum = new Paragraph();
             // N0 formats under the current thread culture with group separators and no decimals.
             // For example, 1234567 becomes "1,234,567" or "1.234.567" depending on the culture.
-            prrafoTotalNum.Add(new Chunk(InventarioMaestro.total.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            prrafoTotalNum.Add(new Chunk(InventarioMaestro.total.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             PdfPCell celTotalNum = new PdfPCell();
             prrafoTotalNum.Alignment = Element.ALIGN_RIGHT;
             celTotalNum.BorderWidthLeft = 1f;
@@ -236,7 +236,7 @@ namespace NormeRia.Clases
             Paragraph prrafoFirma = new Paragraph();
             // The three leading newlines leave blank space above the label for a handwritten
             // signature.
-            prrafoFirma.Add(new Chunk("\n\n\nV.B.Bodega", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            prrafoFirma.Add(new Chunk("\n\n\nV.B.Bodega", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             prrafoFirma.Alignment = 1;
             PdfPCell celdaFirma = new PdfPCell();
             celdaFirma.BorderWidthLeft = 0f;

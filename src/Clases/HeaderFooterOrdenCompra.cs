@@ -78,22 +78,22 @@ namespace NormeRia.Clases
             p1.Add(new Chunk(""));
             p1.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
             Paragraph p2 = new Paragraph();
-            p2.Add(new Chunk(emp_nombre, FontFactory.GetFont("Arial", 14, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            p2.Add(new Chunk(emp_nombre, FontFactory.GetFont("Arial", 14, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             p2.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
             Paragraph p3 = new Paragraph();
-            p3.Add(new Chunk("\nGIRO: " + emp_giro, FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            p3.Add(new Chunk("\nGIRO: " + emp_giro, FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             p3.SetLeading(0, 1);
             p3.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
             Paragraph p4 = new Paragraph();
-            p4.Add(new Chunk("CASA MATRIZ: " + emp_dir, FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            p4.Add(new Chunk("CASA MATRIZ: " + emp_dir, FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             p4.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
             Paragraph p5 = new Paragraph();
-            p5.Add(new Chunk("EMAIL: " + emp_email, FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            p5.Add(new Chunk("EMAIL: " + emp_email, FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             p5.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
             p5.Leading = 15;
 
             Paragraph p6 = new Paragraph();
-            p6.Add(new Chunk("FONO: " + emp_tel, FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            p6.Add(new Chunk("FONO: " + emp_tel, FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             p6.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
 
 
@@ -125,13 +125,13 @@ namespace NormeRia.Clases
             Col_3.SetWidths(widths3);
 
             Paragraph p7 = new Paragraph();
-            p7.Add(new Chunk("RUT: " + emp_rut, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            p7.Add(new Chunk("RUT: " + emp_rut, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             p7.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
             Paragraph p8 = new Paragraph();
-            p8.Add(new Chunk("ORDEN DE COMPRA", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            p8.Add(new Chunk("ORDEN DE COMPRA", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             p8.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
             Paragraph p9 = new Paragraph();
-            p9.Add(new Chunk("N°: " + Encabezado.numero, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            p9.Add(new Chunk("N°: " + Encabezado.numero, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             p9.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
 
             Paragraph p10 = new Paragraph();
@@ -154,7 +154,7 @@ namespace NormeRia.Clases
             Col_3.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk(fecha_emi, FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            pr.Add(new Chunk(fecha_emi, FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             pr.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
             cell = new PdfPCell();
             cell.AddElement(pr);
@@ -194,7 +194,7 @@ namespace NormeRia.Clases
             // the last row has a bottom border. Any cell that is added or moved must keep this
             // pattern, or the box breaks.
             pr = new Paragraph();
-            pr.Add(new Chunk("Razón Social", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("Razón Social", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -204,7 +204,7 @@ namespace NormeRia.Clases
             cell.AddElement(pr);
             tableHeader.AddCell(cell);
             pr = new Paragraph();
-            pr.Add(new Chunk(": " + Encabezado.nombre_prov, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk(": " + Encabezado.nombre_prov, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -216,7 +216,7 @@ namespace NormeRia.Clases
 
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Rut                 : " + Encabezado.rut_prov, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("Rut                 : " + Encabezado.rut_prov, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -227,7 +227,7 @@ namespace NormeRia.Clases
             tableHeader.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Dirección", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("Dirección", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -237,7 +237,7 @@ namespace NormeRia.Clases
             cell.AddElement(pr);
             tableHeader.AddCell(cell);
             pr = new Paragraph();
-            pr.Add(new Chunk(": " + Encabezado.direccion_prov, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk(": " + Encabezado.direccion_prov, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -248,7 +248,7 @@ namespace NormeRia.Clases
             tableHeader.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Fecha             : " + Encabezado.fecha, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("Fecha             : " + Encabezado.fecha, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -261,7 +261,7 @@ namespace NormeRia.Clases
 
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Región", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("Región", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -271,7 +271,7 @@ namespace NormeRia.Clases
             cell.AddElement(pr);
             tableHeader.AddCell(cell);
             pr = new Paragraph();
-            pr.Add(new Chunk(": " + Encabezado.region_prov, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk(": " + Encabezado.region_prov, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             // A colspan of 2 keeps this row at three columns. PdfPTable does not render an
@@ -285,7 +285,7 @@ namespace NormeRia.Clases
             tableHeader.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Teléfono", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("Teléfono", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -296,7 +296,7 @@ namespace NormeRia.Clases
             cell.AddElement(pr);
             tableHeader.AddCell(cell);
             pr = new Paragraph();
-            pr.Add(new Chunk(": " + Encabezado.telefono_prov, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk(": " + Encabezado.telefono_prov, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.Colspan = 2;
@@ -310,7 +310,7 @@ namespace NormeRia.Clases
             tableHeader.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Condición de Pago", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("Condición de Pago", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -320,7 +320,7 @@ namespace NormeRia.Clases
             cell.AddElement(pr);
             tableHeader.AddCell(cell);
             pr = new Paragraph();
-            pr.Add(new Chunk(": " + Encabezado.nombrecondiciondep, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk(": " + Encabezado.nombrecondiciondep, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.Colspan = 2;
@@ -332,7 +332,7 @@ namespace NormeRia.Clases
             tableHeader.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Puesto en", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("Puesto en", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             // Last row: each of its three cells sets a bottom border to close the box.
@@ -344,7 +344,7 @@ namespace NormeRia.Clases
             cell.AddElement(pr);
             tableHeader.AddCell(cell);
             pr = new Paragraph();
-            pr.Add(new Chunk(": " + Encabezado.nombrecondiciondee, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk(": " + Encabezado.nombrecondiciondee, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 1;
@@ -355,7 +355,7 @@ namespace NormeRia.Clases
             tableHeader.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Plazo entrega: " + Encabezado.plazo, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("Plazo entrega: " + Encabezado.plazo, FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 1;
@@ -389,7 +389,7 @@ namespace NormeRia.Clases
             tableTotales.TotalWidth = document.PageSize.Width - document.LeftMargin - document.RightMargin;
 
             pr = new Paragraph();
-            pr.Add(new Chunk("OBSERVACIÓN: " + Encabezado.observacion, FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("OBSERVACIÓN: " + Encabezado.observacion, FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             // p71 is empty and serves only as a leading element before the observation text.
             Paragraph p71 = new Paragraph();
@@ -423,7 +423,7 @@ namespace NormeRia.Clases
             Col_23.SetWidths(widths3T);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Subtotal", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            pr.Add(new Chunk("Subtotal", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
             cell.PaddingTop = 0;
@@ -436,7 +436,7 @@ namespace NormeRia.Clases
             // N0 formats with no decimals and with the current culture's group separator, rounding
             // any fraction. For example, 1234567.6 shows as 1,234,568 under en-US or 1.234.568
             // under es-CL.
-            pr.Add(new Chunk(Encabezado.subtotal.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            pr.Add(new Chunk(Encabezado.subtotal.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.PaddingTop = 0; ;
             pr.Alignment = 2;
@@ -450,7 +450,7 @@ namespace NormeRia.Clases
             float tIva = 0;
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Afecto", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            pr.Add(new Chunk("Afecto", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
             cell.BorderWidthTop = 0;
@@ -459,7 +459,7 @@ namespace NormeRia.Clases
             cell.AddElement(pr);
             Col_23.AddCell(cell);
             pr = new Paragraph();
-            pr.Add(new Chunk(Encabezado.afecto.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            pr.Add(new Chunk(Encabezado.afecto.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             pr.Alignment = 2;
             cell.BorderWidthLeft = 1f;
@@ -470,7 +470,7 @@ namespace NormeRia.Clases
             Col_23.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Exento", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            pr.Add(new Chunk("Exento", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
             cell.BorderWidthTop = 0;
@@ -479,7 +479,7 @@ namespace NormeRia.Clases
             cell.AddElement(pr);
             Col_23.AddCell(cell);
             pr = new Paragraph();
-            pr.Add(new Chunk(Encabezado.exento.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            pr.Add(new Chunk(Encabezado.exento.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             pr.Alignment = 2;
             cell.BorderWidthLeft = 1f;
@@ -490,7 +490,7 @@ namespace NormeRia.Clases
             Col_23.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Iva", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            pr.Add(new Chunk("Iva", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
             cell.BorderWidthTop = 0;
@@ -499,7 +499,7 @@ namespace NormeRia.Clases
             cell.AddElement(pr);
             Col_23.AddCell(cell);
             pr = new Paragraph();
-            pr.Add(new Chunk(Encabezado.iva.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            pr.Add(new Chunk(Encabezado.iva.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             pr.Alignment = 2;
             cell.BorderWidthLeft = 1f;
@@ -510,7 +510,7 @@ namespace NormeRia.Clases
             Col_23.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("Total", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            pr.Add(new Chunk("Total", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
             // Total's label and value cells both take a top border, which draws a rule above the
@@ -521,7 +521,7 @@ namespace NormeRia.Clases
             cell.AddElement(pr);
             Col_23.AddCell(cell);
             pr = new Paragraph();
-            pr.Add(new Chunk(Encabezado.total.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+            pr.Add(new Chunk(Encabezado.total.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             pr.Alignment = 2;
             cell.BorderWidthLeft = 0;
@@ -534,7 +534,7 @@ namespace NormeRia.Clases
             pr = new Paragraph();
             // The two empty full-width rows add bottom space inside the amounts column so it lines
             // up with the observation box.
-            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, BaseColor.BLACK))); ;
+            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, BaseColor.Black))); ;
             pr.SetLeading(0, 1f);
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
@@ -546,7 +546,7 @@ namespace NormeRia.Clases
             Col_23.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, BaseColor.BLACK))); ;
+            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, BaseColor.Black))); ;
             pr.SetLeading(0, 1f);
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
@@ -583,7 +583,7 @@ namespace NormeRia.Clases
             tableHeader.TotalWidth = document.PageSize.Width - document.LeftMargin - document.RightMargin;
 
             pr = new Paragraph();
-            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.Border = 0;
@@ -592,7 +592,7 @@ namespace NormeRia.Clases
             Paragraph p85 = new Paragraph();
             // autoriza is printed directly before the underline with no separator. A null value
             // concatenates as empty text.
-            p85.Add(new Chunk(Encabezado.autoriza + "________________________\nAprobada por", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            p85.Add(new Chunk(Encabezado.autoriza + "________________________\nAprobada por", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             p85.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
             p85.SetLeading(0, 1.2f);
             Paragraph p83 = new Paragraph();
@@ -603,7 +603,7 @@ namespace NormeRia.Clases
             cell.AddElement(p83);
             tableHeader.AddCell(cell);
             pr = new Paragraph();
-            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.Alignment = 0;
             cell = new PdfPCell();
             cell.Border = 0;

@@ -96,21 +96,21 @@ namespace NormeRia.Clases
             titulo_empresa_end.Add(new Chunk(""));
             titulo_empresa_end.Alignment = Element.ALIGN_CENTER;
             Paragraph titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(nombre_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 14, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(nombre_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 14, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_CENTER;
             Paragraph giroempresa = new Paragraph();
-            giroempresa.Add(new Chunk("\nGIRO: " + giro_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            giroempresa.Add(new Chunk("\nGIRO: " + giro_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             giroempresa.SetLeading(0, 1f);
             giroempresa.Alignment = Element.ALIGN_CENTER;
             Paragraph casamatriz = new Paragraph();
-            casamatriz.Add(new Chunk("CASA MATRIZ: " + direccion_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            casamatriz.Add(new Chunk("CASA MATRIZ: " + direccion_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             casamatriz.Alignment = Element.ALIGN_CENTER;
             Paragraph email = new Paragraph();
-            email.Add(new Chunk("EMAIL: " + email_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            email.Add(new Chunk("EMAIL: " + email_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             email.Alignment = Element.ALIGN_CENTER;
             email.Leading = 15;
             Paragraph fono = new Paragraph();
-            fono.Add(new Chunk("FONO: " + telefonos_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            fono.Add(new Chunk("FONO: " + telefonos_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             fono.Alignment = Element.ALIGN_CENTER;
             Paragraph id_paragraph = new Paragraph();
             // The multiplied leading of 10.9 is applied to the container paragraph. Together with
@@ -138,15 +138,15 @@ namespace NormeRia.Clases
             secondTable.SetWidths(relativeWidths2);
 
             Paragraph rut = new Paragraph();
-            rut.Add(new Chunk("RUT: " + rut_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            rut.Add(new Chunk("RUT: " + rut_empresa, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             rut.Alignment = Element.ALIGN_CENTER;
 
             Paragraph ordendecompra = new Paragraph();
-            ordendecompra.Add(new Chunk("ORDEN DE COMPRA", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            ordendecompra.Add(new Chunk("ORDEN DE COMPRA", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             ordendecompra.Alignment = Element.ALIGN_CENTER;
 
             Paragraph numero = new Paragraph();
-            numero.Add(new Chunk("N°: " + Encabezado.numero, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            numero.Add(new Chunk("N°: " + Encabezado.numero, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             numero.Alignment = Element.ALIGN_CENTER;
             Paragraph rut_ordencompra_numero_parrafo = new Paragraph();
             // A multiplied leading of 5.9 spreads the RUT, the title and the number over the
@@ -165,7 +165,7 @@ namespace NormeRia.Clases
             secondTable.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(ciudad_fecha, iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(ciudad_fecha, iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_CENTER;
             cell = new PdfPCell();
             cell.AddElement(titulo_empresa);
@@ -199,7 +199,7 @@ namespace NormeRia.Clases
             table.TotalWidth = document.PageSize.Width - document.LeftMargin - document.RightMargin;
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Razón Social", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Razón Social", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             // The four outer edges of the box come only from the per-cell borders. The first row
@@ -213,7 +213,7 @@ namespace NormeRia.Clases
             table.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(": " + Encabezado.nombre_prov, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(": " + Encabezado.nombre_prov, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -226,7 +226,7 @@ namespace NormeRia.Clases
             titulo_empresa = new Paragraph();
             // The spaces pad "Rut" so its colon lines up with the one after "Fecha" in the cell
             // below.
-            titulo_empresa.Add(new Chunk("Rut                 : " + Encabezado.rut_prov, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Rut                 : " + Encabezado.rut_prov, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -237,7 +237,7 @@ namespace NormeRia.Clases
             table.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Dirección", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Dirección", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -248,7 +248,7 @@ namespace NormeRia.Clases
             table.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(": " + Encabezado.direccion_prov, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(": " + Encabezado.direccion_prov, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -259,7 +259,7 @@ namespace NormeRia.Clases
             table.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Fecha             : " + Encabezado.fecha, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Fecha             : " + Encabezado.fecha, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -270,7 +270,7 @@ namespace NormeRia.Clases
             table.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Región", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Región", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -281,7 +281,7 @@ namespace NormeRia.Clases
             table.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(": " + Encabezado.region_prov, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(": " + Encabezado.region_prov, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -297,7 +297,7 @@ namespace NormeRia.Clases
 
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Teléfono", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Teléfono", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -308,7 +308,7 @@ namespace NormeRia.Clases
             table.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(": " + Encabezado.telefono_prov, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(": " + Encabezado.telefono_prov, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -321,7 +321,7 @@ namespace NormeRia.Clases
             table.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Condición de Pago", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Condición de Pago", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -332,7 +332,7 @@ namespace NormeRia.Clases
             table.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(": " + Encabezado.nombrecondiciondep, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(": " + Encabezado.nombrecondiciondep, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 0;
@@ -345,7 +345,7 @@ namespace NormeRia.Clases
 
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Puesto en", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Puesto en", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 1;
@@ -356,7 +356,7 @@ namespace NormeRia.Clases
             table.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(": " + Encabezado.nombrecondiciondee, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(": " + Encabezado.nombrecondiciondee, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 1;
@@ -367,7 +367,7 @@ namespace NormeRia.Clases
             table.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Plazo entrega: " + Encabezado.plazo, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Plazo entrega: " + Encabezado.plazo, iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.Alignment = Element.ALIGN_LEFT;
             cell = new PdfPCell();
             cell.BorderWidthBottom = 1;
@@ -397,7 +397,7 @@ namespace NormeRia.Clases
             Paragraph motivo_rechazo_p = new Paragraph();
             motivo_rechazo_p.Add(new Chunk("OBSERVACIÓN: "
                  + Encabezado.observacion
-                , iTextSharp.text.FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                , iTextSharp.text.FontFactory.GetFont("Arial", 7, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             motivo_rechazo_p.Alignment = Element.ALIGN_LEFT;
             p = new Paragraph();
             Paragraph p_motivo_rechazo = new Paragraph();
@@ -429,7 +429,7 @@ namespace NormeRia.Clases
             footerTbl.SetWidths(relativeWidths_f);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Subtotal", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Subtotal", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
 
 
             cell = new PdfPCell();
@@ -445,7 +445,7 @@ namespace NormeRia.Clases
             // N0 formats with group separators, no decimals and rounding, using the current
             // culture. For example, 1234567.6 becomes "1,234,568" under en-US or "1.234.568" under
             // es-CL.
-            titulo_empresa.Add(new Chunk(Encabezado.subtotal.ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(Encabezado.subtotal.ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             cell = new PdfPCell();
             cell.PaddingTop = 0;
             titulo_empresa.Alignment = Element.ALIGN_RIGHT;
@@ -462,7 +462,7 @@ namespace NormeRia.Clases
             float altura_filas_detalle = 0;
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Afecto", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Afecto", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
             cell.BorderWidthTop = 0;
@@ -472,7 +472,7 @@ namespace NormeRia.Clases
             footerTbl.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(Encabezado.afecto.ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(Encabezado.afecto.ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             cell = new PdfPCell();
             titulo_empresa.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 1;
@@ -483,7 +483,7 @@ namespace NormeRia.Clases
             footerTbl.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Exento", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Exento", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
             cell.BorderWidthTop = 0;
@@ -493,7 +493,7 @@ namespace NormeRia.Clases
             footerTbl.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(Encabezado.exento.ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(Encabezado.exento.ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             cell = new PdfPCell();
             titulo_empresa.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 1;
@@ -504,7 +504,7 @@ namespace NormeRia.Clases
             footerTbl.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Iva", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Iva", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
             cell.BorderWidthTop = 0;
@@ -514,7 +514,7 @@ namespace NormeRia.Clases
             footerTbl.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(Encabezado.iva.ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(Encabezado.iva.ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             cell = new PdfPCell();
             titulo_empresa.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 1;
@@ -525,7 +525,7 @@ namespace NormeRia.Clases
             footerTbl.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("Total", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("Total", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
             // Only the Total row has a top border, which draws the rule above the total. Its value
@@ -537,7 +537,7 @@ namespace NormeRia.Clases
             footerTbl.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk(Encabezado.total.ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk(Encabezado.total.ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
             cell = new PdfPCell();
             titulo_empresa.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 0;
@@ -550,7 +550,7 @@ namespace NormeRia.Clases
             // The two empty full-width rows at size 5 add a little space under the total before
             // the table's bottom edge.
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("", iTextSharp.text.FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("", iTextSharp.text.FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.SetLeading(0f, 1f);
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
@@ -562,7 +562,7 @@ namespace NormeRia.Clases
             footerTbl.AddCell(cell);
 
             titulo_empresa = new Paragraph();
-            titulo_empresa.Add(new Chunk("", iTextSharp.text.FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+            titulo_empresa.Add(new Chunk("", iTextSharp.text.FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
             titulo_empresa.SetLeading(0f, 1f);
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;

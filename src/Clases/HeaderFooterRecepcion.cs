@@ -89,7 +89,7 @@ namespace NormeRia.Clases
 
 
             Paragraph paragraph = new Paragraph();
-            paragraph.Add(new Chunk(razon_social, FontFactory.GetFont("Arial", 14, Font.BOLD, BaseColor.BLACK)));
+            paragraph.Add(new Chunk(razon_social, FontFactory.GetFont("Arial", 14, Font.BOLD, BaseColor.Black)));
             paragraph.Alignment = 1;
 
 
@@ -99,7 +99,7 @@ namespace NormeRia.Clases
 
 
             Paragraph paragraph2 = new Paragraph();
-            paragraph2.Add(new Chunk("\nGIRO: " + giro, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.BLACK)));
+            paragraph2.Add(new Chunk("\nGIRO: " + giro, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.Black)));
             paragraph2.Alignment = 1;
             // Multiplied leading of 1 × the 6 pt font gives 6 pt line spacing.
             paragraph2.SetLeading(0, 1);
@@ -107,12 +107,12 @@ namespace NormeRia.Clases
 
 
             Paragraph paragraph3 = new Paragraph();
-            paragraph3.Add(new Chunk("CASA MATRIZ: " + direccion, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.BLACK)));
+            paragraph3.Add(new Chunk("CASA MATRIZ: " + direccion, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.Black)));
             paragraph3.Alignment = 1;
 
 
             Paragraph paragraph4 = new Paragraph();
-            paragraph4.Add(new Chunk("EMAIL: " + email_data, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.BLACK)));
+            paragraph4.Add(new Chunk("EMAIL: " + email_data, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.Black)));
             paragraph4.Alignment = 1;
             // Fixed 15 pt leading, independent of the font size.
             paragraph4.Leading = 15;
@@ -120,7 +120,7 @@ namespace NormeRia.Clases
 
 
             Paragraph paragraph5 = new Paragraph();
-            paragraph5.Add(new Chunk("FONO: " + telefono, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.BLACK)));
+            paragraph5.Add(new Chunk("FONO: " + telefono, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.Black)));
             paragraph5.Alignment = 1;
 
             Paragraph phra2 = new Paragraph();
@@ -151,15 +151,15 @@ namespace NormeRia.Clases
 
 
             Paragraph rut_paragraph = new Paragraph();
-            rut_paragraph.Add(new Chunk("RUT: " + rut, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            rut_paragraph.Add(new Chunk("RUT: " + rut, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             rut_paragraph.Alignment = 1;
 
             Paragraph tipodoc_paragraph = new Paragraph();
-            tipodoc_paragraph.Add(new Chunk("RECEPCIÓN", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            tipodoc_paragraph.Add(new Chunk("RECEPCIÓN", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             tipodoc_paragraph.Alignment = 1;
 
             Paragraph numdoc_paragraph = new Paragraph();
-            numdoc_paragraph.Add(new Chunk("N°: " + m.numero_doc.ToString(), FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            numdoc_paragraph.Add(new Chunk("N°: " + m.numero_doc.ToString(), FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             numdoc_paragraph.Alignment = 1;
 
 
@@ -181,7 +181,7 @@ namespace NormeRia.Clases
             headerTable.AddCell(cell3);
 
             phra = new Paragraph();
-            phra.Add(new Chunk(ciudad_fecha, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            phra.Add(new Chunk(ciudad_fecha, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             phra.Alignment = 1;
 
             cell = new PdfPCell();
@@ -217,7 +217,7 @@ namespace NormeRia.Clases
             header.SetWidths(widths);
             header.TotalWidth = document.PageSize.Width - document.LeftMargin - document.RightMargin;
             phra = new Paragraph();
-            phra.Add(new Chunk("Señores  : " + m.nombre_proveedor, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            phra.Add(new Chunk("Señores  : " + m.nombre_proveedor, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             phra.Alignment = 0;
             profile = new PdfPCell();
             profile.BorderWidthBottom = 0f;
@@ -231,7 +231,7 @@ namespace NormeRia.Clases
             header.AddCell(profile);
 
             phra = new Paragraph();
-            phra.Add(new Chunk("Rut: " + m.rut, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            phra.Add(new Chunk("Rut: " + m.rut, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             phra.Alignment = 0;
             profile = new PdfPCell();
             profile.PaddingTop = -4f;
@@ -243,7 +243,7 @@ namespace NormeRia.Clases
             header.AddCell(profile);
 
             phra = new Paragraph();
-            phra.Add(new Chunk("Giro         : " + m.giro_prov, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            phra.Add(new Chunk("Giro         : " + m.giro_prov, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             phra.Alignment = 0;
             profile = new PdfPCell();
             profile.BorderWidthBottom = 0f;
@@ -255,7 +255,7 @@ namespace NormeRia.Clases
             header.AddCell(profile);
 
             phra = new Paragraph();
-            phra.Add(new Chunk("Dirección : " + m.direccion_prov, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            phra.Add(new Chunk("Dirección : " + m.direccion_prov, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             phra.Alignment = 0;
             profile = new PdfPCell();
             profile.BorderWidthBottom = 0f;
@@ -267,7 +267,7 @@ namespace NormeRia.Clases
             header.AddCell(profile);
 
             phra = new Paragraph();
-            phra.Add(new Chunk("Teléfonos: " + m.telefono_prov, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            phra.Add(new Chunk("Teléfonos: " + m.telefono_prov, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             phra.Alignment = 0;
             profile = new PdfPCell();
             profile.BorderWidthBottom = 0f;
@@ -278,7 +278,7 @@ namespace NormeRia.Clases
             header.AddCell(profile);
 
             phra = new Paragraph();
-            phra.Add(new Chunk("Región    : " + m.region_prov, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            phra.Add(new Chunk("Región    : " + m.region_prov, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             phra.Alignment = 0;
             profile = new PdfPCell();
             profile.BorderWidthBottom = 1f;
@@ -290,7 +290,7 @@ namespace NormeRia.Clases
             header.AddCell(profile);
 
             phra = new Paragraph();
-            phra.Add(new Chunk("Comuna: " + m.comuna_prov, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            phra.Add(new Chunk("Comuna: " + m.comuna_prov, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             phra.Alignment = 0;
             profile = new PdfPCell();
             profile.BorderWidthBottom = 1f;
@@ -309,7 +309,7 @@ namespace NormeRia.Clases
             phra = new Paragraph();
             // Limited to 46 characters so the address fits its 40% column. A null email_prov
             // throws here.
-            phra.Add(new Chunk("Email: " + (m.email_prov.Length > 46 ? m.email_prov.Substring(0, 46) : m.email_prov), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            phra.Add(new Chunk("Email: " + (m.email_prov.Length > 46 ? m.email_prov.Substring(0, 46) : m.email_prov), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             phra.Alignment = 0;
             profile = new PdfPCell();
             profile.BorderWidthBottom = 1f;
@@ -334,7 +334,7 @@ namespace NormeRia.Clases
             headerTableF.TotalWidth = document.PageSize.Width - document.LeftMargin - document.RightMargin;
 
             Paragraph observaciones = new Paragraph();
-            observaciones.Add(new Chunk(m.observacion, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.BLACK)));
+            observaciones.Add(new Chunk(m.observacion, FontFactory.GetFont("Arial", 6, Font.NORMAL, BaseColor.Black)));
             observaciones.Alignment = 0;
 
             paragraph = new Paragraph();
@@ -365,7 +365,7 @@ namespace NormeRia.Clases
             tablamontos.SetWidths(widthstablamontos);
 
             paragraph = new Paragraph();
-            paragraph.Add(new Chunk("Subtotal", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            paragraph.Add(new Chunk("Subtotal", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
 
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;
@@ -379,7 +379,7 @@ namespace NormeRia.Clases
             paragraph = new Paragraph();
             // Amounts arrive as ready-made strings from the model and are printed exactly as
             // given.
-            paragraph.Add(new Chunk(m.subtotal, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            paragraph.Add(new Chunk(m.subtotal, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             cell.PaddingTop = 0f;
             paragraph.Alignment = Element.ALIGN_RIGHT;
@@ -395,7 +395,7 @@ namespace NormeRia.Clases
             float yy = 0.0f;
 
             paragraph = new Paragraph();
-            paragraph.Add(new Chunk("Afecto", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            paragraph.Add(new Chunk("Afecto", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
 
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;
@@ -406,7 +406,7 @@ namespace NormeRia.Clases
             tablamontos.AddCell(cell);
 
             paragraph = new Paragraph();
-            paragraph.Add(new Chunk(m.afecto, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            paragraph.Add(new Chunk(m.afecto, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             paragraph.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 1f;
@@ -417,7 +417,7 @@ namespace NormeRia.Clases
             tablamontos.AddCell(cell);
 
             paragraph = new Paragraph();
-            paragraph.Add(new Chunk("Exento", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            paragraph.Add(new Chunk("Exento", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
 
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;
@@ -428,7 +428,7 @@ namespace NormeRia.Clases
             tablamontos.AddCell(cell);
 
             paragraph = new Paragraph();
-            paragraph.Add(new Chunk(m.exento, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            paragraph.Add(new Chunk(m.exento, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             paragraph.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 1f;
@@ -440,7 +440,7 @@ namespace NormeRia.Clases
 
             paragraph = new Paragraph();
             // porc_iva is printed directly after the "Iva " label.
-            paragraph.Add(new Chunk("Iva " + m.porc_iva, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            paragraph.Add(new Chunk("Iva " + m.porc_iva, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
 
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;
@@ -451,7 +451,7 @@ namespace NormeRia.Clases
             tablamontos.AddCell(cell);
 
             paragraph = new Paragraph();
-            paragraph.Add(new Chunk(m.iva, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            paragraph.Add(new Chunk(m.iva, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             paragraph.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 1f;
@@ -462,7 +462,7 @@ namespace NormeRia.Clases
             tablamontos.AddCell(cell);
 
             paragraph = new Paragraph();
-            paragraph.Add(new Chunk("Total", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            paragraph.Add(new Chunk("Total", FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
 
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0f;
@@ -473,7 +473,7 @@ namespace NormeRia.Clases
             cell.AddElement(paragraph);
             tablamontos.AddCell(cell);
             paragraph = new Paragraph();
-            paragraph.Add(new Chunk(m.total, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.BLACK)));
+            paragraph.Add(new Chunk(m.total, FontFactory.GetFont("Arial", 8, Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
             paragraph.Alignment = Element.ALIGN_RIGHT;
             cell.BorderWidthLeft = 0f;
@@ -487,7 +487,7 @@ namespace NormeRia.Clases
             cell = new PdfPCell();
 
             paragraph = new Paragraph();
-            paragraph.Add(new Chunk("         V.B. Bodega ", FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+            paragraph.Add(new Chunk("         V.B. Bodega ", FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
             cell.PaddingTop = 0f;
             // Spans all 3 columns. Its left, right and bottom borders close the frame opened by
             // the observations cell.

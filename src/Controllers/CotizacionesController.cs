@@ -525,7 +525,7 @@ namespace NormeRia.Controllers
                         altura += 20;
                     }
                     msg2 = "7";
-                    using ( Document document = new Document(PageSize.LETTER, 25, 25, espacio, altura) )
+                    using ( Document document = new Document(PageSize.Letter, 25, 25, espacio, altura) )
                     {
                         msg2 = "8";
                         PdfWriter writer = PdfWriter.GetInstance(document, memoryStream);
@@ -549,7 +549,7 @@ namespace NormeRia.Controllers
                         PdfPCell cell = new PdfPCell();
 
                         parrafo = new Paragraph();
-                        parrafo.Add(new Chunk("", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+                        parrafo.Add(new Chunk("", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
                         parrafo.Alignment = Element.ALIGN_LEFT;
                         cell = new PdfPCell();
                         cell.Colspan = 3;
@@ -571,7 +571,7 @@ namespace NormeRia.Controllers
                         table1.SetWidths(ancho);
 
                         parrafo = new Paragraph();
-                        parrafo.Add(new Chunk("Código", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        parrafo.Add(new Chunk("Código", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         parrafo.Alignment = Element.ALIGN_LEFT;
                         cell = new PdfPCell();
                         cell.PaddingTop = -4;
@@ -583,7 +583,7 @@ namespace NormeRia.Controllers
                         table1.AddCell(cell);
 
                         parrafo = new Paragraph();
-                        parrafo.Add(new Chunk("Detalle", FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                        parrafo.Add(new Chunk("Detalle", FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                         parrafo.Alignment = Element.ALIGN_LEFT;
                         cell = new PdfPCell();
                         cell.PaddingTop = -4;
@@ -595,7 +595,7 @@ namespace NormeRia.Controllers
                         table1.AddCell(cell);
 
                         parrafo = new Paragraph();
-                        parrafo.Add(new Chunk("Cantidad", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        parrafo.Add(new Chunk("Cantidad", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         parrafo.Alignment = Element.ALIGN_RIGHT;
                         cell = new PdfPCell();
                         cell.PaddingTop = -4;
@@ -607,7 +607,7 @@ namespace NormeRia.Controllers
                         table1.AddCell(cell);
 
                         parrafo = new Paragraph();
-                        parrafo.Add(new Chunk("Um", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        parrafo.Add(new Chunk("Um", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         parrafo.Alignment = Element.ALIGN_LEFT;
                         cell = new PdfPCell();
                         cell.PaddingTop = -4;
@@ -619,7 +619,7 @@ namespace NormeRia.Controllers
                         table1.AddCell(cell);
 
                         parrafo = new Paragraph();
-                        parrafo.Add(new Chunk("Prec-Unit", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        parrafo.Add(new Chunk("Prec-Unit", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         parrafo.Alignment = Element.ALIGN_RIGHT;
                         cell = new PdfPCell();
                         cell.PaddingTop = -4;
@@ -631,7 +631,7 @@ namespace NormeRia.Controllers
                         table1.AddCell(cell);
 
                         parrafo = new Paragraph();
-                        parrafo.Add(new Chunk("Desc.", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        parrafo.Add(new Chunk("Desc.", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         parrafo.Alignment = Element.ALIGN_RIGHT;
                         cell = new PdfPCell();
                         cell.BorderWidthBottom = 1;
@@ -643,7 +643,7 @@ namespace NormeRia.Controllers
                         table1.AddCell(cell);
 
                         parrafo = new Paragraph();
-                        parrafo.Add(new Chunk("Valor", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        parrafo.Add(new Chunk("Valor", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         parrafo.Alignment = Element.ALIGN_RIGHT;
                         cell = new PdfPCell();
                         cell.BorderWidthBottom = 1;
@@ -658,7 +658,7 @@ namespace NormeRia.Controllers
                         {
                             msg2 = "16";
                             parrafo = new Paragraph();
-                            parrafo.Add(new Chunk(doc.codigo.ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            parrafo.Add(new Chunk(doc.codigo.ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             parrafo.Alignment = Element.ALIGN_RIGHT;
                             cell = new PdfPCell();
                             cell.Border = 0;
@@ -666,7 +666,7 @@ namespace NormeRia.Controllers
                             table1.AddCell(cell);
 
                             parrafo = new Paragraph();
-                            parrafo.Add(new Chunk(doc.detalle.ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            parrafo.Add(new Chunk(doc.detalle.ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             parrafo.Alignment = Element.ALIGN_LEFT;
                             cell = new PdfPCell();
                             cell.Border = 0;
@@ -674,7 +674,7 @@ namespace NormeRia.Controllers
                             table1.AddCell(cell);
 
                             parrafo = new Paragraph();
-                            parrafo.Add(new Chunk(doc.cantidad.ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            parrafo.Add(new Chunk(doc.cantidad.ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             parrafo.Alignment = Element.ALIGN_RIGHT;
                             cell = new PdfPCell();
                             cell.Border = 0;
@@ -682,7 +682,7 @@ namespace NormeRia.Controllers
                             table1.AddCell(cell);
 
                             parrafo = new Paragraph();
-                            parrafo.Add(new Chunk(doc.unidad, FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            parrafo.Add(new Chunk(doc.unidad, FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             parrafo.Alignment = Element.ALIGN_LEFT;
                             cell = new PdfPCell();
                             cell.Border = 0;
@@ -690,7 +690,7 @@ namespace NormeRia.Controllers
                             table1.AddCell(cell);
 
                             parrafo = new Paragraph();
-                            parrafo.Add(new Chunk(Convert.ToDouble(doc.precio).ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            parrafo.Add(new Chunk(Convert.ToDouble(doc.precio).ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             parrafo.Alignment = Element.ALIGN_RIGHT;
                             cell = new PdfPCell();
                             cell.Border = 0;
@@ -698,7 +698,7 @@ namespace NormeRia.Controllers
                             table1.AddCell(cell);
 
                             parrafo = new Paragraph();
-                            parrafo.Add(new Chunk(doc.descuento1.ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            parrafo.Add(new Chunk(doc.descuento1.ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             parrafo.Alignment = Element.ALIGN_RIGHT;
                             cell = new PdfPCell();
                             cell.Border = 0;
@@ -706,7 +706,7 @@ namespace NormeRia.Controllers
                             table1.AddCell(cell);
 
                             parrafo = new Paragraph();
-                            parrafo.Add(new Chunk(Convert.ToInt32(doc.valor).ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            parrafo.Add(new Chunk(Convert.ToInt32(doc.valor).ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             parrafo.Alignment = Element.ALIGN_RIGHT;
                             cell = new PdfPCell();
                             cell.Border = 0;
@@ -714,7 +714,7 @@ namespace NormeRia.Controllers
                             table1.AddCell(cell);
 
                             parrafo = new Paragraph();
-                            parrafo.Add(new Chunk("", FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            parrafo.Add(new Chunk("", FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             parrafo.Alignment = Element.ALIGN_LEFT;
                             cell = new PdfPCell();
                             cell.Border = 0;
@@ -722,7 +722,7 @@ namespace NormeRia.Controllers
                             table1.AddCell(cell);
 
                             parrafo = new Paragraph();
-                            parrafo.Add(new Chunk(doc.obsdet, FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            parrafo.Add(new Chunk(doc.obsdet, FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             parrafo.Alignment = Element.ALIGN_LEFT;
                             cell = new PdfPCell();
                             cell.Border = 0;

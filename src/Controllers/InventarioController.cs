@@ -219,7 +219,7 @@ namespace NormeRia.Controllers
 
 
 
-                    using (iTextSharp.text.Document document = new iTextSharp.text.Document(iTextSharp.text.PageSize.LETTER, 25, 25, TopMar, BottomMar))
+                    using (iTextSharp.text.Document document = new iTextSharp.text.Document(iTextSharp.text.PageSize.Letter, 25, 25, TopMar, BottomMar))
                     {
                         dtb = "8";
                         iTextSharp.text.pdf.PdfWriter writer = iTextSharp.text.pdf.PdfWriter.GetInstance(document, memoryStream);
@@ -244,7 +244,7 @@ namespace NormeRia.Controllers
 
 
                         prTitle = new iTextSharp.text.Paragraph();
-                        prTitle.Add(new iTextSharp.text.Chunk("", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.BLACK)));
+                        prTitle.Add(new iTextSharp.text.Chunk("", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, iTextSharp.text.BaseColor.Black)));
                         prTitle.Alignment = iTextSharp.text.Element.ALIGN_LEFT;
 
                         cell = new iTextSharp.text.pdf.PdfPCell();
@@ -268,7 +268,7 @@ namespace NormeRia.Controllers
                         tableCarrito.SetWidths(columnWidths3);
 
                         prTitle = new iTextSharp.text.Paragraph();
-                        prTitle.Add(new iTextSharp.text.Chunk("Código", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                        prTitle.Add(new iTextSharp.text.Chunk("Código", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                         prTitle.Alignment = iTextSharp.text.Element.ALIGN_LEFT;
 
                         cell = new iTextSharp.text.pdf.PdfPCell();
@@ -282,7 +282,7 @@ namespace NormeRia.Controllers
 
 
                         prTitle = new iTextSharp.text.Paragraph();
-                        prTitle.Add(new iTextSharp.text.Chunk("Detalle", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                        prTitle.Add(new iTextSharp.text.Chunk("Detalle", iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                         prTitle.Alignment = iTextSharp.text.Element.ALIGN_LEFT;
                         cell = new iTextSharp.text.pdf.PdfPCell();
                         cell.PaddingTop = -4;
@@ -294,7 +294,7 @@ namespace NormeRia.Controllers
                         tableCarrito.AddCell(cell);
 
                         prTitle = new iTextSharp.text.Paragraph();
-                        prTitle.Add(new iTextSharp.text.Chunk("Cantidad", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                        prTitle.Add(new iTextSharp.text.Chunk("Cantidad", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                         prTitle.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
                         cell = new iTextSharp.text.pdf.PdfPCell();
                         cell.PaddingTop = -4;
@@ -306,7 +306,7 @@ namespace NormeRia.Controllers
                         tableCarrito.AddCell(cell);
 
                         prTitle = new iTextSharp.text.Paragraph();
-                        prTitle.Add(new iTextSharp.text.Chunk("Precio", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                        prTitle.Add(new iTextSharp.text.Chunk("Precio", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                         prTitle.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
                         cell = new iTextSharp.text.pdf.PdfPCell();
                         cell.PaddingTop = -4;
@@ -318,7 +318,7 @@ namespace NormeRia.Controllers
                         tableCarrito.AddCell(cell);
 
                         prTitle = new iTextSharp.text.Paragraph();
-                        prTitle.Add(new iTextSharp.text.Chunk("Um", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                        prTitle.Add(new iTextSharp.text.Chunk("Um", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                         prTitle.Alignment = iTextSharp.text.Element.ALIGN_LEFT;
                         cell = new iTextSharp.text.pdf.PdfPCell();
                         cell.PaddingTop = -4;
@@ -330,7 +330,7 @@ namespace NormeRia.Controllers
                         tableCarrito.AddCell(cell);
 
                         prTitle = new iTextSharp.text.Paragraph();
-                        prTitle.Add(new iTextSharp.text.Chunk("Valor", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                        prTitle.Add(new iTextSharp.text.Chunk("Valor", iTextSharp.text.FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                         prTitle.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
                         cell = new iTextSharp.text.pdf.PdfPCell(); cell.BorderWidthBottom = 1;
 
@@ -348,7 +348,7 @@ namespace NormeRia.Controllers
 
 
                             prTitle = new iTextSharp.text.Paragraph();
-                            prTitle.Add(new iTextSharp.text.Chunk(row.codigo.ToString(), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                            prTitle.Add(new iTextSharp.text.Chunk(row.codigo.ToString(), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                             prTitle.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
 
                             cell = new iTextSharp.text.pdf.PdfPCell();
@@ -357,7 +357,7 @@ namespace NormeRia.Controllers
                             tableCarrito.AddCell(cell);
 
                             prTitle = new iTextSharp.text.Paragraph();
-                            prTitle.Add(new iTextSharp.text.Chunk(row.detalle.ToString(), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                            prTitle.Add(new iTextSharp.text.Chunk(row.detalle.ToString(), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                             prTitle.Alignment = iTextSharp.text.Element.ALIGN_LEFT;
 
                             cell = new iTextSharp.text.pdf.PdfPCell();
@@ -366,7 +366,7 @@ namespace NormeRia.Controllers
                             tableCarrito.AddCell(cell);
 
                             prTitle = new iTextSharp.text.Paragraph();
-                            prTitle.Add(new iTextSharp.text.Chunk(row.cantidad.ToString("N2"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                            prTitle.Add(new iTextSharp.text.Chunk(row.cantidad.ToString("N2"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                             prTitle.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
 
                             cell = new iTextSharp.text.pdf.PdfPCell();
@@ -376,7 +376,7 @@ namespace NormeRia.Controllers
 
 
                             prTitle = new iTextSharp.text.Paragraph();
-                            prTitle.Add(new iTextSharp.text.Chunk(row.precio.ToString("N2"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                            prTitle.Add(new iTextSharp.text.Chunk(row.precio.ToString("N2"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                             prTitle.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
 
                             cell = new iTextSharp.text.pdf.PdfPCell();
@@ -385,7 +385,7 @@ namespace NormeRia.Controllers
                             tableCarrito.AddCell(cell);
 
                             prTitle = new iTextSharp.text.Paragraph();
-                            prTitle.Add(new iTextSharp.text.Chunk(row.unidad, iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                            prTitle.Add(new iTextSharp.text.Chunk(row.unidad, iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                             prTitle.Alignment = iTextSharp.text.Element.ALIGN_LEFT;
 
                             cell = new iTextSharp.text.pdf.PdfPCell();
@@ -394,7 +394,7 @@ namespace NormeRia.Controllers
                             tableCarrito.AddCell(cell);
 
                             prTitle = new iTextSharp.text.Paragraph();
-                            prTitle.Add(new iTextSharp.text.Chunk(Convert.ToInt32(row.valor).ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.BLACK)));
+                            prTitle.Add(new iTextSharp.text.Chunk(Convert.ToInt32(row.valor).ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                             prTitle.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
 
                             cell = new iTextSharp.text.pdf.PdfPCell();

@@ -733,7 +733,7 @@ namespace NormeRia.Controllers
                     paso = "6";
                     int mrg_bt = 150;
                     paso = "7";
-                    using (Document document = new Document(PageSize.LETTER, 25, 25, mrg_tp, mrg_bt))
+                    using (Document document = new Document(PageSize.Letter, 25, 25, mrg_tp, mrg_bt))
                     {
                         paso = "8";
                         PdfWriter writer = PdfWriter.GetInstance(document, memoryStream);
@@ -754,7 +754,7 @@ namespace NormeRia.Controllers
 
                         PdfPCell celda00 = new PdfPCell();
                         titulo = new Paragraph();
-                        titulo.Add(new Chunk("", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+                        titulo.Add(new Chunk("", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
                         titulo.Alignment = Element.ALIGN_LEFT;
 
                         celda00 = new PdfPCell();
@@ -774,7 +774,7 @@ namespace NormeRia.Controllers
 
                         Paragraph texto7 = new Paragraph();
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Código", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Código", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_LEFT;
                         PdfPCell celda70 = new PdfPCell();
                         celda70.PaddingTop = -4f;
@@ -788,7 +788,7 @@ namespace NormeRia.Controllers
                         
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Detalle", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Detalle", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_LEFT;
                         celda70 = new PdfPCell();
                         celda70.PaddingTop = -4f;
@@ -800,7 +800,7 @@ namespace NormeRia.Controllers
                         tabla01.AddCell(celda70);
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Cantidad", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Cantidad", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_RIGHT;
                         celda70 = new PdfPCell();
                         celda70.PaddingTop = -4f;
@@ -812,7 +812,7 @@ namespace NormeRia.Controllers
                         tabla01.AddCell(celda70);
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Um", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Um", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_LEFT;
                         celda70 = new PdfPCell();
                         celda70.PaddingTop = -4f;
@@ -824,7 +824,7 @@ namespace NormeRia.Controllers
                         tabla01.AddCell(celda70);
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Precio", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Precio", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_RIGHT;
                         celda70 = new PdfPCell();
                         celda70.PaddingTop = -4f;
@@ -837,7 +837,7 @@ namespace NormeRia.Controllers
 
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Desc.", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Desc.", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_RIGHT;
                         celda70 = new PdfPCell();
                         celda70.BorderWidthBottom = 1f;
@@ -849,7 +849,7 @@ namespace NormeRia.Controllers
                         tabla01.AddCell(celda70);
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Valor", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Valor", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_RIGHT;
                         celda70 = new PdfPCell();
                         celda70.BorderWidthBottom = 1f;
@@ -861,7 +861,7 @@ namespace NormeRia.Controllers
                         tabla01.AddCell(celda70);
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Ex", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Ex", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_RIGHT;
                         celda70 = new PdfPCell();
                         celda70.BorderWidthBottom = 1f;
@@ -882,7 +882,7 @@ namespace NormeRia.Controllers
                             //agregamos la información del item
                             numeroitem++;
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(rw01["codigop"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(rw01["codigop"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -890,7 +890,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(rw01["detalle"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(rw01["detalle"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_LEFT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -898,7 +898,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(Convert.ToDouble(rw01["cantidad"]).ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(Convert.ToDouble(rw01["cantidad"]).ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -906,7 +906,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(rw01["unidad"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(rw01["unidad"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -914,7 +914,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(Convert.ToDouble(rw01["precio"]).ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(Convert.ToDouble(rw01["precio"]).ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -922,7 +922,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(Convert.ToDouble(rw01["descuento1"]).ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(Convert.ToDouble(rw01["descuento1"]).ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -930,7 +930,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(Convert.ToInt32(rw01["valor"]).ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(Convert.ToInt32(rw01["valor"]).ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_LEFT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -944,7 +944,7 @@ namespace NormeRia.Controllers
                             }
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(indicadorexe, FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(indicadorexe, FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -1072,7 +1072,7 @@ namespace NormeRia.Controllers
                     paso = "6";
                     int mrg_bt = 220;
                     paso = "7";
-                    using (Document document = new Document(PageSize.LETTER, 25, 25, mrg_tp, mrg_bt))
+                    using (Document document = new Document(PageSize.Letter, 25, 25, mrg_tp, mrg_bt))
                     {
                         paso = "8";
                         PdfWriter writer = PdfWriter.GetInstance(document, memoryStream);
@@ -1092,7 +1092,7 @@ namespace NormeRia.Controllers
 
                         PdfPCell celda00 = new PdfPCell();
                         titulo = new Paragraph();
-                        titulo.Add(new Chunk("", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+                        titulo.Add(new Chunk("", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
                         titulo.Alignment = Element.ALIGN_LEFT;
 
                         celda00 = new PdfPCell();
@@ -1112,7 +1112,7 @@ namespace NormeRia.Controllers
 
                         Paragraph texto7 = new Paragraph();
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Código", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Código", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_LEFT;
                         PdfPCell celda70 = new PdfPCell();
                         celda70.PaddingTop = -4f;
@@ -1126,7 +1126,7 @@ namespace NormeRia.Controllers
 
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Detalle", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Detalle", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_LEFT;
                         celda70 = new PdfPCell();
                         celda70.PaddingTop = -4f;
@@ -1138,7 +1138,7 @@ namespace NormeRia.Controllers
                         tabla01.AddCell(celda70);
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Cantidad", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Cantidad", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_RIGHT;
                         celda70 = new PdfPCell();
                         celda70.PaddingTop = -4f;
@@ -1150,7 +1150,7 @@ namespace NormeRia.Controllers
                         tabla01.AddCell(celda70);
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Um", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Um", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_LEFT;
                         celda70 = new PdfPCell();
                         celda70.PaddingTop = -4f;
@@ -1162,7 +1162,7 @@ namespace NormeRia.Controllers
                         tabla01.AddCell(celda70);
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Precio", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Precio", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_RIGHT;
                         celda70 = new PdfPCell();
                         celda70.PaddingTop = -4f;
@@ -1175,7 +1175,7 @@ namespace NormeRia.Controllers
 
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Desc.", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Desc.", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_RIGHT;
                         celda70 = new PdfPCell();
                         celda70.BorderWidthBottom = 1f;
@@ -1187,7 +1187,7 @@ namespace NormeRia.Controllers
                         tabla01.AddCell(celda70);
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Valor", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Valor", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_RIGHT;
                         celda70 = new PdfPCell();
                         celda70.BorderWidthBottom = 1f;
@@ -1199,7 +1199,7 @@ namespace NormeRia.Controllers
                         tabla01.AddCell(celda70);
 
                         texto7 = new Paragraph();
-                        texto7.Add(new Chunk("Ex", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                        texto7.Add(new Chunk("Ex", FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                         texto7.Alignment = Element.ALIGN_RIGHT;
                         celda70 = new PdfPCell();
                         celda70.BorderWidthBottom = 1f;
@@ -1220,7 +1220,7 @@ namespace NormeRia.Controllers
                             //agregamos la información del item
                             numeroitem++;
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(rw01["codigop"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(rw01["codigop"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -1228,7 +1228,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(rw01["detalle"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(rw01["detalle"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_LEFT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -1236,7 +1236,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(Convert.ToDouble(rw01["cantidad"]).ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(Convert.ToDouble(rw01["cantidad"]).ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -1244,7 +1244,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(rw01["unidad"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(rw01["unidad"].ToString(), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -1252,7 +1252,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(Convert.ToDouble(rw01["precio"]).ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(Convert.ToDouble(rw01["precio"]).ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -1260,7 +1260,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(Convert.ToDouble(rw01["descuento1"]).ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(Convert.ToDouble(rw01["descuento1"]).ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -1268,7 +1268,7 @@ namespace NormeRia.Controllers
                             tabla01.AddCell(celda70);
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(Convert.ToInt32(rw01["valor"]).ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(Convert.ToInt32(rw01["valor"]).ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_LEFT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;
@@ -1282,7 +1282,7 @@ namespace NormeRia.Controllers
                             }
 
                             texto7 = new Paragraph();
-                            texto7.Add(new Chunk(indicadorexe, FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.BLACK)));
+                            texto7.Add(new Chunk(indicadorexe, FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             texto7.Alignment = Element.ALIGN_RIGHT;
                             celda70 = new PdfPCell();
                             celda70.Border = 0;

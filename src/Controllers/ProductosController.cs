@@ -1719,25 +1719,25 @@ namespace NormeRia.Controllers
 
                 cellHeader = new PdfPCell();
                 cellHeader.AddElement(new Chunk("PRODUCTO", FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.BOLD, new BaseColor(16, 28, 68))));
-                cellHeader.BackgroundColor = BaseColor.WHITE;
+                cellHeader.BackgroundColor = BaseColor.White;
                 tblHeader.AddCell(cellHeader);
 
                 cellHeader = new PdfPCell();
                 cellHeader.AddElement(new Chunk("DETALLE", FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.BOLD, new BaseColor(16, 28, 68))));
-                cellHeader.BackgroundColor = BaseColor.WHITE;
+                cellHeader.BackgroundColor = BaseColor.White;
                 tblHeader.AddCell(cellHeader);
 
                 cellHeader = new PdfPCell();
                 cellHeader.AddElement(new Chunk("PRECIO", FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.BOLD, new BaseColor(16, 28, 68))));
-                cellHeader.BackgroundColor = BaseColor.WHITE;
+                cellHeader.BackgroundColor = BaseColor.White;
                 tblHeader.AddCell(cellHeader);
 
                 cellHeader = new PdfPCell();
                 cellHeader.AddElement(new Chunk("UN", FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.BOLD, new BaseColor(16, 28, 68))));
-                cellHeader.BackgroundColor = BaseColor.WHITE;
+                cellHeader.BackgroundColor = BaseColor.White;
                 tblHeader.AddCell(cellHeader);
 
-                iTextSharp.text.Font NormalFont = FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.BLACK);
+                iTextSharp.text.Font NormalFont = FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black);
                 //obtener los datos de la bd
                 DataTable dt1 = new DataTable();
                 string consulta;
@@ -1796,11 +1796,11 @@ namespace NormeRia.Controllers
                     p.Alignment = Element.ALIGN_RIGHT;
                     if (_pm == 0)
                     {
-                        p.Add("Agotado");
+                        p.Add(new Chunk("Agotado", p.Font));
                     }
                     else
                     {
-                        p.Add(_pm.ToString("N0"));
+                        p.Add(new Chunk(_pm.ToString("N0"), p.Font));
                     }
                     cellHeader = new PdfPCell();
                     cellHeader.BackgroundColor = _color;
@@ -1809,7 +1809,7 @@ namespace NormeRia.Controllers
 
                     p.Clear();
                     p.Font = new Font(FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.NORMAL));
-                    p.Add(row[3].ToString());
+                    p.Add(new Chunk(row[3].ToString(), p.Font));
                     cellHeader = new PdfPCell();
                     cellHeader.BackgroundColor = _color;
                     cellHeader.AddElement(p);
@@ -1819,7 +1819,7 @@ namespace NormeRia.Controllers
 
                 //FOOTER -----------------------------================================================-----------
 
-                NormalFont = FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                NormalFont = FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.BOLD, BaseColor.Black);
 
 
 
@@ -1836,10 +1836,10 @@ namespace NormeRia.Controllers
                 iTextSharp.text.Font exc_1 = FontFactory.GetFont("Helvetica-Bold", 9, new iTextSharp.text.BaseColor(16, 28, 68)); //azul
                 iTextSharp.text.Font exc_2 = FontFactory.GetFont("Helvetica", 9, new iTextSharp.text.BaseColor(1, 6, 26));
                 iTextSharp.text.Phrase phrase = new iTextSharp.text.Phrase();
-                phrase.SetLeading(0, 1.5f);//espacio entre lineas parrafo con un nivel de parrafo en 0
+                phrase.Leading = 1.5f * 9;//espacio entre lineas parrafo con un nivel de parrafo en 0
                 phrase.Add(new iTextSharp.text.Chunk("IMPORTANTE: ", exc_1));
                 phrase.Add(new iTextSharp.text.Chunk("Respecto a cada producto se deberá especificar el corte deseado. Señalando: Con piel, Sin piel, Tronco, Medallones. También agregar si desea incluir subproductos.", exc_2));
-                cellHeader.BackgroundColor = BaseColor.WHITE;
+                cellHeader.BackgroundColor = BaseColor.White;
                 cellHeader.Border = 0;
                 cellHeader.AddElement(phrase);
                 tblHeader.AddCell(cellHeader);
@@ -1851,7 +1851,7 @@ namespace NormeRia.Controllers
                 pic.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
                 cellHeader.AddElement(pic);
                 cellHeader.Border = 15;
-                cellHeader.BackgroundColor = BaseColor.WHITE;
+                cellHeader.BackgroundColor = BaseColor.White;
                 cellHeader.Border = 0;
                 tblHeader.AddCell(cellHeader);
                 doc.Add(tblHeader); //se agrega al dorso
@@ -1970,25 +1970,25 @@ namespace NormeRia.Controllers
 
                     cellHeader = new PdfPCell();
                     cellHeader.AddElement(new Chunk("PRODUCTO", FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.BOLD, new BaseColor(16, 28, 68))));
-                    cellHeader.BackgroundColor = BaseColor.WHITE;
+                    cellHeader.BackgroundColor = BaseColor.White;
                     tblHeader.AddCell(cellHeader);
 
                     cellHeader = new PdfPCell();
                     cellHeader.AddElement(new Chunk("DETALLE", FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.BOLD, new BaseColor(16, 28, 68))));
-                    cellHeader.BackgroundColor = BaseColor.WHITE;
+                    cellHeader.BackgroundColor = BaseColor.White;
                     tblHeader.AddCell(cellHeader);
 
                     cellHeader = new PdfPCell();
                     cellHeader.AddElement(new Chunk("PRECIO", FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.BOLD, new BaseColor(16, 28, 68))));
-                    cellHeader.BackgroundColor = BaseColor.WHITE;
+                    cellHeader.BackgroundColor = BaseColor.White;
                     tblHeader.AddCell(cellHeader);
 
                     cellHeader = new PdfPCell();
                     cellHeader.AddElement(new Chunk("UN", FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.BOLD, new BaseColor(16, 28, 68))));
-                    cellHeader.BackgroundColor = BaseColor.WHITE;
+                    cellHeader.BackgroundColor = BaseColor.White;
                     tblHeader.AddCell(cellHeader);
 
-                    iTextSharp.text.Font NormalFont = FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.BLACK);
+                    iTextSharp.text.Font NormalFont = FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black);
                     //obtener los datos de la bd
                     DataTable dt1 = new DataTable();
                     string consulta;
@@ -2058,19 +2058,19 @@ namespace NormeRia.Controllers
                         {
                             _pm = Math.Round(_precioantiguo - _pm * _preciooferta / 100, 0, MidpointRounding.AwayFromZero);
                             _notificaoferta = " (Oferta)";
-                            _color = BaseColor.YELLOW;
+                            _color = BaseColor.Yellow;
                         }
                         else
                         {
                             if (row["ofertavigente"].ToString() == "1")
                             {
                                 _notificaoferta = " (Oferta)";
-                                _color = BaseColor.YELLOW;
+                                _color = BaseColor.Yellow;
                             }
                             else
                             {
                                 _notificaoferta = "";
-                                _color = BaseColor.WHITE;
+                                _color = BaseColor.White;
                             }
                         }
 
@@ -2078,7 +2078,7 @@ namespace NormeRia.Controllers
                         cellHeader.AddElement(ct1);
                         if (row[0].ToString() == "1")
                         {
-                            cellHeader.BackgroundColor = BaseColor.WHITE;
+                            cellHeader.BackgroundColor = BaseColor.White;
                         }
                         else
                         {
@@ -2098,11 +2098,11 @@ namespace NormeRia.Controllers
                         p.Alignment = Element.ALIGN_RIGHT;
                         if (_pm == 0)
                         {
-                            p.Add("Agotado");
+                            p.Add(new Chunk("Agotado", p.Font));
                         }
                         else
                         {
-                            p.Add(_pm.ToString("N0"));
+                            p.Add(new Chunk(_pm.ToString("N0"), p.Font));
                         }
                         cellHeader = new PdfPCell();
                         cellHeader.BackgroundColor = _color;
@@ -2111,7 +2111,7 @@ namespace NormeRia.Controllers
 
                         p.Clear();
                         p.Font = new Font(FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.NORMAL));
-                        p.Add(row[3].ToString());
+                        p.Add(new Chunk(row[3].ToString(), p.Font));
                         cellHeader = new PdfPCell();
                         cellHeader.BackgroundColor = _color;
                         cellHeader.AddElement(p);
@@ -2121,12 +2121,12 @@ namespace NormeRia.Controllers
 
                     //FOOTER -----------------------------================================================-----------
 
-                    NormalFont = FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.BOLD, BaseColor.BLACK);
+                    NormalFont = FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.BOLD, BaseColor.Black);
 
                     iTextSharp.text.Font _letranegritas = FontFactory.GetFont("Helvetica-Bold", 9, new iTextSharp.text.BaseColor(16, 28, 68)); //azul
                     iTextSharp.text.Font _letranormal = FontFactory.GetFont("Helvetica", 9, new iTextSharp.text.BaseColor(1, 6, 26));
                     iTextSharp.text.Phrase frase = new iTextSharp.text.Phrase();
-                    frase.SetLeading(0, 1.5f);//espacio entre lineas parrafo con un nivel de parrafo en 0
+                    frase.Leading = 1.5f * 9;//espacio entre lineas parrafo con un nivel de parrafo en 0
                     frase.Add(new iTextSharp.text.Chunk("IMPORTANTE: ", _letranegritas));
                     frase.Add(new iTextSharp.text.Chunk("Respecto a cada producto se deberá especificar el corte deseado. Señalando: Con piel, Sin piel, Tronco, Medallones. También agregar si desea incluir subproductos.", _letranormal));
 
@@ -2138,7 +2138,7 @@ namespace NormeRia.Controllers
                     tblHeader.SpacingBefore = 10f;   //Space before table
                     tblHeader.SpacingAfter = 0f;    //Space after table
                     cellHeader = new PdfPCell();
-                    cellHeader.BackgroundColor = BaseColor.WHITE;
+                    cellHeader.BackgroundColor = BaseColor.White;
                     cellHeader.Border = 0;
                     cellHeader.AddElement(frase);
                     tblHeader.AddCell(cellHeader);
@@ -2150,7 +2150,7 @@ namespace NormeRia.Controllers
                     pic.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
                     cellHeader.AddElement(pic);
                     cellHeader.Border = 15;
-                    cellHeader.BackgroundColor = BaseColor.WHITE;
+                    cellHeader.BackgroundColor = BaseColor.White;
                     cellHeader.Border = 0;
                     tblHeader.AddCell(cellHeader);
                     doc.Add(tblHeader); //se agrega al dorso

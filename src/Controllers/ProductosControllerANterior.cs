@@ -1579,21 +1579,21 @@ namespace NormeRia.Controllers
                 PdfPCell celda = new PdfPCell();
                 celda = new PdfPCell();
                 celda.AddElement(new Chunk("PRODUCTO", FontFactory.GetFont("Arial", 10, Font.BOLD, new BaseColor(16, 28, 68))));
-                celda.BackgroundColor = iTextSharp.text.BaseColor.WHITE;
+                celda.BackgroundColor = iTextSharp.text.BaseColor.White;
                 tblestructura.AddCell(celda);
                 celda = new PdfPCell();
                 celda.AddElement(new Chunk("DETALLE", FontFactory.GetFont("Arial", 10, Font.BOLD, new BaseColor(16, 28, 68))));
-                celda.BackgroundColor = iTextSharp.text.BaseColor.WHITE;
+                celda.BackgroundColor = iTextSharp.text.BaseColor.White;
                 tblestructura.AddCell(celda);
                 celda = new PdfPCell();
                 celda.AddElement(new Chunk("PRECIO", FontFactory.GetFont("Arial", 10, Font.BOLD, new BaseColor(16, 28, 68))));
-                celda.BackgroundColor = iTextSharp.text.BaseColor.WHITE;
+                celda.BackgroundColor = iTextSharp.text.BaseColor.White;
                 tblestructura.AddCell(celda);
                 celda = new PdfPCell();
                 celda.AddElement(new Chunk("UN", FontFactory.GetFont("Arial", 10, Font.BOLD, new BaseColor(16, 28, 68))));
-                celda.BackgroundColor = iTextSharp.text.BaseColor.WHITE;
+                celda.BackgroundColor = iTextSharp.text.BaseColor.White;
                 tblestructura.AddCell(celda);
-                Font fuentepreciosn = FontFactory.GetFont("Arial", 8, Font.NORMAL, iTextSharp.text.BaseColor.BLACK);
+                Font fuentepreciosn = FontFactory.GetFont("Arial", 8, Font.NORMAL, iTextSharp.text.BaseColor.Black);
                 DataTable dt = new DataTable();
                 string SQLPreciosn = "";
                 SQLPreciosn = "SELECT insumos.tipo,productos.nombre,";
@@ -1649,11 +1649,11 @@ namespace NormeRia.Controllers
                     p.Alignment = Element.ALIGN_RIGHT;
                     if (precion == 0)
                     {
-                        p.Add("Agotado");
+                        p.Add(new Chunk("Agotado", p.Font));
                     }
                     else
                     {
-                        p.Add(precion.ToString("N0"));
+                        p.Add(new Chunk(precion.ToString("N0"), p.Font));
                     }
                     celda = new PdfPCell();
                     celda.BackgroundColor = color;
@@ -1662,7 +1662,7 @@ namespace NormeRia.Controllers
 
                     p.Clear();
                     p.Font = new Font(FontFactory.GetFont("Arial", 10, Font.NORMAL));
-                    p.Add(dr[3].ToString());
+                    p.Add(new Chunk(dr[3].ToString(), p.Font));
                     celda = new PdfPCell();
                     celda.BackgroundColor = color;
                     celda.AddElement(p);
@@ -1671,7 +1671,7 @@ namespace NormeRia.Controllers
 
                 docu.Add(tblestructura);
                 //Footer
-                fuentepreciosn = FontFactory.GetFont("Arial", 6, Font.BOLD, iTextSharp.text.BaseColor.BLACK);
+                fuentepreciosn = FontFactory.GetFont("Arial", 6, Font.BOLD, iTextSharp.text.BaseColor.Black);
                 tblencabezado = new PdfPTable(2);
                 tblencabezado.WidthPercentage = 100;
                 float[] widths2 = new float[] { 75f, 25f };
@@ -1684,10 +1684,10 @@ namespace NormeRia.Controllers
                 Font font = FontFactory.GetFont("Helvetica-Bold", 9, new BaseColor(16, 28, 68));
                 Font font2 = FontFactory.GetFont("Helvetica", 9, new BaseColor(1, 6, 26));
                 Phrase texto = new Phrase();
-                texto.SetLeading(0f, 1.5f);
+                texto.Leading = 1.5f * 9;
                 texto.Add(new Chunk("IMPORTANTE: ", font));
                 texto.Add(new Chunk("Respecto a cada producto se deber\u00e1 especificar el corte deseado. Se\u00f1alando: Con piel, Sin piel, Tronco, Medallones. Tambi\u00e9n agregar si desea incluir subproductos.", font2));
-                celdaLogo.BackgroundColor = BaseColor.WHITE;
+                celdaLogo.BackgroundColor = BaseColor.White;
                 celdaLogo.Border = 0;
                 celdaLogo.AddElement(texto);
                 tblencabezado.AddCell(celdaLogo);
@@ -1698,7 +1698,7 @@ namespace NormeRia.Controllers
                 imgDolar.Alignment = Element.ALIGN_RIGHT;
                 cel.AddElement(imgDolar);
                 cel.Border = Rectangle.BOX;
-                cel.BackgroundColor = BaseColor.WHITE;
+                cel.BackgroundColor = BaseColor.White;
                 cel.Border = 0;
                 tblencabezado.AddCell(cel);
                 docu.Add(tblencabezado);
@@ -1765,21 +1765,21 @@ namespace NormeRia.Controllers
                 PdfPCell celda = new PdfPCell();
                 celda = new PdfPCell();
                 celda.AddElement(new Chunk("PRODUCTO", FontFactory.GetFont("Arial", 10, Font.BOLD, new BaseColor(16, 28, 68))));
-                celda.BackgroundColor = iTextSharp.text.BaseColor.WHITE;
+                celda.BackgroundColor = iTextSharp.text.BaseColor.White;
                 tblestructura.AddCell(celda);
                 celda = new PdfPCell();
                 celda.AddElement(new Chunk("DETALLE", FontFactory.GetFont("Arial", 10, Font.BOLD, new BaseColor(16, 28, 68))));
-                celda.BackgroundColor = iTextSharp.text.BaseColor.WHITE;
+                celda.BackgroundColor = iTextSharp.text.BaseColor.White;
                 tblestructura.AddCell(celda);
                 celda = new PdfPCell();
                 celda.AddElement(new Chunk("PRECIO", FontFactory.GetFont("Arial", 10, Font.BOLD, new BaseColor(16, 28, 68))));
-                celda.BackgroundColor = iTextSharp.text.BaseColor.WHITE;
+                celda.BackgroundColor = iTextSharp.text.BaseColor.White;
                 tblestructura.AddCell(celda);
                 celda = new PdfPCell();
                 celda.AddElement(new Chunk("UN", FontFactory.GetFont("Arial", 10, Font.BOLD, new BaseColor(16, 28, 68))));
-                celda.BackgroundColor = iTextSharp.text.BaseColor.WHITE;
+                celda.BackgroundColor = iTextSharp.text.BaseColor.White;
                 tblestructura.AddCell(celda);
-                Font fuenteprecios = FontFactory.GetFont("Arial", 8, Font.NORMAL, iTextSharp.text.BaseColor.BLACK);
+                Font fuenteprecios = FontFactory.GetFont("Arial", 8, Font.NORMAL, iTextSharp.text.BaseColor.Black);
                 DataTable dt = new DataTable();
                 string SQLPrecios = "";
                 SQLPrecios = "SELECT insumos.tipo,productos.nombre,";
@@ -1832,12 +1832,12 @@ namespace NormeRia.Controllers
                     if (dr["ofertavigente"].ToString() == "1")
                     {
                         oferta = " (Oferta)";
-                        color = iTextSharp.text.BaseColor.YELLOW;
+                        color = iTextSharp.text.BaseColor.Yellow;
                     }
                     else
                     {
                         oferta = "";
-                        color = iTextSharp.text.BaseColor.WHITE;
+                        color = iTextSharp.text.BaseColor.White;
                     }
 
                     celda = new PdfPCell();
@@ -1846,7 +1846,7 @@ namespace NormeRia.Controllers
                     if (dr[0].ToString() == "1")
                     {
                         //PESCADOS
-                        celda.BackgroundColor = iTextSharp.text.BaseColor.WHITE;
+                        celda.BackgroundColor = iTextSharp.text.BaseColor.White;
                     }
                     else
                     {
@@ -1866,11 +1866,11 @@ namespace NormeRia.Controllers
                     p.Alignment = Element.ALIGN_RIGHT;
                     if (precio == 0)
                     {
-                        p.Add("Agotado");
+                        p.Add(new Chunk("Agotado", p.Font));
                     }
                     else
                     {
-                        p.Add(precio.ToString("N0"));
+                        p.Add(new Chunk(precio.ToString("N0"), p.Font));
                     }
                     celda = new PdfPCell();
                     celda.BackgroundColor = color;
@@ -1879,7 +1879,7 @@ namespace NormeRia.Controllers
 
                     p.Clear();
                     p.Font = new Font(FontFactory.GetFont("Arial", 10, Font.NORMAL));
-                    p.Add(dr[3].ToString());
+                    p.Add(new Chunk(dr[3].ToString(), p.Font));
                     celda = new PdfPCell();
                     celda.BackgroundColor = color;
                     celda.AddElement(p);
@@ -1888,7 +1888,7 @@ namespace NormeRia.Controllers
 
                 docu.Add(tblestructura);
                 //Footer
-                fuenteprecios = FontFactory.GetFont("Arial", 6, Font.BOLD, iTextSharp.text.BaseColor.BLACK);
+                fuenteprecios = FontFactory.GetFont("Arial", 6, Font.BOLD, iTextSharp.text.BaseColor.Black);
                 tblencabezado = new PdfPTable(2);
                 tblencabezado.WidthPercentage = 100;
                 float[] widths2 = new float[] { 75f, 25f };
@@ -1900,10 +1900,10 @@ namespace NormeRia.Controllers
                 Font font = FontFactory.GetFont("Helvetica-Bold", 9, new BaseColor(16, 28, 68));
                 Font font2 = FontFactory.GetFont("Helvetica", 9, new BaseColor(1, 6, 26));
                 Phrase texto = new Phrase();
-                texto.SetLeading(0f, 1.5f);
+                texto.Leading = 1.5f * 9;
                 texto.Add(new Chunk("IMPORTANTE: ", font));
                 texto.Add(new Chunk("Respecto a cada producto se deber\u00e1 especificar el corte deseado. Se\u00f1alando: Con piel, Sin piel, Tronco, Medallones. Tambi\u00e9n agregar si desea incluir subproductos.", font2));
-                celdaLogo.BackgroundColor = BaseColor.WHITE;
+                celdaLogo.BackgroundColor = BaseColor.White;
                 celdaLogo.Border = 0;
                 celdaLogo.AddElement(texto);
                 tblencabezado.AddCell(celdaLogo);
@@ -1914,7 +1914,7 @@ namespace NormeRia.Controllers
                 imgDolar.Alignment = Element.ALIGN_RIGHT;
                 cel.AddElement(imgDolar);
                 cel.Border = Rectangle.BOX;
-                cel.BackgroundColor = BaseColor.WHITE;
+                cel.BackgroundColor = BaseColor.White;
                 cel.Border = 0;
                 tblencabezado.AddCell(cel);
                 docu.Add(tblencabezado);

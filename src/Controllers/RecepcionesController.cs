@@ -521,7 +521,7 @@ namespace NormeRia.Controllers
                     conexion.conectar();
                     byte[] fileb2 = obtieneLogo();
                     conexion.cerrar();
-                    using (Document document = new Document(PageSize.LETTER, 25, 25, vertical, margentop))
+                    using (Document document = new Document(PageSize.Letter, 25, 25, vertical, margentop))
                     {
                         seq = "8";
                         PdfWriter writer = PdfWriter.GetInstance(document, ms);
@@ -546,7 +546,7 @@ namespace NormeRia.Controllers
 
 
                         paragraph29 = new Paragraph();
-                        paragraph29.Add(new Chunk("", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, BaseColor.BLACK)));
+                        paragraph29.Add(new Chunk("", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.BOLD, BaseColor.Black)));
 
                         paragraph29.Alignment = Element.ALIGN_LEFT;
                         cell29 = new PdfPCell();
@@ -571,7 +571,7 @@ namespace NormeRia.Controllers
                         tablaresumen.SetWidths(width);
 
                         Paragraph paragraph27 = new Paragraph();
-                        paragraph27.Add(new Chunk("Código", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                        paragraph27.Add(new Chunk("Código", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                         paragraph27.Alignment = Element.ALIGN_LEFT;
                         PdfPCell cell27 = new PdfPCell();
                         cell27.PaddingTop = -4f;
@@ -583,7 +583,7 @@ namespace NormeRia.Controllers
                         tablaresumen.AddCell(cell27);
 
                         paragraph27 = new Paragraph();
-                        paragraph27.Add(new Chunk("Detalle", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                        paragraph27.Add(new Chunk("Detalle", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                         paragraph27.Alignment = Element.ALIGN_LEFT;
                         cell27 = new PdfPCell();
                         cell27.PaddingTop = -4f;
@@ -595,7 +595,7 @@ namespace NormeRia.Controllers
                         tablaresumen.AddCell(cell27);
 
                         paragraph27 = new Paragraph();
-                        paragraph27.Add(new Chunk("Cantidad", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                        paragraph27.Add(new Chunk("Cantidad", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                         paragraph27.Alignment = Element.ALIGN_RIGHT;
                         cell27 = new PdfPCell();
                         cell27.PaddingTop = -4f;
@@ -607,7 +607,7 @@ namespace NormeRia.Controllers
                         tablaresumen.AddCell(cell27);
 
                         paragraph27 = new Paragraph();
-                        paragraph27.Add(new Chunk("Um", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                        paragraph27.Add(new Chunk("Um", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                         paragraph27.Alignment = Element.ALIGN_LEFT;
                         cell27 = new PdfPCell();
                         cell27.PaddingTop = -4f;
@@ -619,7 +619,7 @@ namespace NormeRia.Controllers
                         tablaresumen.AddCell(cell27);
 
                         paragraph27 = new Paragraph();
-                        paragraph27.Add(new Chunk("Prec-Unit", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                        paragraph27.Add(new Chunk("Prec-Unit", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                         paragraph27.Alignment = Element.ALIGN_RIGHT;
                         cell27 = new PdfPCell();
                         cell27.PaddingTop = -4f;
@@ -631,7 +631,7 @@ namespace NormeRia.Controllers
                         tablaresumen.AddCell(cell27);
 
                         paragraph27 = new Paragraph();
-                        paragraph27.Add(new Chunk("Desc.", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                        paragraph27.Add(new Chunk("Desc.", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                         paragraph27.Alignment = Element.ALIGN_RIGHT;
                         cell27 = new PdfPCell();
                         cell27.BorderWidthBottom = 1f;
@@ -643,7 +643,7 @@ namespace NormeRia.Controllers
                         tablaresumen.AddCell(cell27);
 
                         paragraph27 = new Paragraph();
-                        paragraph27.Add(new Chunk("Valor", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                        paragraph27.Add(new Chunk("Valor", FontFactory.GetFont("Arial", 9, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                         paragraph27.Alignment = Element.ALIGN_RIGHT;
                         cell27 = new PdfPCell();
                         cell27.BorderWidthBottom = 1f;
@@ -658,7 +658,7 @@ namespace NormeRia.Controllers
                         {
                             seq = "16";
                             paragraph27 = new Paragraph();
-                            paragraph27.Add(new Chunk(docdet.codigo.ToString(), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                            paragraph27.Add(new Chunk(docdet.codigo.ToString(), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                             paragraph27.Alignment = Element.ALIGN_RIGHT;
                             cell27 = new PdfPCell();
                             cell27.Border = 0;
@@ -666,7 +666,7 @@ namespace NormeRia.Controllers
                             tablaresumen.AddCell(cell27);
 
                             paragraph27 = new Paragraph();
-                            paragraph27.Add(new Chunk(docdet.detalle.ToString(), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                            paragraph27.Add(new Chunk(docdet.detalle.ToString(), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                             paragraph27.Alignment = Element.ALIGN_LEFT;
                             cell27 = new PdfPCell();
                             cell27.Border = 0;
@@ -674,7 +674,7 @@ namespace NormeRia.Controllers
                             tablaresumen.AddCell(cell27);
 
                             paragraph27 = new Paragraph();
-                            paragraph27.Add(new Chunk(docdet.cantidad.ToString("N2"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                            paragraph27.Add(new Chunk(docdet.cantidad.ToString("N2"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                             paragraph27.Alignment = Element.ALIGN_RIGHT;
                             cell27 = new PdfPCell();
                             cell27.Border = 0;
@@ -682,7 +682,7 @@ namespace NormeRia.Controllers
                             tablaresumen.AddCell(cell27);
 
                             paragraph27 = new Paragraph();
-                            paragraph27.Add(new Chunk(docdet.unidad, FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                            paragraph27.Add(new Chunk(docdet.unidad, FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                             paragraph27.Alignment = Element.ALIGN_LEFT;
                             cell27 = new PdfPCell();
                             cell27.Border = 0;
@@ -690,7 +690,7 @@ namespace NormeRia.Controllers
                             tablaresumen.AddCell(cell27);
 
                             paragraph27 = new Paragraph();
-                            paragraph27.Add(new Chunk(Convert.ToDouble(docdet.precio).ToString("N2"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                            paragraph27.Add(new Chunk(Convert.ToDouble(docdet.precio).ToString("N2"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                             paragraph27.Alignment = Element.ALIGN_RIGHT;
                             cell27 = new PdfPCell();
                             cell27.Border = 0;
@@ -698,7 +698,7 @@ namespace NormeRia.Controllers
                             tablaresumen.AddCell(cell27);
 
                             paragraph27 = new Paragraph();
-                            paragraph27.Add(new Chunk(docdet.desc1.ToString(), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                            paragraph27.Add(new Chunk(docdet.desc1.ToString(), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                             paragraph27.Alignment = Element.ALIGN_RIGHT;
                             cell27 = new PdfPCell();
                             cell27.Border = 0;
@@ -706,7 +706,7 @@ namespace NormeRia.Controllers
                             tablaresumen.AddCell(cell27);
 
                             paragraph27 = new Paragraph();
-                            paragraph27.Add(new Chunk(Convert.ToInt32(docdet.valor).ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.BLACK)));
+                            paragraph27.Add(new Chunk(Convert.ToInt32(docdet.valor).ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                             paragraph27.Alignment = Element.ALIGN_RIGHT;
                             cell27 = new PdfPCell();
                             cell27.Border = 0;

@@ -13,7 +13,6 @@ using ClosedXML.Excel;
 using iTextSharp.text;
 using System.Web.Configuration;
 using iTextSharp.text.pdf;
-using iTextSharp.text.pdf.parser;
 
 namespace NormeRia.Controllers
 {
