@@ -1,4 +1,5 @@
 using System.Web;
+using System.Configuration;
 using MySql.Data.MySqlClient;
 
 
@@ -21,10 +22,10 @@ namespace NormeRia.Clases
 
         public void conectar()
         {
-            conserver = "normeria-db.example";
+            conserver = ConfigurationManager.AppSettings["servidor_bd"] ?? "normeria-db.example";
             conpassword = "<db-password>";
             conuser = "admin";
-            conport = "3306";
+            conport = ConfigurationManager.AppSettings["puerto_bd"] ?? "3306";
             condatabase = "normeria_prueba3";
 
             constringdte = "Driver={MySQL ODBC 3.51 Driver};Port=" + conport + ";Server=" + conserver + ";Database=" + condatabase + ";Uid=" + conuser + ";Pwd=" + conpassword;
@@ -50,8 +51,8 @@ namespace NormeRia.Clases
             conpassword = "<db-password>";
 
             //CONEXION PUBLICA
-            conserver = "remote-db.example";
-            conport = "49001";
+            conserver = ConfigurationManager.AppSettings["servidor_bd_norvidex"] ?? "remote-db.example";
+            conport = ConfigurationManager.AppSettings["puerto_bd_norvidex"] ?? "49001";
             condatabase = "gestion_remota";
             conuser = "<db-user>";
             conpassword = "<db-password>";

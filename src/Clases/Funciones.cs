@@ -15,7 +15,7 @@ namespace NormeRia.Clases
         public byte[] obtieneLogo()
         {
             string query = "SELECT logo FROM logos";
-            string path = HttpContext.Current.Server.MapPath("~/Images/ZenreRex.png");
+            string path = HttpContext.Current.Server.MapPath("~/images/ZenreRex.png");
             // The bundled image is the fallback when the logos table has no rows; only the first
             // row is read.
             byte[] img = System.IO.File.ReadAllBytes(path);

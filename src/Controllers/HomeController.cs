@@ -54,6 +54,7 @@ namespace NormeRia.Controllers
                 {
                     ViewData["MensajeErrorAcceso"] = "Error: Nombre usuario o contraseña es incorrecta";
                 }
+                Session.Clear();
                 return View("Login");
             }
 
