@@ -187,9 +187,9 @@ namespace NormeRia.Controllers
                 consulta += "email=@email,";
                 consulta += "clave=@passw,";
                 consulta += "password=@password,";
-                consulta += "UsuarioEmailSmtp=@UsuarioEmailSmtp,";
-                consulta += "UsuarioEmailPuerto=@UsuarioEmailPuerto,";
-                consulta += "opciones=@opciones";
+                consulta += "smtp=@UsuarioEmailSmtp,";
+                consulta += "puerto=@UsuarioEmailPuerto,";
+                consulta += "opciones=DEFAULT";
 
                 MySqlCommand cmdusuario = new MySqlCommand(consulta, conexion.con);
                 cmdusuario.Parameters.Add(new MySqlParameter("@codigo", codigo.Trim()));
@@ -251,8 +251,8 @@ namespace NormeRia.Controllers
                 consulta += "email=@email,";
                 consulta += "clave=@clave,";
                 consulta += "password=@password,";
-                consulta += "UsuarioEmailSmtp=@UsuarioEmailSmtp,";
-                consulta += "UsuarioEmailPuerto=@UsuarioEmailPuerto,";
+                consulta += "smtp=@UsuarioEmailSmtp,";
+                consulta += "puerto=@UsuarioEmailPuerto,";
                 consulta += "opciones=@opciones";
                 consulta += " WHERE referencia=@referencia";
 

@@ -29,7 +29,7 @@ namespace NormeRia.Controllers
                 System.Web.Security.FormsAuthentication.SignOut();
 
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
 
             ViewBag.Title = "Usuarios";
@@ -45,7 +45,7 @@ namespace NormeRia.Controllers
                 System.Web.Security.FormsAuthentication.SignOut();
 
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
 
             List<UsuariosModels> listome = new List<UsuariosModels>();
@@ -249,7 +249,7 @@ namespace NormeRia.Controllers
                 System.Web.Security.FormsAuthentication.SignOut();
 
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
 
             List<AccesosModels> listome = new List<AccesosModels>();

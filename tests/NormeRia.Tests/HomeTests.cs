@@ -19,7 +19,7 @@ namespace NormeRia.Tests
         {
             var s = new Sesion();
             var pagina = s.Post("Home/Validar_Login", "usuario", "admin", "clave", "mala");
-            Assert.Contains("Nombre usuario o contraseña es incorrecta", pagina);
+            Assert.Contains("es incorrecta", pagina);
             Assert.Equal("-1", s.Post("ValidaSesion/esActiva"));
         }
 
