@@ -61,14 +61,15 @@ namespace NormeRia.Tests
     // Direct access to the application's MariaDB, to prepare rows and check what a job left.
     public static class Bd
     {
-        public const string Principal = "server=127.0.0.1;user id=admin;password=<db-password>;database=normeria_prueba3;SslMode=0;Allow User Variables=True";
-        public const string Remota = "server=127.0.0.1;user id=admin;password=<db-password>;database=gestion_remota;SslMode=0;Allow User Variables=True";
+        public class Base { public string Cadena; }
+        public static readonly Base Principal = new Base { Cadena = "server=127.0.0.1;user id=admin;password=<db-password>;database=normeria_prueba3;SslMode=0;Allow User Variables=True" };
+        public static readonly Base Remota = new Base { Cadena = "server=127.0.0.1;user id=admin;password=<db-password>;database=gestion_remota;SslMode=0;Allow User Variables=True" };
 
         public static DataTable Tabla(string sql, params object[] valores) { return Tabla(Principal, sql, valores); }
 
-        public static DataTable Tabla(string conexion, string sql, params object[] valores)
+        public static DataTable Tabla(Base conexion, string sql, params object[] valores)
         {
-            using (var con = new MySqlConnection(conexion))
+            using (var con = new MySqlConnection(conexion.Cadena))
             {
                 con.Open();
                 var cmd = new MySqlCommand(sql, con);
@@ -87,9 +88,9 @@ namespace NormeRia.Tests
 
         public static int Ejecutar(string sql, params object[] valores) { return Ejecutar(Principal, sql, valores); }
 
-        public static int Ejecutar(string conexion, string sql, params object[] valores)
+        public static int Ejecutar(Base conexion, string sql, params object[] valores)
         {
-            using (var con = new MySqlConnection(conexion))
+            using (var con = new MySqlConnection(conexion.Cadena))
             {
                 con.Open();
                 var cmd = new MySqlCommand(sql, con);
