@@ -150,7 +150,7 @@ namespace NormeRia.Controllers
                 sql += " exento=@exento,";
                 sql += " iva=@iva,";
                 sql += " total=@total,";
-                sql += " observaciones=@observaciones,";
+                sql += " obs=@observaciones,";
                 sql += " ordendecompra=@ordendecompra";
 
                 var command = new MySqlCommand(sql, conexion.con);
@@ -246,7 +246,7 @@ namespace NormeRia.Controllers
                     sqll2 += " SET bodega=@bodega,";
                     sqll2 += " registro=@registro,";
                     sqll2 += " comprobante=@comprobante,";
-                    sqll2 += " numeroitem=@item,";
+                    sqll2 += " item=@item,";
                     sqll2 += " tipomov=@tipomov,";
                     sqll2 += " fecha=@fecha,";
                     sqll2 += " rut=@rut,";
@@ -303,7 +303,7 @@ namespace NormeRia.Controllers
                     // ACTUALIZAMOS LA TABLA ORDENESD
                     string consulta3 = " UPDATE ordenesd";
                     consulta3 += " SET ";
-                    consulta3 += " recibido=@recibido";
+                    consulta3 += " recibido=recibido+@recibido";
                     consulta3 += " WHERE numero=@numero AND codigop=@codigo";
 
                     var command3 = new MySqlCommand(consulta3, conexion.con);
@@ -786,7 +786,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(new { ret = -1 });
+                return Json(new { ret = -1 }, JsonRequestBehavior.AllowGet);
             }
 
             double porc_iva = 19;
