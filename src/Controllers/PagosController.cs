@@ -804,7 +804,7 @@ namespace NormeRia.Controllers
             consultaPendientes += " pedidos.registro AS pedido,pedidos.numerodoc,DATE_FORMAT(pedidos.fecha,'%d/%m/%Y') AS fecha,";
             consultaPendientes += " pedidos.telefono,pedidos.cliente,pedidos.total,";
             consultaPendientes += " IFNULL((SELECT SUM(valor) FROM pagosd WHERE numerodoc = pedidos.numerodoc AND tipodoc = pedidos.tipodoc),0) AS abonos,";
-            consultaPendientes += "(pedidos.total - IFNULL((SELECT SUM(d.valor) FROM pagosd d WHERE d.numerodoc=pedidos.numerodoc AND d.tipodoc=pedidos.tipodoc AND d.registro=pagos.comprobante),0)) AS pendientes, ";
+            consultaPendientes += "(pedidos.total - IFNULL((SELECT SUM(d.valor) FROM pagosd d WHERE d.numerodoc=pedidos.numerodoc AND d.tipodoc=pedidos.tipodoc),0)) AS pendientes, ";
             consultaPendientes += " pedidos.tipodoc ";
             consultaPendientes += " FROM pedidos LEFT JOIN pagosd ON pagosd.numerodoc=pedidos.numerodoc AND pagosd.tipodoc=pedidos.tipodoc";
             consultaPendientes += " LEFT JOIN pagos ON pagosd.registro=pagos.comprobante";
@@ -1257,7 +1257,7 @@ namespace NormeRia.Controllers
                 sqlpedidos += " LEFT JOIN pagos ON pagosd.registro=pagos.comprobante";
                 sqlpedidos += " WHERE pedidos.registro > 0 AND pedidos.tipodoc = 11 ";
                 sqlpedidos += " AND (REPLACE(pedidos.telefono,'+',''))=@telefono";
-                sqlpedidos += " GROUP BY pagos.comprobante";
+                sqlpedidos += " GROUP BY pedidos.registro, pagos.comprobante";
                 sqlpedidos += " ORDER BY pedidos.numerodoc ASC";
 
                 conexion.conectar();
@@ -1378,7 +1378,7 @@ namespace NormeRia.Controllers
             consultaPendientes += " LEFT JOIN pagos ON pagosd.registro=pagos.comprobante";
             consultaPendientes += " WHERE pedidos.registro > 0 AND pedidos.tipodoc = 11 ";
             consultaPendientes += " AND (REPLACE(pedidos.telefono,'+',''))=@telefono";
-            consultaPendientes += " GROUP BY pagos.comprobante";
+            consultaPendientes += " GROUP BY pedidos.registro, pagos.comprobante";
             consultaPendientes += " ORDER BY pedidos.numerodoc ASC";
 
             MySqlDataAdapter adapter = new MySqlDataAdapter(consultaPendientes, conexion.con);
@@ -1700,7 +1700,7 @@ namespace NormeRia.Controllers
                 FormsAuthentication.SignOut();
                 System.Web.HttpCookie cookie1 = new System.Web.HttpCookie("ASP.NET_SessionId", "");
                 Response.Cookies.Add(cookie1);
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
 
             try
@@ -1955,7 +1955,7 @@ namespace NormeRia.Controllers
             {
                 conexion.cerrar();
             }
-            return Json(new { value = value, respuesta });
+            return Json(new { value = value, respuesta }, JsonRequestBehavior.AllowGet);
         }
 
         public ActionResult partialListadoCarritoRecuperacion(List<PagosDCarritoModels> carrito)
