@@ -121,7 +121,7 @@ namespace NormeRia.Controllers
 
                 System.Web.Security.FormsAuthentication.SignOut();
                 System.Web.HttpContext.Current.Response.Cookies.Add(new System.Web.HttpCookie("ASP.NET_SessionId", ""));
-                return Json(new { recargar = -1 });
+                return Json(new { recargar = -1 }, JsonRequestBehavior.AllowGet);
             }
             else
             {
@@ -179,7 +179,7 @@ namespace NormeRia.Controllers
             {
                 string message = e.Message.ToString().Replace("'", "");
                 string result = "-2";
-                return Json(new { result, message });
+                return Json(new { result, message }, JsonRequestBehavior.AllowGet);
             }
         }
 

@@ -21,7 +21,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             ViewBag.Title = "Usuarios";
             return View();
@@ -34,7 +34,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             List<OperariosModels> oModelo = new List<OperariosModels>();
             DataTable tabla = new DataTable();

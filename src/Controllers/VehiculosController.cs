@@ -66,7 +66,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             return View();
         }
@@ -108,7 +108,7 @@ namespace NormeRia.Controllers
             {
                 mensaje = ex.Message;
                 resultado = "-1";
-                return Json(resultado);
+                return Json(resultado, JsonRequestBehavior.AllowGet);
             }
         }
 

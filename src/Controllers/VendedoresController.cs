@@ -22,7 +22,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             ViewBag.Title = "Vendedores";
             return View();
@@ -35,7 +35,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             List<VendedoresModels> oModelo = new List<VendedoresModels>();
             DataTable tabla = new DataTable();

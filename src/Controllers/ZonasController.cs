@@ -135,7 +135,7 @@ namespace NormeRia.Controllers
                 System.Web.Security.FormsAuthentication.SignOut();
 
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
 
 
@@ -190,7 +190,7 @@ namespace NormeRia.Controllers
             {
                 message = e.Message;
                 error = "-1";
-                return Json(error);
+                return Json(error, JsonRequestBehavior.AllowGet);
             }
         }
 
