@@ -129,7 +129,7 @@ namespace NormeRia.Controllers
                         //Muestra la lista de Producto
                         presentaciones.Add(new PresentacionesModels
                         {
-                            codigo = reader.GetString(0),
+                            codigo = reader[0].ToString(),
                             nombre = reader.GetString(1),
                             rendimiento = reader.GetDouble(2)
                         });
@@ -149,7 +149,7 @@ namespace NormeRia.Controllers
                     {
                         presentacionesdisponibles.Add(new PresentacionesModels
                         {
-                            codigo = reader2.GetString(0),
+                            codigo = reader2[0].ToString(),
                             nombre = reader2.GetString(1)
                         });
                     }
@@ -173,7 +173,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return RedirectToAction("Login", "Usuario");
+                return RedirectToAction("Login", "Home");
             }           
             return View();
         }
@@ -186,7 +186,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return RedirectToAction("Login", "Usuario");
+                return RedirectToAction("Login", "Home");
             }
             List<PresentacionesModels> lista = new List<PresentacionesModels>();
             DataTable dt = new DataTable();
@@ -224,7 +224,7 @@ namespace NormeRia.Controllers
             }
             else
             {
-                return Json(error);
+                return Json(error, JsonRequestBehavior.AllowGet);
             }
         }
 
@@ -330,7 +330,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return RedirectToAction("Login", "Usuario");
+                return RedirectToAction("Login", "Home");
             }
             return View();
         }
@@ -343,7 +343,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return RedirectToAction("Login", "Usuario");
+                return RedirectToAction("Login", "Home");
             }
             return View();
         }
@@ -356,7 +356,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return RedirectToAction("Login", "Usuario");
+                return RedirectToAction("Login", "Home");
             }
             return View();
         }
@@ -587,7 +587,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return RedirectToAction("Login", "Usuario");
+                return RedirectToAction("Login", "Home");
             }
             return View();
         }
@@ -601,7 +601,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return RedirectToAction("Login", "Usuario");
+                return RedirectToAction("Login", "Home");
             }
             List<ProductosModels> lista = new List<ProductosModels>();
             DataTable dt = new DataTable();
@@ -1222,7 +1222,7 @@ namespace NormeRia.Controllers
                     {
                         lista.Add(new PresentacionesModels
                         {
-                            codigo = reader.GetString(0),
+                            codigo = reader[0].ToString(),
                             nombre = reader.GetString(1)
                         });
                     }
@@ -1807,7 +1807,7 @@ namespace NormeRia.Controllers
                     cellHeader.AddElement(p);
                     tblHeader.AddCell(cellHeader);
 
-                    p.Clear();
+                    p = new iTextSharp.text.Paragraph();
                     p.Font = new Font(FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.NORMAL));
                     p.Add(new Chunk(row[3].ToString(), p.Font));
                     cellHeader = new PdfPCell();
@@ -2109,7 +2109,7 @@ namespace NormeRia.Controllers
                         cellHeader.AddElement(p);
                         tblHeader.AddCell(cellHeader);
 
-                        p.Clear();
+                        p = new iTextSharp.text.Paragraph();
                         p.Font = new Font(FontFactory.GetFont("Arial", 10, iTextSharp.text.Font.NORMAL));
                         p.Add(new Chunk(row[3].ToString(), p.Font));
                         cellHeader = new PdfPCell();
