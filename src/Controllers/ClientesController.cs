@@ -27,7 +27,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 System.Web.Security.FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(new { codigo = -1 });
+                return Json(new { codigo = -1 }, JsonRequestBehavior.AllowGet);
             }
             else
             {
@@ -53,7 +53,7 @@ namespace NormeRia.Controllers
                 {
                     while (fila.Read())
                     {
-                        lista_cond.Add(new CondicionesModels { referencia=fila.GetString(0), nombre = fila.GetString(1) });
+                        lista_cond.Add(new CondicionesModels { referencia=fila[0].ToString(), nombre = fila.GetString(1) });
                     }
                 }
 
@@ -62,7 +62,7 @@ namespace NormeRia.Controllers
             }
             catch (Exception e)
             {
-                return Json("-1");
+                return Json("-1", JsonRequestBehavior.AllowGet);
             }
             finally
             {
@@ -115,7 +115,7 @@ namespace NormeRia.Controllers
             {
                 string message = ex.Message.ToString().Replace("'", "");
                 string codigo = "-2";
-                return Json(new { codigo, message });
+                return Json(new { codigo, message }, JsonRequestBehavior.AllowGet);
             }
         }
 

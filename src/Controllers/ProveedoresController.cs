@@ -289,7 +289,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(new { cod_error = -1 });
+                return Json(new { cod_error = -1 }, JsonRequestBehavior.AllowGet);
             }
             return View();
         }
@@ -302,7 +302,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             List<ProveedoresModels> lista_usuario = new List<ProveedoresModels>();
             string sql = "";
