@@ -42,7 +42,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             ViewBag.Title = "Grafico de Ventas por Comuna";
             return View();
@@ -130,7 +130,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             ViewBag.Title = "Exportador Excel";
             return View();
@@ -254,7 +254,7 @@ namespace NormeRia.Controllers
                             string _comunaenvio = reader["comunaenvio"].ToString();
                             string _total = reader["total"].ToString();
                             string _codigo = reader["codigo"].ToString();
-                            string _cantidad = reader["cantidad"].ToString();
+                            object _cantidad = reader["cantidad"];
                             string _unidad = reader["unidad"].ToString();
                             string _detalle = reader["detalle"].ToString();
                             string _precio = reader["precio"].ToString();
@@ -466,7 +466,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             ViewBag.Title = "Exportador Excel Comisiones";
             return View();
@@ -607,7 +607,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             ViewBag.Title = "Exportador Excel Comisiones";
             return View();
@@ -701,7 +701,7 @@ namespace NormeRia.Controllers
                             {
                                 string codigo = reader["codigo"].ToString();
                                 string nombrevendedor = reader["nombre"].ToString();
-                                string pcomision = reader["comision1"].ToString();                                
+                                object pcomision = reader["comision1"];                                
 
                                 DataTable dt2 = new DataTable();
 
@@ -733,7 +733,7 @@ namespace NormeRia.Controllers
                                                 string _fecha = readerd["fecha"].ToString();
                                                 string _cliente = readerd["cliente"].ToString();
                                                 string _total = readerd["total"].ToString();
-                                                string pmargen = ((Convert.ToDouble(readerd["total"]) - Convert.ToDouble(readerd["costo"])) / Convert.ToDouble(readerd["total"]) * 100).ToString("N2");
+                                                double pmargen = Math.Round((Convert.ToDouble(readerd["total"]) - Convert.ToDouble(readerd["costo"])) / Convert.ToDouble(readerd["total"]) * 100, 2);
                                               
                                                 //grabando en el archivo
                                                 mFilaInicio = mFilaInicio + 1;
@@ -787,7 +787,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             ViewBag.Title = "Margenes Comunas";
             return View();
@@ -801,7 +801,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             if (comuna == "" || comuna == "Comuna" || comuna == "TODAS") { comuna = ""; }
             List<PedidosDetalleModels> objModels = new List<PedidosDetalleModels>();
@@ -814,7 +814,7 @@ namespace NormeRia.Controllers
             mSql += " sum(pedidosd.cantidadreal) as cantidad,";
             mSql += " pedidosd.unidad,";
             mSql += " sum(pedidosd.valor) venta,";
-            mSql += " sum(round(pedidosd.cantidad*pedidosd.costo)) as costo,";
+            mSql += " sum(round(pedidosd.cantidadreal*pedidosd.costo)) as costo,";
             mSql += " pedidos.registro ";
             mSql += " from pedidos left join pedidosd on pedidos.registro=pedidosd.registro ";
             mSql += " where pedidos.fecha>=@fechai and pedidos.fecha<=@fechac ";
@@ -862,7 +862,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             ViewBag.Title = "Margenes Vendedores";
             return View();
@@ -979,7 +979,7 @@ namespace NormeRia.Controllers
                         {
                             string _codigo = reader["codigo"].ToString();
                             string _detalle = reader["detalle"].ToString();
-                            string _cantidad = reader["cantidad"].ToString();
+                            object _cantidad = reader["cantidad"];
                             string _unidad = reader["unidad"].ToString();
                             string _venta = reader["venta"].ToString();
                             string _costo = reader["costo"].ToString();
@@ -1025,7 +1025,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             if (vendedor == "" || vendedor == "TODOS" || vendedor == "Vendedor") { vendedor = ""; }
             List<PedidosDetalleModels> objModels = new List<PedidosDetalleModels>();
@@ -1082,7 +1082,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             ViewBag.Title = "Margenes Clientes";
             return View();
@@ -1096,7 +1096,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             if (cliente == "" || cliente == "TODOS" || cliente == "Cliente") { cliente = ""; } else { cliente = cliente.Trim(); }
             List<PedidosMaestroModels> objModels = new List<PedidosMaestroModels>();
@@ -1151,7 +1151,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
             if (cliente == "" || cliente == "TODOS" || cliente == "Cliente") { cliente = ""; } else { cliente = cliente.Trim(); }
             List<PedidosDetalleModels> objModels = new List<PedidosDetalleModels>();
