@@ -35,7 +35,7 @@ namespace NormeRia.Controllers
                 return Json(new
                 {
                     Result = "-1"
-                });
+                }, JsonRequestBehavior.AllowGet);
             }
 
             try
@@ -56,7 +56,7 @@ namespace NormeRia.Controllers
                 {
                     Result = "-2",
                     message = exx
-                });
+                }, JsonRequestBehavior.AllowGet);
             }
 
 
@@ -448,7 +448,7 @@ namespace NormeRia.Controllers
                 return Json(new
                 {
                     Result = -1
-                });
+                }, JsonRequestBehavior.AllowGet);
             }
 
 
@@ -465,7 +465,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
 
             try
@@ -528,7 +528,7 @@ namespace NormeRia.Controllers
                 {
                     Result = "-1",
                     Message = ex.Message.ToString()
-                });
+                }, JsonRequestBehavior.AllowGet);
 
             }
         }
@@ -541,7 +541,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(-1);
+                return Json(-1, JsonRequestBehavior.AllowGet);
             }
 
             try
@@ -608,7 +608,7 @@ namespace NormeRia.Controllers
                 {
                     Result = "-1",
                     Message = ex.Message.ToString()
-                });
+                }, JsonRequestBehavior.AllowGet);
 
             }
         }
@@ -873,7 +873,7 @@ namespace NormeRia.Controllers
                 {
                     Result = "-2",
                     message = ex.Message.ToString().Replace("'", "")
-                });
+                }, JsonRequestBehavior.AllowGet);
 
             }
             finally
@@ -935,7 +935,7 @@ namespace NormeRia.Controllers
                 {
                     Result = "-1",
                     Message = ex.Message.ToString()
-                });
+                }, JsonRequestBehavior.AllowGet);
 
             }
         }
@@ -1836,7 +1836,7 @@ namespace NormeRia.Controllers
                 return Json(new
                 {
                     Result = -1
-                });
+                }, JsonRequestBehavior.AllowGet);
             }
             return View();
         }
@@ -2047,7 +2047,7 @@ namespace NormeRia.Controllers
                 return Json(new
                 {
                     Result = -1
-                });
+                }, JsonRequestBehavior.AllowGet);
             }
             return View();
         }
