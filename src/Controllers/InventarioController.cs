@@ -1438,7 +1438,7 @@ namespace NormeRia.Controllers
                         {
                             if (calculoa < 0)
                             {
-                                saldoNuevo = Math.Round(saldoV * calculov, MidpointRounding.AwayFromZero);
+                                saldoNuevo = Math.Round(cantidadnueva * calculov, MidpointRounding.AwayFromZero);
 
                             }
                             else

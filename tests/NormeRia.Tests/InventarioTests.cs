@@ -103,7 +103,7 @@ namespace NormeRia.Tests
             Assert.Equal("INVT-3A|1|" + libro[2] + "|-3|0|3|1000|-3000|7|7000", d.Rows[0][0]);
             Assert.Equal("INVT-3B|2|" + libro[2] + "|4|4|0|500|2000|4|2000", d.Rows[1][0]);
             Assert.Equal("7|4", Bd.Valor("SELECT GROUP_CONCAT(saldo ORDER BY codigo SEPARATOR '|') FROM stocks WHERE bodega=2 AND codigo LIKE 'INVT-3_'"));
-            Assert.Equal("2000|500", Bd.Valor("SELECT CONCAT(saldov, '|', ponderado) FROM stocks WHERE bodega=2 AND codigo='INVT-3B'"));
+            Assert.Equal("7000|1000;2000|500", Bd.Valor("SELECT GROUP_CONCAT(CONCAT(saldov, '|', ponderado) ORDER BY codigo SEPARATOR ';') FROM stocks WHERE bodega=2 AND codigo LIKE 'INVT-3_'"));
             Assert.Equal("1|1|1", Bd.Valor("SELECT CONCAT(MIN(aplicado), '|', MIN(vb), '|', MIN(fecha=CURDATE())) FROM inventarios WHERE codigo LIKE 'INVT-3_'"));
             // Nothing is left to apply.
             Assert.DoesNotContain("INVT-3A", s.Get("Inventario/partialListadoInventarioAjustar?bodega=2"));
