@@ -15,6 +15,12 @@ if ! mysql -e "use normeria_prueba3" 2>/dev/null; then
     mysql < db/schema.sql
 fi
 
+# The mail server stand-in (stubs/mail/) at 127.0.0.1:2525; each message it receives is kept under run/mail/.
+if ! { [ -f run/correo.pid ] && kill -0 "$(cat run/correo.pid)" 2>/dev/null; }; then
+    nohup /usr/bin/python3 stubs/mail/servidor_correo.py --puerto 2525 --directorio "$REPO/run/mail" > run/correo.log 2>&1 &
+    echo $! > run/correo.pid
+fi
+
 bash scripts/stop.sh web
 MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$REPO/src" /socket=tcp:127.0.0.1:9000 \
     > run/fastcgi.log 2>&1 &

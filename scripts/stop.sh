@@ -5,5 +5,6 @@ cd "$(dirname "$0")/.."
 [ -f run/fastcgi.pid ] && kill "$(cat run/fastcgi.pid)" 2>/dev/null
 rm -f run/nginx.pid run/fastcgi.pid
 [ "$1" = web ] && exit 0
+[ -f run/correo.pid ] && kill "$(cat run/correo.pid)" 2>/dev/null; rm -f run/correo.pid
 if [ -f run/mariadb.started ]; then service mariadb stop >/dev/null; rm -f run/mariadb.started; fi
 exit 0
