@@ -166,11 +166,12 @@ INSERT opciones (nombre) VALUES
  ('Inventario/Libro_de_Inventario'), ('Inventario/Libro_de_Recepciones'), ('Inventario/SaldoExistencia'),
  ('Pagos/IngresarPagos'), ('Pagos/AprobarPagos'), ('Pagos/PagosAprobados'), ('Pagos/InformeCaja'), ('Pagos/DeudaPagosCliente'),
  ('Informes/Exportador_Excel'), ('Informes/Exportador_Excel_Comisiones_Operarios'), ('Informes/Exportador_Excel_Comisiones_Vendedores'),
- ('Informes/Margenes_Comunas'), ('Informes/Margenes_Vendedores'), ('Informes/Margenes_Clientes'), ('Informes/Grafico_1');
+ ('Informes/Margenes_Comunas'), ('Informes/Margenes_Vendedores'), ('Informes/Margenes_Clientes'), ('Informes/Grafico_1'),
+ ('Cotizaciones/partialCotizaciones');
 -- The first user gets every option.
 INSERT permisos (usuario, opcion) SELECT 'admin', nombre FROM opciones;
--- The parameters row (GuardarParametros updates it); blank 1x1 PNG placeholders for the price-list PDF header and footer.
-INSERT parametros SET iva=19, tramo1=0, tramo2=0, topedescuento=0, valort1=0, valort2=0, email='', password='', smtp='', puerto=25, emailrespuesta='',
+-- The parameters row (GuardarParametros updates it): mail through the local stand-in (stubs/mail/); blank 1x1 PNG placeholders for the price-list PDF header and footer.
+INSERT parametros SET iva=19, tramo1=0, tramo2=0, topedescuento=0, valort1=0, valort2=0, email='normeria@localhost', password='normeria', smtp='localhost', puerto=2525, emailrespuesta='',
   compraminima=0, tituloNotificacion='', colorNotificacion='', diasmorosos1=30, diasmorosos2=60, diasmorosos3=90, pesotope=0,
   encabezadoprecios=0x89504E470D0A1A0A0000000D4948445200000001000000010802000000907753DE0000000C49444154789C63F8FFFF3F0005FE02FE0DEF46B80000000049454E44AE426082,
   footerprecios=0x89504E470D0A1A0A0000000D4948445200000001000000010802000000907753DE0000000C49444154789C63F8FFFF3F0005FE02FE0DEF46B80000000049454E44AE426082;

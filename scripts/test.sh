@@ -11,7 +11,7 @@ mysql < db/schema.sql || exit 1
 bash scripts/start.sh || { bash scripts/stop.sh; exit 1; }
 
 dotnet build tests/NormeRia.Tests/NormeRia.Tests.csproj -v q -nologo -o run/tests || { bash scripts/stop.sh; exit 1; }
-mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" run/tests/NormeRia.Tests.dll "$@" | tee run/tests.log
+NORMERIA_CORREO="$(pwd)/run/mail" mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" run/tests/NormeRia.Tests.dll "$@" | tee run/tests.log
 bash scripts/stop.sh
 
 resumen=$(grep -E "Total: [0-9]+" run/tests.log | tail -1)

@@ -62,7 +62,7 @@ namespace NormeRia.Controllers
             {
                 res = -1;
                 msg = ex.Message.ToString();
-                return Json(new { res = res, msg = msg });
+                return Json(new { res = res, msg = msg }, JsonRequestBehavior.AllowGet);
             }
             finally
             {
@@ -226,7 +226,7 @@ namespace NormeRia.Controllers
                 Session.Clear();
                 FormsAuthentication.SignOut();
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
-                return Json(new { resp = -1 });
+                return Json(new { resp = -1 }, JsonRequestBehavior.AllowGet);
             }
             try
             {
