@@ -1,6 +1,6 @@
 #!/bin/bash
-# Builds the application, starts MariaDB (loading db/schema.sql if the database is missing),
-# and serves src/ with fastcgi-mono-server4 behind nginx at http://127.0.0.1:8080/.
+# Builds the application, starts MariaDB (loading db/schema.sql if the database is missing, or
+# always with NUEVA_BD=1), and serves src/ with fastcgi-mono-server4 behind nginx at http://127.0.0.1:8080/.
 set -e
 cd "$(dirname "$0")/.."
 REPO="$(pwd)"
@@ -11,7 +11,7 @@ if ! mysqladmin ping >/dev/null 2>&1; then
     service mariadb start >/dev/null
     touch run/mariadb.started
 fi
-if ! mysql -e "use normeria_prueba3" 2>/dev/null; then
+if [ -n "$NUEVA_BD" ] || ! mysql -e "use normeria_prueba3" 2>/dev/null; then
     mysql < db/schema.sql
 fi
 

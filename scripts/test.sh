@@ -1,14 +1,8 @@
 #!/bin/bash
-# Starts the application as start.sh does, on a fresh database (db/schema.sql plus tests/data.sql),
+# Starts the application with start.sh on a fresh database (db/schema.sql; the tests make their own rows),
 # runs the xunit tests under Mono, stops what it started and prints "N passed, N failed" last.
 cd "$(dirname "$0")/.."
-mkdir -p run
-if ! mysqladmin ping >/dev/null 2>&1; then
-    service mariadb start >/dev/null && touch run/mariadb.started
-fi
-mysql < db/schema.sql || exit 1
-[ -f tests/data.sql ] && { mysql < tests/data.sql || exit 1; }
-bash scripts/start.sh || { bash scripts/stop.sh; exit 1; }
+NUEVA_BD=1 bash scripts/start.sh || { bash scripts/stop.sh; exit 1; }
 
 dotnet build tests/NormeRia.Tests/NormeRia.Tests.csproj -v q -nologo -o run/tests || { bash scripts/stop.sh; exit 1; }
 NORMERIA_CORREO="$(pwd)/run/mail" mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" run/tests/NormeRia.Tests.dll "$@" | tee run/tests.log

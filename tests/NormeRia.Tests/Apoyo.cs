@@ -119,6 +119,21 @@ namespace NormeRia.Tests
             return texto.ToString();
         }
 
+        // The mail server stand-in (stubs/mail/) keeps each message as a file in run/mail/ of the repository: NORMERIA_CORREO, else the
+        // first run/mail above the tests' folder (xunit runs in the tests' folder, which test.sh builds to run/tests).
+        public static string[] Correos()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "run", "mail"))) dir = dir.Parent;
+            return Directory.GetFiles(Environment.GetEnvironmentVariable("NORMERIA_CORREO") ?? Path.Combine(dir == null ? "." : dir.FullName, "run", "mail"), "*.eml");
+        }
+
+        // The one message received for this address, or null.
+        public static string Correo(string destinatario)
+        {
+            return Correos().Select(File.ReadAllText).SingleOrDefault(m => m.Contains("X-RcptTo: " + destinatario));
+        }
+
         // Every cell's shown text of every sheet, one row a line, cells separated by '|'.
         public static string TextoExcel(byte[] xlsx)
         {

@@ -9,17 +9,6 @@ namespace NormeRia.Tests
     public class CotizacionesTests
     {
         const string Telefono = "912000012";
-        // The mail server stand-in (stubs/mail/) keeps each message as a file in run/mail/ of the repository: NORMERIA_CORREO, else the
-        // first run/mail above the tests' folder (test.sh builds them to run/tests).
-        static string Correos
-        {
-            get
-            {
-                var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-                while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "run", "mail"))) dir = dir.Parent;
-                return Environment.GetEnvironmentVariable("NORMERIA_CORREO") ?? Path.Combine(dir == null ? "." : dir.FullName, "run", "mail");
-            }
-        }
 
         // The client, its two products and the company row of the PDF header; then a quote of two lines posted by the page's form.
         static string Guardar(Sesion s)
@@ -111,7 +100,7 @@ namespace NormeRia.Tests
             s.Bytes("Cotizaciones/genera_report_cotizacion");
             var destinatario = "cot" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@cliente.local";
             Assert.Contains("{\"resp\":\"1\",\"msg\":\"\"}", s.Get("Cotizaciones/EnviaCotizacionCliente?destinatario=" + destinatario));
-            var mensaje = Directory.GetFiles(Correos, "*.eml").Select(File.ReadAllText).SingleOrDefault(m => m.Contains("X-RcptTo: " + destinatario));
+            var mensaje = Archivos.Correo(destinatario);
             Assert.NotNull(mensaje);
             Assert.Contains("X-MailFrom: " + Bd.Valor("SELECT email FROM parametros"), mensaje);
             Assert.Contains("Subject: Adjuntamos Cotizacion", mensaje);
@@ -128,9 +117,9 @@ namespace NormeRia.Tests
             var s = Sesion.Ingresar();
             Guardar(s);
             s.Bytes("Cotizaciones/genera_report_cotizacion");
-            var cuantos = Directory.GetFiles(Correos, "*.eml").Length;
+            var cuantos = Archivos.Correos().Length;
             Assert.Equal("{\"resp\":\"Email vacio..!!\",\"msg\":\"\"}", s.Get("Cotizaciones/EnviaCotizacionCliente?destinatario="));
-            Assert.Equal(cuantos, Directory.GetFiles(Correos, "*.eml").Length);
+            Assert.Equal(cuantos, Archivos.Correos().Length);
             Assert.Equal("{\"resp\":-1}", new Sesion().Get("Cotizaciones/EnviaCotizacionCliente?destinatario=cli12@normeria.local"));
         }
 

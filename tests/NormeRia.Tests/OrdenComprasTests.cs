@@ -11,17 +11,6 @@ namespace NormeRia.Tests
 {
     public class OrdenComprasTests
     {
-        // The mail server stand-in (stubs/mail/) keeps each message as a file in run/mail/ of the repository: NORMERIA_CORREO, else the
-        // first run/mail above the tests' folder (xunit runs in the tests' folder, which test.sh builds to run/tests).
-        static string Correos
-        {
-            get
-            {
-                var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-                while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "run", "mail"))) dir = dir.Parent;
-                return Environment.GetEnvironmentVariable("NORMERIA_CORREO") ?? Path.Combine(dir == null ? "." : dir.FullName, "run", "mail");
-            }
-        }
         static readonly string Hoy = DateTime.Now.ToString("yyyy-MM-dd");
 
         // Two lines: OCT-A 3 x 5000 (afecto) and OCT-B 10 x 1000 (exento).
@@ -193,7 +182,7 @@ namespace NormeRia.Tests
             var destinatario = "oc" + numero + "." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@proveedor.local";
             Assert.Equal("{\"existe\":\"1\",\"msgerr\":\"\"}", s.Get("OrdenCompras/EnviaOrdenProveedor?numero=" + numero + "&destinatario=" + destinatario));
 
-            var mensaje = Directory.GetFiles(Correos, "*.eml").Select(File.ReadAllText).SingleOrDefault(m => m.Contains("X-RcptTo: " + destinatario));
+            var mensaje = Archivos.Correo(destinatario);
             Assert.NotNull(mensaje);
             Assert.Contains("X-MailFrom: compras@normeria.local", mensaje);
             Assert.Contains("Orden=20de=20compra=20N=C2=B0" + numero, mensaje);
@@ -211,9 +200,9 @@ namespace NormeRia.Tests
             var numero = Crear(s, 77009106);
             s.Post("OrdenCompras/AceptarVBuno", "numero", numero);
             Pdf(s, Aprobadas(s), "ocPDF", numero);
-            var cuantos = Directory.GetFiles(Correos, "*.eml").Length;
+            var cuantos = Archivos.Correos().Length;
             Assert.Equal("{\"existe\":\"Email vacio..!!\",\"msgerr\":\"\"}", s.Get("OrdenCompras/EnviaOrdenProveedor?numero=" + numero + "&destinatario="));
-            Assert.Equal(cuantos, Directory.GetFiles(Correos, "*.eml").Length);
+            Assert.Equal(cuantos, Archivos.Correos().Length);
         }
 
         [Fact]
