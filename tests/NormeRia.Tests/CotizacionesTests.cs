@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -10,24 +11,32 @@ namespace NormeRia.Tests
     {
         const string Telefono = "912000012";
 
-        // The client, its two products and the company row of the PDF header; then a quote of two lines posted by the page's form.
-        static string Guardar(Sesion s)
+        // The client, its two products and the company row of the PDF header; then a quote posted by the page's form,
+        // of two ticked lines, or of the first line ticked and the second left blank.
+        static string Guardar(Sesion s, bool soloPrimera = false)
         {
             Bd.Ejecutar("DELETE FROM clientes WHERE telefono=@p0", Telefono);
             Bd.Ejecutar("INSERT clientes SET nombre='Cliente Cotiza', direccion='Calle Doce 12', comuna='Providencia', ciudad='Santiago', giro='Restaurant', email='cli12@normeria.local', telefono=@p0", Telefono);
             Bd.Ejecutar("REPLACE productos SET codigo='COT12A', nombre='Reineta', unidad='KG', precio=5000, pesogrs=1000");
             Bd.Ejecutar("REPLACE productos SET codigo='COT12B', nombre='Salmon', unidad='KG', precio=11000, pesogrs=1000");
             Bd.Ejecutar(Bd.Remota, "INSERT empresa (rut, nombre, giro, direccion, ciudad, comuna, telefonos, email) SELECT '76000012-3', 'NormeRia SpA', 'Pesca', 'Costanera 1', 'Puerto Montt', 'Puerto Montt', '652220000', 'c@normeria.local' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM empresa)");
-            Assert.Contains("name=\"carrito[1].valor\"", s.Get("Cotizaciones/partialCotizaciones?telefono=" + Telefono));
-            return s.Post("Cotizaciones/GuardarCotizacion",
-                "datos_clienes_obj.telefono", Telefono, "datos_clienes_obj.nombre", "Cliente Cotiza", "datos_clienes_obj.direccionenvio", "Despacho 5",
-                "datos_clienes_obj.comunaenvio", "Providencia", "datos_clienes_obj.condominioenvio", "", "datos_clienes_obj.subtotal", "21000",
-                "datos_clienes_obj.descuento", "0", "datos_clienes_obj.afecto", "21000", "datos_clienes_obj.exento", "0", "datos_clienes_obj.porc_iva", "19",
-                "datos_clienes_obj.iva", "3990", "datos_clienes_obj.total", "24990", "datos_clienes_obj.observacion", "Entrega martes",
-                "carrito[0].codigo", "COT12A", "carrito[0].detalle", "Reineta", "carrito[0].cantidad", "2", "carrito[0].unidad", "KG",
-                "carrito[0].precio", "5000", "carrito[0].descuento1", "0", "carrito[0].valor", "10000", "carrito[0].obsdet", "fileteada",
-                "carrito[1].codigo", "COT12B", "carrito[1].detalle", "Salmon", "carrito[1].cantidad", "1", "carrito[1].unidad", "KG",
-                "carrito[1].precio", "11000", "carrito[1].descuento1", "0", "carrito[1].valor", "11000", "carrito[1].obsdet", "");
+            var pagina = s.Get("Cotizaciones/partialCotizaciones?telefono=" + Telefono);
+            Assert.Contains("name=\"carrito[1].valor\"", pagina);
+            Assert.Contains("<input type=\"checkbox\" name=\"carrito.Index\" value=\"1\" />", pagina);
+            var subtotal = soloPrimera ? 10000 : 21000;
+            var campos = new List<string> { "datos_clienes_obj.telefono", Telefono, "datos_clienes_obj.nombre", "Cliente Cotiza", "datos_clienes_obj.direccionenvio", "Despacho 5",
+                "datos_clienes_obj.comunaenvio", "Providencia", "datos_clienes_obj.condominioenvio", "", "datos_clienes_obj.subtotal", subtotal.ToString(),
+                "datos_clienes_obj.descuento", "0", "datos_clienes_obj.afecto", subtotal.ToString(), "datos_clienes_obj.exento", "0", "datos_clienes_obj.porc_iva", "19",
+                "datos_clienes_obj.iva", (subtotal * 19 / 100).ToString(), "datos_clienes_obj.total", (subtotal * 119 / 100).ToString(), "datos_clienes_obj.observacion", "Entrega martes",
+                "carrito.Index", "0", "carrito[0].codigo", "COT12A", "carrito[0].detalle", "Reineta", "carrito[0].cantidad", "2", "carrito[0].unidad", "KG",
+                "carrito[0].precio", "5000", "carrito[0].descuento1", "0", "carrito[0].valor", "10000", "carrito[0].obsdet", "fileteada" };
+            if (!soloPrimera)
+                campos.AddRange(new[] { "carrito.Index", "1" });
+            var segunda = soloPrimera ? new[] { "", "", "", "", "", "", "", "" } : new[] { "COT12B", "Salmon", "1", "KG", "11000", "0", "11000", "" };
+            var nombres = new[] { "codigo", "detalle", "cantidad", "unidad", "precio", "descuento1", "valor", "obsdet" };
+            for (int i = 0; i < nombres.Length; i++)
+                campos.AddRange(new[] { "carrito[1]." + nombres[i], segunda[i] });
+            return s.Post("Cotizaciones/GuardarCotizacion", campos.ToArray());
         }
 
         static string Registro(string respuesta)
@@ -71,10 +80,11 @@ namespace NormeRia.Tests
         }
 
         [Fact]
-        public void El_pdf_muestra_el_cliente_las_lineas_y_los_totales()
+        public void El_pdf_de_una_cotizacion_de_una_linea_muestra_el_cliente_la_linea_y_los_totales()
         {
             var s = Sesion.Ingresar();
-            var registro = Registro(Guardar(s));
+            var registro = Registro(Guardar(s, true));
+            Assert.Equal("COT12A", Bd.Valor("SELECT GROUP_CONCAT(codigo) FROM cotizacionesd WHERE registro=@p0", registro));
             var numero = Bd.Valor("SELECT numero FROM cotizaciones WHERE registro=@p0", registro);
             var texto = Archivos.TextoPdf(s.Bytes("Cotizaciones/genera_report_cotizacion"));
             Assert.Contains("COTIZACI", texto);
@@ -84,10 +94,10 @@ namespace NormeRia.Tests
             Assert.Contains("Dirección : Calle Doce 12", texto);
             Assert.Contains("Email: cli12@normeria.local", texto);
             Assert.Contains("COT12AReineta2,00KG5.000,00010.000fileteada", texto);
-            Assert.Contains("COT12BSalmon1,00KG11.000,00011.000", texto);
-            Assert.Contains("Subtotal21.000", texto);
-            Assert.Contains("Iva 19%3.990", texto);
-            Assert.Contains("Total24.990", texto);
+            Assert.DoesNotContain("COT12B", texto);
+            Assert.Contains("Subtotal10.000", texto);
+            Assert.Contains("Iva 19%1.900", texto);
+            Assert.Contains("Total11.900", texto);
             Assert.Contains("OBSERVACIÓN: Entrega martes", texto);
         }
 

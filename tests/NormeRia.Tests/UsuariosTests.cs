@@ -157,14 +157,19 @@ namespace NormeRia.Tests
             try
             {
                 Bd.Ejecutar("DELETE FROM parametros");
-                foreach (var v in new[] { new[] { "19", "1", "2", "10", "100", "200", "oc@normeria.local", "clave1", "smtp1.local", "25", "resp@normeria.local",
-                    "5000", "Aviso", "rojo", "30", "60", "90", "banda", "1000" },
-                    new[] { "21", "3", "4", "15", "300", "400", "oc2@normeria.local", "clave2", "smtp2.local", "587", "resp2@normeria.local",
-                    "7000", "Nota", "azul", "31", "61", "91", "banda2", "2000" } })
-                    Assert.Equal("\"\"", s.Post("Parametros/GuardarParametros", nombres.SelectMany((n, i) => new[] { n, v[i] }).ToArray()));
-                var filas = Bd.Tabla("SELECT iva, email, password, smtp, puerto, diasmorosos1, diasmorosos3, bandainfo, tituloNotificacion FROM parametros");
+                var primero = new[] { "19", "1,5", "2", "10", "100", "200", "oc@normeria.local", "clave1", "smtp1.local", "25", "resp@normeria.local",
+                    "5000", "Aviso", "rojo", "30", "60", "90", "banda", "2,5" };
+                Assert.Equal("\"\"", s.Post("Parametros/GuardarParametros", nombres.SelectMany((n, i) => new[] { n, primero[i] }).ToArray()));
+                // the page's own form sent back with other fields changed: its decimals go back as the page shows them (es-CL)
+                var formulario = Regex.Matches(s.Get("Parametros/MantenedorParametros"), "<input name=\"(\\w+)\" value=\"([^\"]*)\"")
+                    .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+                Assert.Equal("1,5|2,5", formulario["tramo1"] + "|" + formulario["pesotope"]);
+                var cambios = new Dictionary<string, string> { { "iva", "21" }, { "email", "oc2@normeria.local" }, { "password", "clave2" }, { "smtp", "smtp2.local" },
+                    { "puerto", "587" }, { "emailrespuesta", "resp2@normeria.local" }, { "tituloNotificacion", "Nota" }, { "diasmorosos1", "31" }, { "diasmorosos3", "91" }, { "bandainfo", "banda2" } };
+                Assert.Equal("\"\"", s.Post("Parametros/GuardarParametros", nombres.SelectMany(n => new[] { n, cambios.ContainsKey(n) ? cambios[n] : formulario[n] }).ToArray()));
+                var filas = Bd.Tabla("SELECT iva, email, password, smtp, puerto, diasmorosos1, diasmorosos3, bandainfo, tituloNotificacion, CONCAT(tramo1, ';', pesotope) FROM parametros");
                 Assert.Equal(1, filas.Rows.Count);
-                Assert.Equal("21|oc2@normeria.local|clave2|smtp2.local|587|31|91|banda2|Nota", string.Join("|", filas.Rows[0].ItemArray));
+                Assert.Equal("21|oc2@normeria.local|clave2|smtp2.local|587|31|91|banda2|Nota|1.5;2.5", string.Join("|", filas.Rows[0].ItemArray));
                 var pagina = s.Get("Parametros/MantenedorParametros");
                 foreach (var v in new[] { "oc2@normeria.local", "smtp2.local", "587", "resp2@normeria.local", "91", "banda2" })
                     Assert.Contains("<td>" + v + "</td>", pagina);
