@@ -27,15 +27,16 @@ namespace NormeRia.Tests
             var campos = new List<string> { "datos_clienes_obj.telefono", Telefono, "datos_clienes_obj.nombre", "Cliente Cotiza", "datos_clienes_obj.direccionenvio", "Despacho 5",
                 "datos_clienes_obj.comunaenvio", "Providencia", "datos_clienes_obj.condominioenvio", "", "datos_clienes_obj.subtotal", subtotal.ToString(),
                 "datos_clienes_obj.descuento", "0", "datos_clienes_obj.afecto", subtotal.ToString(), "datos_clienes_obj.exento", "0", "datos_clienes_obj.porc_iva", "19",
-                "datos_clienes_obj.iva", (subtotal * 19 / 100).ToString(), "datos_clienes_obj.total", (subtotal * 119 / 100).ToString(), "datos_clienes_obj.observacion", "Entrega martes",
-                "carrito.Index", "0", "carrito[0].codigo", "COT12A", "carrito[0].detalle", "Reineta", "carrito[0].cantidad", "2", "carrito[0].unidad", "KG",
-                "carrito[0].precio", "5000", "carrito[0].descuento1", "0", "carrito[0].valor", "10000", "carrito[0].obsdet", "fileteada" };
-            if (!soloPrimera)
-                campos.AddRange(new[] { "carrito.Index", "1" });
-            var segunda = soloPrimera ? new[] { "", "", "", "", "", "", "", "" } : new[] { "COT12B", "Salmon", "1", "KG", "11000", "0", "11000", "" };
+                "datos_clienes_obj.iva", (subtotal * 19 / 100).ToString(), "datos_clienes_obj.total", (subtotal * 119 / 100).ToString(), "datos_clienes_obj.observacion", "Entrega martes" };
             var nombres = new[] { "codigo", "detalle", "cantidad", "unidad", "precio", "descuento1", "valor", "obsdet" };
-            for (int i = 0; i < nombres.Length; i++)
-                campos.AddRange(new[] { "carrito[1]." + nombres[i], segunda[i] });
+            var lineas = new[] { new[] { "COT12A", "Reineta", "2", "KG", "5000", "0", "10000", "fileteada" },
+                soloPrimera ? nombres.Select(n => "").ToArray() : new[] { "COT12B", "Salmon", "1", "KG", "11000", "0", "11000", "" } };
+            for (int l = 0; l < lineas.Length; l++)
+            {
+                if (lineas[l][0] != "")
+                    campos.AddRange(new[] { "carrito.Index", l.ToString() });
+                campos.AddRange(nombres.SelectMany((n, i) => new[] { "carrito[" + l + "]." + n, lineas[l][i] }));
+            }
             return s.Post("Cotizaciones/GuardarCotizacion", campos.ToArray());
         }
 
