@@ -49,6 +49,7 @@ namespace NormeRia.Controllers
             catch (Exception e)
             {
                 string error = e.Message.ToString();
+                return Json(error, JsonRequestBehavior.AllowGet);
             }
             return Json(ovjProdList, JsonRequestBehavior.AllowGet);
         }
@@ -87,6 +88,7 @@ namespace NormeRia.Controllers
             catch (Exception e)
             {
                 string error = e.Message.ToString();
+                return Json(error, JsonRequestBehavior.AllowGet);
             }
             return Json(ovjProdList, JsonRequestBehavior.AllowGet);
         }

@@ -36,6 +36,7 @@ namespace NormeRia.Controllers
             catch (Exception ex)
             {
                 String salida = ex.Message.ToString();
+                return Json(salida, JsonRequestBehavior.AllowGet);
             }
             return Json(oModelo, JsonRequestBehavior.AllowGet);
         }

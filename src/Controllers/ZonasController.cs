@@ -54,6 +54,7 @@ namespace NormeRia.Controllers
             {
 
                 string exception = ex.Message.ToString();
+                return Json(exception, JsonRequestBehavior.AllowGet);
             }
 
             return Json(listome, JsonRequestBehavior.AllowGet);
@@ -74,7 +75,7 @@ namespace NormeRia.Controllers
             {
 
                 string sql = "";
-                sql = "SELECT nombre, region FROM comunas GROUP BY region";
+                sql = "SELECT MIN(nombre), region FROM comunas GROUP BY region";
 
                 conexion.conectar();
                 MySqlDataAdapter adaptadorme = new MySqlDataAdapter(sql, conexion.con);
@@ -97,6 +98,7 @@ namespace NormeRia.Controllers
             {
 
                 string exception = ex.Message.ToString();
+                return Json(exception, JsonRequestBehavior.AllowGet);
             }
 
             return Json(listome, JsonRequestBehavior.AllowGet);
@@ -104,6 +106,10 @@ namespace NormeRia.Controllers
 
         public ActionResult EliminarZona(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             try
             {
                 string codigo = form_["codigo"];
@@ -123,6 +129,10 @@ namespace NormeRia.Controllers
             catch (Exception e)
             {
                 return Json(e.Message);
+            }
+            finally
+            {
+                conexion.cerrar();
             }
 
         }
@@ -196,6 +206,10 @@ namespace NormeRia.Controllers
 
         public ActionResult EditarZonas(string nombre, string region, string codigo)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int codigo_retorno = 0;
             DataTable dtme = new DataTable();
 
@@ -233,6 +247,10 @@ namespace NormeRia.Controllers
 
         public ActionResult GuardarZonas(string nombre, string region)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int codigo_retorno = 0;
             DataTable dtme = new DataTable();
 

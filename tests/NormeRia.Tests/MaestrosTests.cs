@@ -152,6 +152,35 @@ namespace NormeRia.Tests
         }
 
         [Fact]
+        public void Zonas_sin_sesion_no_cambian_nada_y_cada_region_se_busca_con_su_primera_comuna()
+        {
+            var region = Unico("R");
+            Bd.Ejecutar("INSERT INTO comunas (nombre, region) VALUES ('Zeta', @p0), ('Alfa', @p0)", region);
+            var codigo = Bd.Valor("SELECT MIN(codigo) FROM comunas WHERE region=@p0", region);
+            var s = new Sesion();
+            Assert.Equal("-1", s.Post("Zonas/GuardarZonas", "nombre", "Anon", "region", region));
+            Assert.Equal("-1", s.Post("Zonas/EditarZonas", "codigo", codigo, "nombre", "Anon", "region", region));
+            Assert.Equal("-1", s.Post("Zonas/EliminarZona", "codigo", codigo));
+            Assert.Equal("Alfa,Zeta", Bd.Valor("SELECT GROUP_CONCAT(nombre ORDER BY nombre) FROM comunas WHERE region=@p0", region));
+            Assert.Contains("{\"codigo\":null,\"nombre\":\"Alfa\",\"tipozona\":\"" + region + "\"}", s.Get("Zonas/BuscarZonas"));
+        }
+
+        [Fact]
+        public void Eliminar_zonas_no_deja_conexiones_abiertas()
+        {
+            var s = Sesion.Ingresar();
+            var region = Unico("R");
+            Func<int> conexiones = () => int.Parse(Bd.Valor("SELECT COUNT(*) FROM information_schema.processlist WHERE db='normeria_prueba3'"));
+            var antes = conexiones();
+            for (int i = 0; i < 20; i++)
+            {
+                Bd.Ejecutar("INSERT INTO comunas (nombre, region) VALUES ('Borrar', @p0)", region);
+                Assert.Equal("1", s.Post("Zonas/EliminarZona", "codigo", Bd.Valor("SELECT MAX(codigo) FROM comunas WHERE region=@p0", region)));
+            }
+            Assert.True(conexiones() - antes <= 2);
+        }
+
+        [Fact]
         public void Las_listas_de_consulta_responden_las_filas_de_su_tabla()
         {
             var s = new Sesion();
