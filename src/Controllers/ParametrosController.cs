@@ -68,7 +68,7 @@ namespace NormeRia.Controllers
             }
             catch (Exception e)
             {
-               
+                return Json(e.Message, JsonRequestBehavior.AllowGet);
             }
             finally
             {
@@ -159,7 +159,8 @@ namespace NormeRia.Controllers
                     consulta += "diasmorosos1 =@diasmorosos1,";
                     consulta += "diasmorosos2 =@diasmorosos2,";
                     consulta += "diasmorosos3 =@diasmorosos3,";
-                    consulta += "pesotope =@pesotope";
+                    consulta += "pesotope =@pesotope,";
+                    consulta += "bandainfo =@bandainfo";
                     MySqlCommand comando = new MySqlCommand(consulta, conexion.con);
                     comando.Parameters.Add(new MySqlParameter("@iva", parametro.iva));
                     comando.Parameters.Add(new MySqlParameter("@tramo1", parametro.tramo1));
@@ -178,6 +179,7 @@ namespace NormeRia.Controllers
                     comando.Parameters.Add(new MySqlParameter("@diasmorosos1", parametro.diasmorosos1));
                     comando.Parameters.Add(new MySqlParameter("@diasmorosos2", parametro.diasmorosos2));
                     comando.Parameters.Add(new MySqlParameter("@diasmorosos3", parametro.diasmorosos3));
+                    comando.Parameters.Add(new MySqlParameter("@bandainfo", parametro.bandainfo));
                     comando.Parameters.Add(new MySqlParameter("@pesotope", parametro.pesotope));
                     comando.ExecuteNonQuery();
                 }

@@ -160,6 +160,7 @@ namespace NormeRia.Tests
                 var primero = new[] { "19", "1,5", "2", "10", "100", "200", "oc@normeria.local", "clave1", "smtp1.local", "25", "resp@normeria.local",
                     "5000", "Aviso", "rojo", "30", "60", "90", "banda", "2,5" };
                 Assert.Equal("\"\"", s.Post("Parametros/GuardarParametros", nombres.SelectMany((n, i) => new[] { n, primero[i] }).ToArray()));
+                Assert.Equal("banda", Bd.Valor("SELECT bandainfo FROM parametros"));
                 // the page's own form sent back with other fields changed: its decimals go back as the page shows them (es-CL)
                 var formulario = Regex.Matches(s.Get("Parametros/MantenedorParametros"), "<input name=\"(\\w+)\" value=\"([^\"]*)\"")
                     .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
