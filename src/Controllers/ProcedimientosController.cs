@@ -63,6 +63,7 @@ namespace NormeRia.Controllers
             ref oMissing, ref oMissing, ref oMissing);
 
             oDoc.Close(ref oMissing, ref oMissing, ref oMissing);
+            oWord.Quit(ref oMissing, ref oMissing, ref oMissing);
 
             var myText = System.IO.File.ReadAllText(savePath.ToString());
 
@@ -84,18 +85,25 @@ namespace NormeRia.Controllers
             byte[] blob = null;
             conexion.conectar();
 
-            using (MySqlCommand comando = new MySqlCommand(consulta, conexion.con))
+            try
             {
-                comando.Parameters.Add(new MySqlParameter("@referencia", referencia));
-                using(MySqlDataReader mysqlreader = comando.ExecuteReader())
+                using (MySqlCommand comando = new MySqlCommand(consulta, conexion.con))
                 {
-                    if (mysqlreader.Read())
+                    comando.Parameters.Add(new MySqlParameter("@referencia", referencia));
+                    using(MySqlDataReader mysqlreader = comando.ExecuteReader())
                     {
-                        blob = (byte[])mysqlreader["contenido"];
-                        formato = mysqlreader["formato"].ToString();
-                        nombre_archivo = mysqlreader["nombrearchivo"].ToString();
+                        if (mysqlreader.Read())
+                        {
+                            blob = (byte[])mysqlreader["contenido"];
+                            formato = mysqlreader["formato"].ToString();
+                            nombre_archivo = mysqlreader["nombrearchivo"].ToString();
+                        }
                     }
                 }
+            }
+            finally
+            {
+                conexion.cerrar();
             }
 
 
@@ -103,7 +111,6 @@ namespace NormeRia.Controllers
             Session["ss_contenido"] = blob;
             Session["ss_formato"] = formato;
             Session["ss_nombrearchivo"] = nombre_archivo;
-            conexion.cerrar();
 
             return Json(new
             {
@@ -148,7 +155,7 @@ namespace NormeRia.Controllers
             {
 
                 var blob = Session["ss_contenido"] as byte[];
-                string myContentType = "";
+                string myContentType = "application/octet-stream";
                 if (formato == ".pdf")
                 {
                     myContentType = "application/pdf";
@@ -175,7 +182,7 @@ namespace NormeRia.Controllers
                     myContentType = "video/mp4";
                     return File(blob, myContentType);
                 }
-                return File(blob, myContentType);
+                return File(blob, myContentType, nombre);
 
             }
             catch (Exception ex)
@@ -206,6 +213,10 @@ namespace NormeRia.Controllers
             }
             catch (Exception ex)
             {
+                if (conexion.con != null)
+                {
+                    conexion.cerrar();
+                }
                 String mensaje = ex.Message.ToString();
                 return Json(new { tipo = "-1", mensaje = mensaje });
             }
@@ -283,6 +294,7 @@ namespace NormeRia.Controllers
             }
             catch(Exception ex)
             {
+                conexion.cerrar();
                 String mensaje = ex.Message.ToString();
                 return Json(new { tipo = "-1", mensaje = mensaje });
             }

@@ -8,6 +8,7 @@ namespace Microsoft.Office.Interop.Word
         Documents Documents { get; }
         bool Visible { get; set; }
         Document ActiveDocument { get; }
+        void Quit(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument);
     }
 
     public interface Documents

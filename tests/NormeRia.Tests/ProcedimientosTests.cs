@@ -101,6 +101,21 @@ namespace NormeRia.Tests
         }
 
         [Fact]
+        public void Un_archivo_de_otro_formato_se_descarga_con_su_nombre()
+        {
+            var s = Sesion.Ingresar();
+            Bd.Ejecutar("DELETE FROM procedimientos WHERE nombre='Proc planilla'");
+            var cuerpo = new MultipartFormDataContent();
+            cuerpo.Add(new StringContent("Calidad"), "seccion");
+            cuerpo.Add(new StringContent("Proc planilla"), "nombre");
+            cuerpo.Add(new ByteArrayContent(Binario), "archivos", "datos.xlsx");
+            Assert.Equal("{\"tipo\":\"1\"}", s.Pedir(HttpMethod.Post, "Procedimientos/Guardar_Procedimientos", cuerpo).Content.ReadAsStringAsync().Result);
+            var r = s.Pedir(HttpMethod.Get, Cargar(s, Bd.Valor("SELECT referencia FROM procedimientos WHERE nombre='Proc planilla'")));
+            Assert.Equal("datos.xlsx", r.Content.Headers.ContentDisposition.FileName.Trim('"'));
+            Assert.Equal(Binario, r.Content.ReadAsByteArrayAsync().Result);
+        }
+
+        [Fact]
         public void Foto_y_video_muestran_el_archivo_cargado()
         {
             var s = Sesion.Ingresar();
