@@ -30,10 +30,10 @@ CREATE TABLE vendedores (referencia INT AUTO_INCREMENT PRIMARY KEY, nombre VARCH
 -- ===================== normeria_prueba3 (conexion.con) =====================
 USE normeria_prueba3;
 
--- Users, access options, parameters
+-- Users, access options, parameters (a user's code is his login: one user a code)
 CREATE TABLE usuarios (referencia INT AUTO_INCREMENT PRIMARY KEY, codigo VARCHAR(30) NOT NULL, clave VARCHAR(50), nombre VARCHAR(100),
   email VARCHAR(100), password VARCHAR(100), smtp VARCHAR(100), puerto VARCHAR(10), vendedor VARCHAR(10) NOT NULL DEFAULT '0',
-  opciones INT NOT NULL DEFAULT 0, chofer INT NOT NULL DEFAULT 0, rut INT, dv CHAR(1));
+  opciones INT NOT NULL DEFAULT 0, chofer INT NOT NULL DEFAULT 0, rut INT, dv CHAR(1), UNIQUE KEY codigo (codigo));
 -- One row per page, its path 'Controller/Action' (shown as the menu link).
 CREATE TABLE opciones (nombre VARCHAR(100) PRIMARY KEY);
 -- Usuarios/AgregarOpcion: INSERT ... ON DUPLICATE KEY UPDATE acceso=1 needs the unique key.

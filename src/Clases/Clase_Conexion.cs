@@ -14,7 +14,7 @@ namespace NormeRia.Clases
         public string condatabase = "";
         public string conuser = "";
         public string conpassword = "";
-        public string constringdte = "Driver={MySQL ODBC 3.51 Driver};Port=3306;Server=203.0.113.10;Database=equipos_db;Uid=<db-user>;Pwd=<db-password>";
+        public string constringdte = "";
 
         public MySqlConnection con; public MySqlConnection conem;
 
@@ -23,13 +23,13 @@ namespace NormeRia.Clases
         public void conectar()
         {
             conserver = ConfigurationManager.AppSettings["servidor_bd"] ?? "normeria-db.example";
-            conpassword = "<db-password>";
-            conuser = "admin";
+            conpassword = ConfigurationManager.AppSettings["clave_bd"];
+            conuser = ConfigurationManager.AppSettings["usuario_bd"];
             conport = ConfigurationManager.AppSettings["puerto_bd"] ?? "3306";
             condatabase = "normeria_prueba3";
 
             constringdte = "Driver={MySQL ODBC 3.51 Driver};Port=" + conport + ";Server=" + conserver + ";Database=" + condatabase + ";Uid=" + conuser + ";Pwd=" + conpassword;
-            constring = "server=" + conserver + ";user id=" + conuser + ";password=" + conpassword + ";port=" + conport + ";database=" + condatabase + ";Allow User Variables=True;SslMode=0;";
+            constring = "server=" + conserver + ";user id=" + conuser + ";password=" + conpassword + ";port=" + conport + ";database=" + condatabase + ";Allow User Variables=True;";
 
             //ocultos
             con = new MySqlConnection(constring);
@@ -48,14 +48,14 @@ namespace NormeRia.Clases
             conserver = "localhost";
             conport = "3306";
             conuser = "root";
-            conpassword = "<db-password>";
+            conpassword = ConfigurationManager.AppSettings["clave_bd_norvidex"];
 
             //CONEXION PUBLICA
             conserver = ConfigurationManager.AppSettings["servidor_bd_norvidex"] ?? "remote-db.example";
             conport = ConfigurationManager.AppSettings["puerto_bd_norvidex"] ?? "49001";
             condatabase = "gestion_remota";
-            conuser = "<db-user>";
-            conpassword = "<db-password>";
+            conuser = ConfigurationManager.AppSettings["usuario_bd_norvidex"];
+            conpassword = ConfigurationManager.AppSettings["clave_bd_norvidex"];
 
             constringdte = "Driver={MySQL ODBC 3.51 Driver};Port=" + conport + ";Server=" + conserver + ";Database=" + condatabase + ";Uid=" + conuser + ";Pwd=" + conpassword;
             constring = "server=" + conserver + ";user id=" + conuser + ";password=" + conpassword + ";port=" + conport + ";database=" + condatabase + ";Allow User Variables=True;";

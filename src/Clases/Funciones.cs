@@ -20,6 +20,8 @@ namespace NormeRia.Clases
             // row is read.
             byte[] img = System.IO.File.ReadAllBytes(path);
             conexion.conectar();
+            try
+            {
             using (var cmd = new MySqlCommand(query, conexion.con))
             using (var reader = cmd.ExecuteReader())
             
@@ -29,8 +31,11 @@ namespace NormeRia.Clases
                     img = (byte[])reader["logo"];
                 }
             }
-
+            }
+            finally
+            {
             conexion.cerrar();
+            }
             return img; 
         }
 
@@ -183,7 +188,7 @@ namespace NormeRia.Clases
             for (nI = 1; nI <= nOccur; nI++)
             {
                 start = cDelim.IndexOf(cDelim2, delim);
-                finish = cDelim.IndexOf(cResult, delim);
+                finish = start < 0 ? -1 : cDelim.IndexOf(cResult, start + cDelim2.Length);
 
                 nNesting = finish;
             }

@@ -261,6 +261,7 @@ namespace NormeRia.Controllers
                 string vrut = rutcompleto.Split('-')[0];
                 string vdv = rutcompleto.Split('-')[1];
                 conexion.conectar();
+                new MySqlCommand("start transaction", conexion.con).ExecuteNonQuery();
 
                 string query = "INSERT choferes SET ";
                 query += "rut=@rut, ";
@@ -282,11 +283,7 @@ namespace NormeRia.Controllers
                 Query.Parameters.Add(new MySqlParameter("@telefono", telefono));
                 Query.ExecuteScalar();
 
-                conexion.cerrar();
-
                 query = "";
-
-                conexion.conectar();
 
                 query = "INSERT usuarios ";
                 query += "SET codigo = @codigo,";
@@ -313,6 +310,7 @@ namespace NormeRia.Controllers
                 Querydos.Parameters.Add(new MySqlParameter("@puerto", "0"));
                 Querydos.Parameters.Add(new MySqlParameter("@vendedor", "0"));
                 Querydos.ExecuteNonQuery();
+                new MySqlCommand("commit", conexion.con).ExecuteNonQuery();
                 conexion.cerrar();
 
                 ERROR_Consulta = 1;
@@ -321,6 +319,7 @@ namespace NormeRia.Controllers
             }
             catch (Exception e)
             {
+                if (conexion.con != null && conexion.con.State == ConnectionState.Open) new MySqlCommand("rollback", conexion.con).ExecuteNonQuery();
                 conexion.cerrar();
                 return Json(e.Message);
             }

@@ -92,7 +92,7 @@ namespace NormeRia.Controllers
                     sschofer = rows_usuario[7].ToString();
                     validar = 1;
                 }
-                if (filas > 0)
+                if (filas > 0 && !sschofer.Equals("1"))
                 {
                     Session["ss_UsuarioCodigo"] = ss_UsuarioCodigo.ToString();
                     Session["ss_UsuarioNombre"] = ss_UsuarioNombre.ToString();
@@ -133,6 +133,10 @@ namespace NormeRia.Controllers
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
                 return Json(-1, JsonRequestBehavior.DenyGet);
             }
+            if (!new Clase_ValidaSesion().TieneOpcion(Session["ss_UsuarioCodigo"].ToString(), "Usuarios/administrador_de_usuarios"))
+            {
+                return Json(-1, JsonRequestBehavior.DenyGet);
+            }
 
             try
             {
@@ -171,6 +175,10 @@ namespace NormeRia.Controllers
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
                 return Json(-1, JsonRequestBehavior.DenyGet);
             }
+            if (!new Clase_ValidaSesion().TieneOpcion(Session["ss_UsuarioCodigo"].ToString(), "Usuarios/administrador_de_usuarios"))
+            {
+                return Json(-1, JsonRequestBehavior.DenyGet);
+            }
             try
             {
                 String consulta = "";
@@ -196,9 +204,9 @@ namespace NormeRia.Controllers
                 cmdusuario.Parameters.Add(new MySqlParameter("@nombre", nombre.Trim()));
                 cmdusuario.Parameters.Add(new MySqlParameter("@email", email.Trim()));
                 cmdusuario.Parameters.Add(new MySqlParameter("@passw", passw.Trim()));
-                cmdusuario.Parameters.Add(new MySqlParameter("@password", UsuarioEmailPassword.Trim()));
-                cmdusuario.Parameters.Add(new MySqlParameter("@UsuarioEmailSmtp", UsuarioEmailSmtp.Trim()));
-                cmdusuario.Parameters.Add(new MySqlParameter("@UsuarioEmailPuerto", UsuarioEmailPuerto.Trim()));
+                cmdusuario.Parameters.Add(new MySqlParameter("@password", (UsuarioEmailPassword ?? "").Trim()));
+                cmdusuario.Parameters.Add(new MySqlParameter("@UsuarioEmailSmtp", (UsuarioEmailSmtp ?? "").Trim()));
+                cmdusuario.Parameters.Add(new MySqlParameter("@UsuarioEmailPuerto", (UsuarioEmailPuerto ?? "").Trim()));
                 cmdusuario.ExecuteNonQuery();
 
                 String secon = "commit";
@@ -234,6 +242,10 @@ namespace NormeRia.Controllers
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
                 return Json(-1, JsonRequestBehavior.DenyGet);
             }
+            if (!new Clase_ValidaSesion().TieneOpcion(Session["ss_UsuarioCodigo"].ToString(), "Usuarios/administrador_de_usuarios"))
+            {
+                return Json(-1, JsonRequestBehavior.DenyGet);
+            }
 
             try
             {
@@ -261,9 +273,9 @@ namespace NormeRia.Controllers
                 cmdusuario.Parameters.Add(new MySqlParameter("@nombre", nombre.Trim()));
                 cmdusuario.Parameters.Add(new MySqlParameter("@email", email.Trim()));
                 cmdusuario.Parameters.Add(new MySqlParameter("@clave", clave.Trim()));
-                cmdusuario.Parameters.Add(new MySqlParameter("@password", UsuarioEmailPassword.Trim()));
-                cmdusuario.Parameters.Add(new MySqlParameter("@UsuarioEmailSmtp", UsuarioEmailSmtp.Trim()));
-                cmdusuario.Parameters.Add(new MySqlParameter("@UsuarioEmailPuerto", UsuarioEmailPuerto.Trim()));
+                cmdusuario.Parameters.Add(new MySqlParameter("@password", (UsuarioEmailPassword ?? "").Trim()));
+                cmdusuario.Parameters.Add(new MySqlParameter("@UsuarioEmailSmtp", (UsuarioEmailSmtp ?? "").Trim()));
+                cmdusuario.Parameters.Add(new MySqlParameter("@UsuarioEmailPuerto", (UsuarioEmailPuerto ?? "").Trim()));
                 cmdusuario.Parameters.Add(new MySqlParameter("@opciones", acceso));
                 cmdusuario.Parameters.Add(new MySqlParameter("@referencia", referencia));
                 cmdusuario.ExecuteNonQuery();
@@ -311,7 +323,7 @@ namespace NormeRia.Controllers
             {
                 conexion.conectar();
                 String consulta = "";
-                consulta = "select opcion FROM permisos WHERE instr(usuario,@usuario)>0";
+                consulta = "select opcion FROM permisos WHERE usuario=@usuario";
                 MySqlDataAdapter adapter_opciones = new MySqlDataAdapter(consulta, conexion.con);
                 adapter_opciones.SelectCommand.Parameters.AddWithValue("@usuario", ss_UsuarioCodigo);
                 conexion.cerrar();

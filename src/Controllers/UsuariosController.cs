@@ -95,6 +95,10 @@ namespace NormeRia.Controllers
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
                 return Json(-1);
             }
+            if (!Sesion.TieneOpcion(Session["ss_UsuarioCodigo"].ToString(), "Usuarios/administrador_de_usuarios"))
+            {
+                return Json(-1);
+            }
 
             try
             {
@@ -139,6 +143,10 @@ namespace NormeRia.Controllers
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
                 return Json(-1);
             }
+            if (!Sesion.TieneOpcion(Session["ss_UsuarioCodigo"].ToString(), "Usuarios/administrador_de_usuarios"))
+            {
+                return Json(-1);
+            }
 
             try
             {
@@ -163,8 +171,8 @@ namespace NormeRia.Controllers
                 cmd.Parameters.Add(new MySqlParameter("@nombre", nombre.Trim()));
                 cmd.Parameters.Add(new MySqlParameter("@email", correo.Trim()));
                 cmd.Parameters.Add(new MySqlParameter("@clave", clave.Trim()));
-                cmd.Parameters.Add(new MySqlParameter("@password", password.Trim()));
-                cmd.Parameters.Add(new MySqlParameter("@smtp", smtp.Trim()));
+                cmd.Parameters.Add(new MySqlParameter("@password", (password ?? "").Trim()));
+                cmd.Parameters.Add(new MySqlParameter("@smtp", (smtp ?? "").Trim()));
                 cmd.Parameters.Add(new MySqlParameter("@puerto", "0"));
                 cmd.Parameters.Add(new MySqlParameter("@vendedor", vendedor.Trim()));
 
@@ -195,6 +203,10 @@ namespace NormeRia.Controllers
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
                 return Json(-1);
             }
+            if (!Sesion.TieneOpcion(Session["ss_UsuarioCodigo"].ToString(), "Usuarios/administrador_de_usuarios"))
+            {
+                return Json(-1);
+            }
 
             try
             {
@@ -220,9 +232,9 @@ namespace NormeRia.Controllers
                 cmd.Parameters.Add(new MySqlParameter("@nombre", nombre.Trim()));
                 cmd.Parameters.Add(new MySqlParameter("@email", correo.Trim()));
                 cmd.Parameters.Add(new MySqlParameter("@clave", clave.Trim()));
-                cmd.Parameters.Add(new MySqlParameter("@password", password.Trim()));
-                cmd.Parameters.Add(new MySqlParameter("@smtp", smtp.Trim()));
-                cmd.Parameters.Add(new MySqlParameter("@puerto", puerto.Trim()));
+                cmd.Parameters.Add(new MySqlParameter("@password", (password ?? "").Trim()));
+                cmd.Parameters.Add(new MySqlParameter("@smtp", (smtp ?? "").Trim()));
+                cmd.Parameters.Add(new MySqlParameter("@puerto", (puerto ?? "").Trim()));
                 cmd.Parameters.Add(new MySqlParameter("@vendedor", vendedor.Trim()));
                 cmd.Parameters.Add(new MySqlParameter("@referencia", referencia));
 
@@ -296,7 +308,7 @@ namespace NormeRia.Controllers
                 string sql = "";
                 if (usuario != "")
                 {
-                    sql = "SELECT nombre FROM opciones WHERE nombre NOT IN (SELECT opcion FROM permisos WHERE INSTR(usuario,@usuario)>0) ORDER BY nombre";
+                    sql = "SELECT nombre FROM opciones WHERE nombre NOT IN (SELECT opcion FROM permisos WHERE usuario=@usuario) ORDER BY nombre";
 
                     conexion.conectar();
                     MySqlDataAdapter adaptadorme = new MySqlDataAdapter(sql, conexion.con);
@@ -351,6 +363,10 @@ namespace NormeRia.Controllers
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
                 return Json(-1);
             }
+            if (!Sesion.TieneOpcion(Session["ss_UsuarioCodigo"].ToString(), "Usuarios/administrador_de_usuarios"))
+            {
+                return Json(-1);
+            }
 
             string status = "";
             try
@@ -390,6 +406,10 @@ namespace NormeRia.Controllers
                 System.Web.Security.FormsAuthentication.SignOut();
 
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
+                return Json(-1);
+            }
+            if (!Sesion.TieneOpcion(Session["ss_UsuarioCodigo"].ToString(), "Usuarios/administrador_de_usuarios"))
+            {
                 return Json(-1);
             }
 
@@ -435,6 +455,10 @@ namespace NormeRia.Controllers
                 System.Web.Security.FormsAuthentication.SignOut();
 
                 Response.Cookies.Add(new HttpCookie("ASP.NET_SessionId", ""));
+                return Json(-1);
+            }
+            if (!Sesion.TieneOpcion(Session["ss_UsuarioCodigo"].ToString(), "Usuarios/administrador_de_usuarios"))
+            {
                 return Json(-1);
             }
 
@@ -527,7 +551,7 @@ namespace NormeRia.Controllers
                 conexion.conectar();
 
                 string sql = "";
-                sql = "select opcion FROM permisos WHERE instr(usuario,@usuario)>0";
+                sql = "select opcion FROM permisos WHERE usuario=@usuario";
 
                 MySqlDataAdapter adaptadorme = new MySqlDataAdapter(sql, conexion.con);
                 adaptadorme.SelectCommand.Parameters.AddWithValue("@usuario", usuario);

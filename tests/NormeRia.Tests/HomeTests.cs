@@ -33,6 +33,11 @@ namespace NormeRia.Tests
             Assert.Contains("No esta autorizado para ingresar", pagina);
             Assert.Contains("name=\"usuario\"", s.Get("Home/Index"));
             Assert.Equal("-1", s.Post("ValidaSesion/esActiva"));
+
+            // the check of the key, called on its own, gives him no session either
+            var t = new Sesion();
+            Assert.Equal("3", t.Get("Home/Isvalid?usuario=chofer1&passw=c1"));
+            Assert.Equal("-1", t.Post("ValidaSesion/esActiva"));
         }
 
         [Fact]

@@ -121,6 +121,17 @@ namespace NormeRia.Tests
         }
 
         [Fact]
+        public void Chofer_con_codigo_de_usuario_tomado_no_queda_a_medias()
+        {
+            var s = Sesion.Ingresar();
+            Bd.Ejecutar("DELETE FROM choferes WHERE rut=@p0", (object)"77100004");
+            Assert.Contains("Duplicate", s.Post("Choferes/GuardarChoferes", "rutcompleto", "77100004-K", "nombre", "Chofer Repetido", "codigousuario", "admin", "clave", "x",
+                "direccion", "Calle 1", "ciudad", "Talca", "email", "r@normeria.local", "telefono", "555"));
+            Assert.Null(Bd.Valor("SELECT nombre FROM choferes WHERE rut=@p0", "77100004"));
+            Assert.Equal("1", Bd.Valor("SELECT COUNT(*) FROM usuarios WHERE codigo='admin'"));
+        }
+
+        [Fact]
         public void Chofer_creado_aqui_no_puede_ingresar()
         {
             CrearChofer(Sesion.Ingresar(), "77100003", "chofer77100003");

@@ -60,8 +60,9 @@ namespace NormeRia.Tests
         [Fact]
         public void Las_opciones_otorgadas_son_exactamente_el_menu_del_usuario()
         {
-            Borrar("u4acc");
+            Borrar("u4acc", "u4ac");
             Bd.Ejecutar("INSERT INTO usuarios (codigo, nombre, clave, email) VALUES ('u4acc', 'Accesos', 'ca', 'u4acc@normeria.local')");
+            Bd.Ejecutar("INSERT INTO usuarios (codigo, nombre, clave, email) VALUES ('u4ac', 'Parte del codigo', 'cb', 'u4ac@normeria.local')");
             var s = Sesion.Ingresar();
             var opciones = new[] { "Usuarios/administrador_de_usuarios", "Parametros/MantenedorParametros" };
             foreach (var o in opciones)
@@ -77,12 +78,15 @@ namespace NormeRia.Tests
             var propio = Sesion.Ingresar("u4acc", "ca").Post("Usuarios/Validar_Acceso");
             Assert.Contains("\"code\":1", propio);
             Assert.Equal(2, Regex.Matches(propio, "\"nombre\"").Count);
+            // u4ac, whose code lies inside u4acc's, has none of them
+            Assert.Empty(Menu("u4ac", "cb"));
+            Assert.Equal(0, Regex.Matches(Sesion.Ingresar("u4ac", "cb").Post("Usuarios/Validar_Acceso"), "\"nombre\"").Count);
 
             var referencia = Bd.Valor("SELECT referencia FROM permisos WHERE usuario='u4acc' AND opcion=@p0", opciones[0]);
             Assert.Contains("<td>" + opciones[0] + "</td><td>" + referencia + "</td>", s.Get("Usuarios/partialAccesosUsuarios?usuario=u4acc"));
             Assert.Equal("\"\"", s.Post("Usuarios/EliminarOpcion", "referencia", referencia));
             Assert.Equal(new[] { opciones[1] }, Menu("u4acc", "ca"));
-            Borrar("u4acc");
+            Borrar("u4acc", "u4ac");
         }
 
         [Fact]
@@ -131,8 +135,30 @@ namespace NormeRia.Tests
             Assert.Equal("Home Editado|ch2|smtp2.home.local|2525|3", string.Join("|",
                 Bd.Tabla("SELECT nombre, clave, smtp, puerto, opciones FROM usuarios WHERE referencia=@p0", (object)referencia).Rows[0].ItemArray));
 
+            Assert.Equal("\"\"", s.Post("Home/EditarUsuario", "referencia", referencia, "codigo", "u4home", "nombre", "Sin Correo", "email", "h2@normeria.local",
+                "clave", "ch2", "acceso", "3"));
+            Assert.Equal("Sin Correo||", string.Join("|", Bd.Tabla("SELECT nombre, password, smtp FROM usuarios WHERE referencia=@p0", (object)referencia).Rows[0].ItemArray));
+
             Assert.Equal("\"\"", s.Post("Home/EliminarUsuario", "referencia", referencia));
             Assert.Equal("0", Bd.Valor("SELECT COUNT(*) FROM usuarios WHERE codigo='u4home'"));
+        }
+
+        [Fact]
+        public void Sin_la_opcion_de_usuarios_no_se_cambian_usuarios_ni_opciones()
+        {
+            Borrar("u4sin", "u4otro", "u4nuevo");
+            Bd.Ejecutar("INSERT INTO usuarios (codigo, nombre, clave, email) VALUES ('u4sin', 'Sin Opcion', 'cs', 'u4sin@normeria.local'), ('u4otro', 'Otro', 'co', 'u4otro@normeria.local')");
+            var otro = Bd.Valor("SELECT referencia FROM usuarios WHERE codigo='u4otro'");
+            var s = Sesion.Ingresar("u4sin", "cs");
+            Assert.Equal("-1", s.Post("Home/IngresarUsuario", "codigo", "u4nuevo", "nombre", "x", "email", "x", "passw", "x", "UsuarioEmailPassword", "x", "UsuarioEmailSmtp", "x", "UsuarioEmailPuerto", "1"));
+            Assert.Equal("-1", s.Post("Home/EditarUsuario", "referencia", otro, "codigo", "u4otro", "nombre", "Cambiado", "email", "x", "clave", "x", "UsuarioEmailPassword", "x", "UsuarioEmailSmtp", "x", "UsuarioEmailPuerto", "1", "acceso", "1"));
+            Assert.Equal("-1", s.Post("Usuarios/CrearUsuario", "codigo", "u4nuevo", "nombre", "x", "clave", "x", "correo", "x", "password", "x", "smtp", "x", "puerto", "1", "vendedor", "1"));
+            Assert.Equal("-1", s.Post("Usuarios/AgregarOpcion", "usuario", "u4sin", "opcion", "Usuarios/administrador_de_usuarios"));
+            Assert.Equal("-1", s.Post("Home/EliminarUsuario", "referencia", otro));
+            Assert.Equal("-1", s.Post("Usuarios/EliminarUsuario", "codigo", "u4otro"));
+            Assert.Equal("Otro|0", string.Join("|", Bd.Tabla("SELECT nombre, (SELECT COUNT(*) FROM usuarios WHERE codigo='u4nuevo') FROM usuarios WHERE codigo='u4otro'").Rows[0].ItemArray));
+            Assert.Equal("0", Bd.Valor("SELECT COUNT(*) FROM permisos WHERE usuario='u4sin'"));
+            Borrar("u4sin", "u4otro");
         }
 
         [Fact]
