@@ -19,6 +19,10 @@ namespace NormeRia.Controllers
 
         public ActionResult Eliminar_Presentacion_Prod(string codprod, string codpres)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1, JsonRequestBehavior.AllowGet);
+            }
             try
             {
                 string SQL = "DELETE FROM presentacioneshasproductos WHERE presentacionescodigo =@prescodigo AND productoscodigo =@prodcodigo";
@@ -50,6 +54,14 @@ namespace NormeRia.Controllers
 
         public ActionResult Guardar_Presentaciones_Prod(List<PresentacionesModels> listapresent, List<PresentacionesModels> nuevaspresent)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1, JsonRequestBehavior.AllowGet);
+            }
+            if (Session["codigoproducto"] == null)
+            {
+                return Json("1", JsonRequestBehavior.AllowGet);
+            }
             //Variables
             string codprod = Session["codigoproducto"].ToString();
             string sqlinsert = "INSERT INTO presentacioneshasproductos SET presentacionescodigo =@prescodigo, ";
@@ -230,6 +242,10 @@ namespace NormeRia.Controllers
 
         public ActionResult GuardarPresentacion(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int proceso = 0;
             DataTable dt = new DataTable();
             try
@@ -258,6 +274,10 @@ namespace NormeRia.Controllers
 
         public ActionResult ModificarPresentacion(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int proceso = 0;
             DataTable dt = new DataTable();
             try
@@ -282,12 +302,15 @@ namespace NormeRia.Controllers
             finally
             {
                 conexion.cerrar();
-                conexion.conectar();
             }
         }
 
         public ActionResult EliminarPresentacion(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int proceso = 0;
             try
             {
@@ -482,7 +505,7 @@ namespace NormeRia.Controllers
                 SQL += " productos.nombre,";
                 SQL += " productos.unidad, ";
                 SQL += " CASE ";
-                SQL += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN productos.preciooferta ";
+                SQL += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN IF(productos.tipooferta=1, ROUND(productos.precio - productos.precio * productos.preciooferta / 100), productos.preciooferta) ";
                 SQL += " ELSE productos.precio ";  
                 SQL += " END ";
                 SQL += " AS precio,";
@@ -517,6 +540,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult GuardarPrecioRestaurant(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int proceso = 0;
             DataTable dt = new DataTable();
             try
@@ -542,13 +569,16 @@ namespace NormeRia.Controllers
             finally
             {
                 conexion.cerrar();
-                conexion.conectar();
             }
         }
 
         [HttpPost]
         public ActionResult GuardarPrecio(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int proceso = 0;
             DataTable dt = new DataTable();
             try
@@ -574,7 +604,6 @@ namespace NormeRia.Controllers
             finally
             {
                 conexion.cerrar();
-                conexion.conectar();
             }
         }
 
@@ -693,6 +722,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult GuardarProducto(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             //Variable que en conjunto con la tupla, son retornadas a el susseccfull cuando se agrego con exito
             string resultadoexitoso = "0";
             string resultadoerror = "NO SE AGREGO, PORQUE YA EXISTE";
@@ -767,6 +800,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult ModificarProducto(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int proceso = 0;
             DataTable dt = new DataTable();
             try
@@ -840,6 +877,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult EliminarProducto(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int proceso = 0;
             try
             {
@@ -1051,6 +1092,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult GuardarInsumo(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int proceso = 0;
             DataTable dt = new DataTable();
             try
@@ -1077,6 +1122,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult ModificarInsumo(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int proceso = 0;
             DataTable dt = new DataTable();
             try
@@ -1105,6 +1154,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult EliminarInsumo(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int proceso = 0;
             try
             {
@@ -1516,11 +1569,11 @@ namespace NormeRia.Controllers
                 consulta += " productos.nombre,";
                 consulta += " productos.unidad,";
                 consulta += " CASE ";
-                consulta += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN productos.preciooferta ";
+                consulta += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() AND productos.tipooferta<>1 THEN productos.preciooferta ";
                 consulta += " ELSE productos.precio ";
                 consulta += " END ";
                 consulta += " AS precio,";
-                consulta += " productos.tipooferta,";
+                consulta += " IF(productos.oferta=1 AND productos.venceoferta >= NOW(), productos.tipooferta, 0) AS tipooferta,";
                 consulta += " productos.preciooferta,";
                 consulta += " productos.costo";
                 consulta += " from productos WHERE productos.precio<>0 and productos.agotado=0 and lista=0";
@@ -1754,11 +1807,11 @@ namespace NormeRia.Controllers
                 }
                 else if (ordenamiento == "2")
                 {
-                    consulta += " order by precio ASC";
+                    consulta += " order by preciorestaurant ASC";
                 }
                 else if (ordenamiento == "3")
                 {
-                    consulta += " order by precio DESC";
+                    consulta += " order by preciorestaurant DESC";
                 }
 
                 conexion.conectar();
@@ -1995,7 +2048,7 @@ namespace NormeRia.Controllers
                     consulta = "";
                     consulta = "SELECT insumos.tipo,productos.nombre,";
                     consulta += "CASE ";
-                    consulta += "WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN productos.preciooferta ";
+                    consulta += "WHEN productos.oferta=1 AND productos.venceoferta >= NOW() AND productos.tipooferta<>1 THEN productos.preciooferta ";
                     consulta += "ELSE productos.precio ";
                     consulta += "END ";
                     consulta += "AS precio,";
@@ -2054,7 +2107,7 @@ namespace NormeRia.Controllers
                         _ofer= Convert.ToDouble(row["oferta"]);
                         string _codigo= row["codigo"].ToString();
 
-                        if (_ofer>0 & _tipooferta == 1)
+                        if (row["ofertavigente"].ToString() == "1" & _tipooferta == 1)
                         {
                             _pm = Math.Round(_precioantiguo - _pm * _preciooferta / 100, 0, MidpointRounding.AwayFromZero);
                             _notificaoferta = " (Oferta)";

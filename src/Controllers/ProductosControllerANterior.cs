@@ -20,6 +20,10 @@ namespace NormeRia.Controllers
 
         public ActionResult Eliminar_Presentacion_Prod(string codprod, string codpres)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1, JsonRequestBehavior.AllowGet);
+            }
             try
             {
                 string SQL = "DELETE FROM presentacioneshasproductos WHERE presentacionescodigo =@prescodigo AND productoscodigo =@prodcodigo";
@@ -61,6 +65,14 @@ namespace NormeRia.Controllers
 
         public ActionResult Guardar_Presentaciones_Prod(List<PresentacionesModels> listapresent, List<PresentacionesModels> nuevaspresent)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1, JsonRequestBehavior.AllowGet);
+            }
+            if (Session["codigoproducto"] == null)
+            {
+                return Json("1", JsonRequestBehavior.AllowGet);
+            }
             string codpro = Session["codigoproducto"].ToString();
             string SQL = "INSERT INTO presentacioneshasproductos SET presentacionescodigo =@prescodigo, ";
             SQL += "productoscodigo =@prodcodigo, rendimiento =@rendimiento";
@@ -222,6 +234,10 @@ namespace NormeRia.Controllers
         }
         public ActionResult GuardarPresentacion(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int ok = 0;
             DataTable dt = new DataTable();
             try
@@ -248,6 +264,10 @@ namespace NormeRia.Controllers
 
         public ActionResult ModificarPresentacion(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int ok = 0;
             DataTable dt = new DataTable();
             try
@@ -269,12 +289,15 @@ namespace NormeRia.Controllers
             finally
             {
                 conexion.cerrar();
-                conexion.conectar();
             }
             return Json(ok);
         }
         public ActionResult EliminarPresentacion(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int ok = 0;
             try
             {
@@ -467,7 +490,7 @@ namespace NormeRia.Controllers
                 SQL += " productos.nombre,";
                 SQL += " productos.unidad, ";
                 SQL += " CASE ";
-                SQL += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN productos.preciooferta ";
+                SQL += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN IF(productos.tipooferta=1, ROUND(productos.precio - productos.precio * productos.preciooferta / 100), productos.preciooferta) ";
                 SQL += " ELSE productos.precio ";
                 SQL += " END ";
                 SQL += " AS precio,";
@@ -500,6 +523,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult GuardarPrecioRestaurant(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int ok = 0;
             DataTable dt = new DataTable();
             try
@@ -523,7 +550,6 @@ namespace NormeRia.Controllers
             finally
             {
                 conexion.cerrar();
-                conexion.conectar();
             }
             return Json(ok);
         }
@@ -531,6 +557,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult GuardarPrecio(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int ok = 0;
             DataTable dt = new DataTable();
             try
@@ -554,7 +584,6 @@ namespace NormeRia.Controllers
             finally
             {
                 conexion.cerrar();
-                conexion.conectar();
             }
             return Json(ok);
         }
@@ -677,6 +706,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult GuardarProducto(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             string ok = "0";
             string msg = "NO SE AGREGO, PORQUE YA EXISTE";
             try
@@ -746,6 +779,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult ModificarProducto(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int ok = 0;
             DataTable dt = new DataTable();
             try
@@ -815,6 +852,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult EliminarProducto(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int ok = 0;
             try
             {
@@ -855,7 +896,7 @@ namespace NormeRia.Controllers
             DataTable dt = new DataTable();
             try
             {
-                string SQL = "SELECT registro FROM pedidosd WHERE presentacion = @codigo AND pedidos.tipomov='P' LIMIT 1 ";
+                string SQL = "SELECT registro FROM pedidosd WHERE presentacion = @codigo AND tipomov='P' LIMIT 1 ";
                 conexion.conectar();
                 MySqlDataAdapter da = new MySqlDataAdapter(SQL, conexion.con);
                 da.SelectCommand.Parameters.AddWithValue("@codigo", codigo);
@@ -1015,6 +1056,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult GuardarInsumo(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int ok = 0;
             DataTable dt = new DataTable();
             try
@@ -1041,6 +1086,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult ModificarInsumo(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int ok = 0;
             DataTable dt = new DataTable();
             try
@@ -1069,6 +1118,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult EliminarInsumo(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int ok = 0;
             try
             {
@@ -1402,11 +1455,11 @@ namespace NormeRia.Controllers
                     SQL += " productos.nombre,";
                     SQL += " productos.unidad,";
                     SQL += " CASE ";
-                    SQL += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN productos.preciooferta ";
+                    SQL += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() AND productos.tipooferta<>1 THEN productos.preciooferta ";
                     SQL += " ELSE productos.precio ";
                     SQL += " END ";
                     SQL += " AS precio,";
-                    SQL += " productos.tipooferta,";
+                    SQL += " IF(productos.oferta=1 AND productos.venceoferta >= NOW(), productos.tipooferta, 0) AS tipooferta,";
                     SQL += " productos.preciooferta,";
                     SQL += " productos.costo";
                     SQL += " from productos WHERE productos.precio<>0 and productos.agotado=0 and lista=0";
@@ -1608,11 +1661,11 @@ namespace NormeRia.Controllers
                 }
                 else if (ordenamiento == "2")
                 {
-                    SQLPreciosn += " order by precio ASC";
+                    SQLPreciosn += " order by preciorestaurant ASC";
                 }
                 else if (ordenamiento == "3")
                 {
-                    SQLPreciosn += " order by precio DESC";
+                    SQLPreciosn += " order by preciorestaurant DESC";
                 }
                 conexion.conectar();
                 MySqlDataAdapter cmdPreciosn = new MySqlDataAdapter(SQLPreciosn, conexion.con);
@@ -1660,7 +1713,7 @@ namespace NormeRia.Controllers
                     celda.AddElement(p);
                     tblestructura.AddCell(celda);
 
-                    p.Clear();
+                    p = new Paragraph();
                     p.Font = new Font(FontFactory.GetFont("Arial", 10, Font.NORMAL));
                     p.Add(new Chunk(dr[3].ToString(), p.Font));
                     celda = new PdfPCell();
@@ -1784,7 +1837,7 @@ namespace NormeRia.Controllers
                 string SQLPrecios = "";
                 SQLPrecios = "SELECT insumos.tipo,productos.nombre,";
                 SQLPrecios += "CASE ";
-                SQLPrecios += "WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN productos.preciooferta ";
+                SQLPrecios += "WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN IF(productos.tipooferta=1, ROUND(productos.precio - productos.precio * productos.preciooferta / 100), productos.preciooferta) ";
                 SQLPrecios += "ELSE productos.precio ";
                 SQLPrecios += "END ";
                 SQLPrecios += "AS precio,";
@@ -1877,7 +1930,7 @@ namespace NormeRia.Controllers
                     celda.AddElement(p);
                     tblestructura.AddCell(celda);
 
-                    p.Clear();
+                    p = new Paragraph();
                     p.Font = new Font(FontFactory.GetFont("Arial", 10, Font.NORMAL));
                     p.Add(new Chunk(dr[3].ToString(), p.Font));
                     celda = new PdfPCell();

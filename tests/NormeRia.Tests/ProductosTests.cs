@@ -107,6 +107,8 @@ namespace NormeRia.Tests
             Bd.Ejecutar("DELETE FROM presentaciones WHERE nombre='Pres TPR5'");
             Bd.Ejecutar("INSERT INTO presentaciones (nombre) VALUES ('Pres TPR5')");
             var pres = Bd.Valor("SELECT codigo FROM presentaciones WHERE nombre='Pres TPR5'");
+            // Nothing is saved before a product's presentations are loaded.
+            Assert.Equal("\"1\"", s.Post("Productos/Guardar_Presentaciones_Prod", "nuevaspresent[0].codigo", pres, "nuevaspresent[0].rendimiento", "1"));
 
             Assert.Contains("\"Presentaciones\":[],", s.Get("Productos/Cargar_Presentaciones_Producto?codigo=TPR5"));
             // The session now holds TPR5: a new presentation, then its yield changed (es-CL decimal comma).
@@ -165,7 +167,82 @@ namespace NormeRia.Tests
             Assert.DoesNotContain("TPR7", s.Post("Productos/partialListadePrecios", "insumo", insumo));
             Assert.Matches(@"TPR7\|Corvina TPR7\|KG\|8[.,]?450\|5[.,]?000", Archivos.TextoExcel(s.Bytes("Productos/Excel_PreciosRestaurant")));
             Assert.DoesNotContain("TPR7", Archivos.TextoExcel(s.Bytes("Productos/Excel_Precios")));
-            Assert.Matches(@"Corvina TPR78[.,]450", Archivos.TextoPdf(s.Bytes("Productos/PDFListadePreciosRestaurant?ordenamiento=2")));
+            // Sorted by the restaurant price that it shows, not by the retail price.
+            Bd.Ejecutar("INSERT INTO productos (codigo, nombre, unidad, insumo, precio, preciorestaurant, lista) VALUES ('TPR7B', 'Reineta TPR7B', 'KG', @p0, 100, 9000, 1)", insumo);
+            Assert.Matches(@"Corvina TPR78[.,]450.*Reineta TPR7B9[.,]000", Archivos.TextoPdf(s.Bytes("Productos/PDFListadePreciosRestaurant?ordenamiento=2")));
+            Assert.Matches(@"Reineta TPR7B9[.,]000.*Corvina TPR78[.,]450", Archivos.TextoPdf(s.Bytes("Productos/PDFListadePreciosRestaurant?ordenamiento=3")));
+        }
+
+        [Fact]
+        public void Una_oferta_por_porcentaje_rebaja_el_precio_solo_mientras_esta_vigente()
+        {
+            var s = Sesion.Ingresar();
+            var insumo = NuevoInsumo(s, "Insumo TPR9");
+            Bd.Ejecutar("INSERT INTO productos (codigo, nombre, unidad, insumo, precio, oferta, tipooferta, preciooferta, venceoferta) VALUES " +
+                "('TPR9A', 'Vigente TPR9A', 'KG', @p0, 1000, 1, 1, 10, CURDATE() + INTERVAL 5 DAY), ('TPR9B', 'Vencida TPR9B', 'KG', @p0, 2000, 1, 1, 10, CURDATE() - INTERVAL 5 DAY), " +
+                "('TPR9C', 'Fija TPR9C', 'KG', @p0, 3000, 1, 0, 2500, CURDATE() + INTERVAL 5 DAY)", insumo);
+            var lista = s.Post("Productos/partialListadePrecios", "insumo", insumo);
+            var excel = Archivos.TextoExcel(s.Bytes("Productos/Excel_Precios"));
+            var pdf = Archivos.TextoPdf(s.Bytes("Productos/PDFListadePrecios?ordenamiento=1"));
+            Assert.Contains("<td>TPR9A</td><td>Vigente TPR9A</td><td>KG</td><td>900</td>", lista);
+            Assert.Contains("TPR9A|Vigente TPR9A|KG|900|", excel);
+            Assert.Matches(@"Vigente TPR9A\W+Oferta\W+900KG", pdf);
+            Assert.Contains("<td>TPR9B</td><td>Vencida TPR9B</td><td>KG</td><td>2000</td>", lista);
+            Assert.Matches(@"TPR9B\|Vencida TPR9B\|KG\|2[.,]?000\|", excel);
+            Assert.Matches(@"Vencida TPR9B2[.,]000KG", pdf);
+            Assert.Contains("<td>TPR9C</td><td>Fija TPR9C</td><td>KG</td><td>2500</td>", lista);
+            Assert.Matches(@"TPR9C\|Fija TPR9C\|KG\|2[.,]?500\|", excel);
+            Assert.Matches(@"Fija TPR9C\W+Oferta\W+2[.,]500KG", pdf);
+        }
+
+        [Fact]
+        public void Guardar_precios_y_presentaciones_no_deja_conexiones_abiertas()
+        {
+            var s = Sesion.Ingresar();
+            Bd.Ejecutar("REPLACE INTO productos (codigo, nombre) VALUES ('TPR10', 'Conexiones TPR10')");
+            var conexiones = "SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE USER='admin'";
+            var antes = int.Parse(Bd.Valor(conexiones));
+            for (int i = 0; i < 20; i++)
+            {
+                Assert.Equal("1", s.Post("Productos/ModificarPresentacion", "codigo", "0", "nombre", "TPR10"));
+                Assert.Equal("1", s.Post("Productos/GuardarPrecio", "codigo", "TPR10", "precio", "100", "costo", "1"));
+                Assert.Equal("1", s.Post("Productos/GuardarPrecioRestaurant", "codigo", "TPR10", "precio", "100", "costo", "1"));
+            }
+            Assert.InRange(int.Parse(Bd.Valor(conexiones)) - antes, -100, 2);
+        }
+
+        [Fact]
+        public void Sin_sesion_no_se_cambian_productos_precios_presentaciones_ni_insumos()
+        {
+            var s = Sesion.Ingresar();
+            var insumo = NuevoInsumo(s, "Insumo TPR8");
+            Bd.Ejecutar("DELETE FROM presentacioneshasproductos WHERE productoscodigo='TPR8'");
+            Bd.Ejecutar("DELETE FROM presentaciones WHERE nombre LIKE 'Pres TPR8%'");
+            Bd.Ejecutar("DELETE FROM insumos WHERE nombre='Insumo TPR8 nuevo'");
+            Assert.Contains("\"proceso\":\"1\"", GuardarProducto(s, "GuardarProducto", "TPR8", "Lenguado TPR8", insumo, "5000"));
+            Bd.Ejecutar("INSERT INTO presentaciones (nombre) VALUES ('Pres TPR8')");
+            var pres = Bd.Valor("SELECT codigo FROM presentaciones WHERE nombre='Pres TPR8'");
+            Bd.Ejecutar("INSERT INTO presentacioneshasproductos VALUES (@p0, 'TPR8', 1)", pres);
+            var filas = "SELECT CONCAT_WS('|', p.nombre, p.precio, p.preciorestaurant, p.costo, i.nombre, pr.nombre, h.rendimiento, " +
+                "(SELECT COUNT(*) FROM productos WHERE codigo='TPR8B') + (SELECT COUNT(*) FROM presentaciones WHERE nombre='Pres TPR8 nueva') + (SELECT COUNT(*) FROM insumos WHERE nombre='Insumo TPR8 nuevo')) " +
+                "FROM productos p JOIN insumos i ON i.codigo=p.insumo JOIN presentacioneshasproductos h ON h.productoscodigo=p.codigo JOIN presentaciones pr ON pr.codigo=h.presentacionescodigo WHERE p.codigo='TPR8'";
+            var antes = Bd.Valor(filas);
+
+            var sin = new Sesion();
+            Assert.Equal("-1", GuardarProducto(sin, "GuardarProducto", "TPR8B", "Nuevo TPR8B", insumo, "1"));
+            Assert.Equal("-1", GuardarProducto(sin, "ModificarProducto", "TPR8", "Cambiado", insumo, "1"));
+            Assert.Equal("-1", sin.Post("Productos/GuardarPrecio", "codigo", "TPR8", "precio", "1", "costo", "1"));
+            Assert.Equal("-1", sin.Post("Productos/GuardarPrecioRestaurant", "codigo", "TPR8", "precio", "1", "costo", "1"));
+            Assert.Equal("-1", sin.Post("Productos/GuardarPresentacion", "nombre", "Pres TPR8 nueva"));
+            Assert.Equal("-1", sin.Post("Productos/ModificarPresentacion", "codigo", pres, "nombre", "Pres TPR8 cambiada"));
+            Assert.Equal("-1", sin.Post("Productos/Guardar_Presentaciones_Prod", "listapresent[0].codigo", pres, "listapresent[0].rendimiento", "2"));
+            Assert.Equal("-1", sin.Post("Productos/Eliminar_Presentacion_Prod", "codprod", "TPR8", "codpres", pres));
+            Assert.Equal("-1", sin.Post("Productos/GuardarInsumo", "nombre", "Insumo TPR8 nuevo"));
+            Assert.Equal("-1", sin.Post("Productos/ModificarInsumo", "codigo", insumo, "nombre", "Insumo TPR8 cambiado"));
+            Assert.Equal("-1", sin.Post("Productos/EliminarProducto", "codigo", "TPR8"));
+            Assert.Equal("-1", sin.Post("Productos/EliminarPresentacion", "codigo", pres));
+            Assert.Equal("-1", sin.Post("Productos/EliminarInsumo", "codigo", insumo));
+            Assert.Equal(antes, Bd.Valor(filas));
         }
 
         [Fact]
