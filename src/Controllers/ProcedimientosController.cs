@@ -87,19 +87,19 @@ namespace NormeRia.Controllers
 
             try
             {
-                using (MySqlCommand comando = new MySqlCommand(consulta, conexion.con))
+            using (MySqlCommand comando = new MySqlCommand(consulta, conexion.con))
+            {
+                comando.Parameters.Add(new MySqlParameter("@referencia", referencia));
+                using(MySqlDataReader mysqlreader = comando.ExecuteReader())
                 {
-                    comando.Parameters.Add(new MySqlParameter("@referencia", referencia));
-                    using(MySqlDataReader mysqlreader = comando.ExecuteReader())
+                    if (mysqlreader.Read())
                     {
-                        if (mysqlreader.Read())
-                        {
-                            blob = (byte[])mysqlreader["contenido"];
-                            formato = mysqlreader["formato"].ToString();
-                            nombre_archivo = mysqlreader["nombrearchivo"].ToString();
-                        }
+                        blob = (byte[])mysqlreader["contenido"];
+                        formato = mysqlreader["formato"].ToString();
+                        nombre_archivo = mysqlreader["nombrearchivo"].ToString();
                     }
                 }
+            }
             }
             finally
             {
