@@ -139,7 +139,7 @@ namespace NormeRia.Controllers
                     {
                         lista.Add(new PresentacionesModels
                         {
-                            codigo = dr.GetString(0),
+                            codigo = dr[0].ToString(),
                             nombre = dr.GetString(1),
                             rendimiento = dr.GetDouble(2)
                         });
@@ -155,7 +155,7 @@ namespace NormeRia.Controllers
                     {
                         ListarPresentaciones.Add(new PresentacionesModels
                         {
-                            codigo = dr1.GetString(0),
+                            codigo = dr1[0].ToString(),
                             nombre = dr1.GetString(1)
                         });
                     }
@@ -1239,7 +1239,7 @@ namespace NormeRia.Controllers
                     {
                         presentacion.Add(new PresentacionesModels
                         {
-                            codigo = dr.GetString(0),
+                            codigo = dr[0].ToString(),
                             nombre = dr.GetString(1)
                         });
                     }
