@@ -36,13 +36,12 @@ namespace NormeRia.Clases
             // The watermark is loaded from PathImageMW again on every page. A missing or
             // unreadable path throws here, and that stops the page from closing.
             iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(PathImageMW);
-            // This value is computed from the page height but is passed as the vertical coordinate
-            // below. Example: on a 595 x 842 page with a 200 x 100 image, x = 421 - 100 = 321.
-            float x = (writer.PageSize.Top / 2) - (img.Width / 2);
-            // This value is computed from the page width but is passed as the horizontal
-            // coordinate below. With the same numbers, y = 297.5 - 50 = 247.5, and the image lands
-            // at (377.5, 321).
-            float y = (writer.PageSize.Right / 2) - (img.Height / 2);
+            // The vertical coordinate: half the page height less half the image height.
+            // Example: on a 595 x 842 page with a 200 x 100 image, x = 421 - 50 = 371.
+            float x = (writer.PageSize.Top / 2) - (img.Height / 2);
+            // The horizontal coordinate: half the page width less half the image width. With the
+            // same numbers, y = 297.5 - 100 = 197.5, and the image lands at (327.5, 371).
+            float y = (writer.PageSize.Right / 2) - (img.Width / 2);
             img.SetAbsolutePosition(y + 130, x);
             PdfGState graphicsState = new PdfGState();
             // The 0.72 fill opacity is set in the graphics state of the under layer, so it affects

@@ -723,6 +723,7 @@ namespace NormeRia.Controllers
                         {
                             rut = reader["rut"].ToString();
                             numero_doc = Convert.ToInt32(reader["comprobante"]);
+                            ordendecompra = reader["ordendecompra"].ToString();
                             subtotal = Convert.ToInt32(reader["subtotal"]);
                             afecto = Convert.ToInt32(reader["afectoiva"]);
                             exento = Convert.ToInt32(reader["exento"]);
@@ -952,7 +953,7 @@ namespace NormeRia.Controllers
                 }
 
                 String nombre_excel = "LibrodeRecepciones-" + mes + "-" + periodo + ".xlsx";
-                String archivo = Server_Path + nombre_excel;
+                String archivo = Server_Path + System.IO.Path.GetFileName(nombre_excel);
 
                 XLWorkbook wb = new XLWorkbook();
                 var ws = wb.Worksheets.Add("Libro");
@@ -1224,20 +1225,20 @@ namespace NormeRia.Controllers
             while (siexiste == 1)
             {
 
-                querynumero = "SELECT registro FROM libro WHERE bodega = @bodega and tipomov = @tipomov and comprobante = @comprobante limit 1";
+                querynumero = "SELECT comprobante FROM libro WHERE bodega = @bodega and tipomov = @tipomov and comprobante = @comprobante limit 1";
 
                 DataTable datatable3 = new DataTable();
 
                 MySqlDataAdapter adapter3 = new MySqlDataAdapter(querynumero, conexion.con);
                 adapter3.SelectCommand.Parameters.AddWithValue("@bodega", bodega);
                 adapter3.SelectCommand.Parameters.AddWithValue("@tipomov", tipomov);
-                adapter3.SelectCommand.Parameters.AddWithValue("@comprobante", (x.ToString()) + 1);
-                adapter3.Fill(datatable2);
+                adapter3.SelectCommand.Parameters.AddWithValue("@comprobante", x + 1);
+                adapter3.Fill(datatable3);
 
                 foreach (DataRow row in datatable3.Rows)
                 {
 
-                    x = Convert.ToInt32(row[0].ToString()) + 1;
+                    x = Convert.ToInt32(row[0].ToString()) - 1;
 
                 }
                 siexiste = datatable3.Rows.Count;
@@ -1274,7 +1275,7 @@ namespace NormeRia.Controllers
                 String query = "";
 
 
-                query = "SELECT productos.codigo, productos.nombre, productos.unidad, inventarios.cantidad,  inventarios.valor,inventarios.referencia,inventarios.precio from inventarios left join productos  on inventarios.codigo=productos.codigo where inventarios.bodega=@bodega and inventarios.aplicado=0";
+                query = "SELECT productos.codigo, productos.nombre, productos.unidad, inventarios.cantidad,  inventarios.valor,inventarios.referencia,inventarios.precio from inventarios left join productos  on inventarios.codigo=productos.codigo where inventarios.bodega=@bodega and inventarios.aplicado=0 AND inventarios.vb=1";
 
                 DataTable datatable2 = new DataTable();
                 MySqlDataAdapter adapter = new MySqlDataAdapter(query, conexion.con);
@@ -1368,6 +1369,7 @@ namespace NormeRia.Controllers
                         saldoNuevo = saldoU + valor;
 
 
+                        ponderado = 0;
                         if (cantidadnueva > 0) { ponderado = saldoNuevo / cantidadnueva; }
                         if (calculoa > 0)
                         {
@@ -1604,9 +1606,10 @@ namespace NormeRia.Controllers
                 MySqlCommand cmdinicio = new MySqlCommand(iniciar, conexion.con);
                 cmdinicio.ExecuteScalar();
 
-                query = "DELETE FROM inventarios where fecha ='0000-00-00' AND aplicado=@aplicado";
+                query = "DELETE FROM inventarios where fecha ='0000-00-00' AND aplicado=@aplicado AND vb=0 AND bodega=@bodega";
                 MySqlCommand cmdver = new MySqlCommand(query, conexion.con);
                 cmdver.Parameters.Add(new MySqlParameter("@aplicado", ("0")));
+                cmdver.Parameters.Add(new MySqlParameter("@bodega", bodega));
                 cmdver.ExecuteNonQuery();
 
                 foreach (CarritoInventarioModels row in carrito)

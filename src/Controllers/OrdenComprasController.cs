@@ -29,6 +29,10 @@ namespace NormeRia.Controllers
         public ActionResult EliminarOrdenD(string numero,
                                            string referencia)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(new { existe = -1 });
+            }
             int existe = 0;
             int valor_exento = 0;
             int valor_ind = 0;//afecto
@@ -426,6 +430,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult RechazarVBuno(int numero, string observacion)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
 
             string msgerr = "";
 
@@ -459,6 +467,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult AceptarVBuno(int numero)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             string msgerr = "";
             try
             {
@@ -1762,6 +1774,7 @@ namespace NormeRia.Controllers
             {
                 string ee = e.Message.ToString();
                 numero = -2;
+                throw;
             }
             return numero;
         }

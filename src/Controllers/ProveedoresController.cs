@@ -57,8 +57,13 @@ namespace NormeRia.Controllers
             return Json(MiListaProveedor, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
         public ActionResult EliminarProveedor(string rut)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(new { cod_error = -1 });
+            }
             int cod_error = 0;
             string error_ = "";
             string[] ArrayRutDv = rut.Split('-');
@@ -137,6 +142,10 @@ namespace NormeRia.Controllers
         //FUNCION GUARDAR PROVEEDOR
         public ActionResult GuardarProveedor(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(new { codigo = "-1" });
+            }
             string cod_error = "";
             string error_ = "";
             try
@@ -210,6 +219,10 @@ namespace NormeRia.Controllers
         //FUNCION EDITAR PROVEEDOR
         public ActionResult EditarProveedor(FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(new { codigo = "-1" });
+            }
             string cod_error = "";
             string error_ = "";
             try

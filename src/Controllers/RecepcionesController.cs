@@ -34,7 +34,7 @@ namespace NormeRia.Controllers
             try
             {
                 string sqlupd = "";
-                sqlupd = "SELECT comprobante FROM libro WHERE bodega=@bodega AND tipomov=@tipomov ORDER BY comprobante DESC LIMIT 1";
+                sqlupd = "SELECT comprobante FROM libro WHERE bodega=@bodega AND tipomov=@tipomov ORDER BY comprobante DESC LIMIT 1 FOR UPDATE";
                 MySqlDataAdapter adapupd = new MySqlDataAdapter(sqlupd, conexion.con);
                 adapupd.SelectCommand.Parameters.AddWithValue("@tipomov", tipomov);
                 adapupd.SelectCommand.Parameters.AddWithValue("@bodega", bodega);

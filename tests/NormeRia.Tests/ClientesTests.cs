@@ -102,6 +102,18 @@ namespace NormeRia.Tests
         }
 
         [Fact]
+        public void Proveedor_sin_sesion_no_se_crea_edita_ni_elimina()
+        {
+            Bd.Ejecutar("DELETE FROM proveedores WHERE rut IN (76006003, 76006004)");
+            Bd.Ejecutar("INSERT proveedores SET rut=76006003, dv='5', nombre='Proveedor 6003'");
+            var s = new Sesion();
+            Assert.Contains("\"codigo\":\"-1\"", s.Post("Proveedores/GuardarProveedor", Proveedor("76006004-5", "Proveedor 6004")));
+            Assert.Contains("\"codigo\":\"-1\"", s.Post("Proveedores/EditarProveedor", Proveedor("76006003-5", "Proveedor Cambiado")));
+            Assert.Contains("\"cod_error\":-1", s.Post("Proveedores/EliminarProveedor", "rut", "76006003-5"));
+            Assert.Equal("76006003 Proveedor 6003", Bd.Valor("SELECT GROUP_CONCAT(CONCAT(rut, ' ', nombre)) FROM proveedores WHERE rut IN (76006003, 76006004)"));
+        }
+
+        [Fact]
         public void Sin_sesion_las_paginas_responden_menos_uno_por_get()
         {
             var s = new Sesion();

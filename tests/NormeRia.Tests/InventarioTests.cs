@@ -36,6 +36,7 @@ namespace NormeRia.Tests
         // Counts, approves and applies; answers the libro registro of the adjustment.
         static string Ajustar(Sesion s, params string[][] lineas)
         {
+            Bd.Ejecutar("DELETE FROM inventarios WHERE bodega=2 AND aplicado=0");
             Assert.Equal("\"1\"", Contar(s, "2", lineas));
             Assert.Contains("{\"Result\":1}", s.Post("Inventario/AprobarAjuste_Seleccionados", lineas.SelectMany(l => new[] { "registros", Ref(l[0]) }).ToArray()));
             Assert.Equal("\"1\"", s.Post("Inventario/Aplicar_inventario", "bodega", "2"));
@@ -108,6 +109,35 @@ namespace NormeRia.Tests
             // Nothing is left to apply.
             Assert.DoesNotContain("INVT-3A", s.Get("Inventario/partialListadoInventarioAjustar?bodega=2"));
             Assert.Equal("\"0\"", s.Post("Inventario/Aplicar_inventario", "bodega", "2"));
+        }
+
+        [Fact]
+        public void Aplicar_toma_solo_lo_aprobado_de_su_bodega_con_un_numero_libre_y_el_costo_de_cada_producto()
+        {
+            var s = Sesion.Ingresar();
+            Bd.Ejecutar("DELETE FROM inventarios WHERE bodega IN (9204, 9205)");
+            Bd.Ejecutar("DELETE FROM librod WHERE bodega=9204");
+            Bd.Ejecutar("DELETE FROM libro WHERE bodega=9204");
+            Bd.Ejecutar("DELETE FROM correlativos WHERE bodega=9204");
+            Producto("INVT-7A", "Reineta aplicar", 100, 9204);
+            Producto("INVT-7B", "Congrio aplicar", 300, 9204, 5);
+            Producto("INVT-7C", "Jaiba aplicar", 50, 9204);
+            // An approved count waits in another bodega.
+            Assert.Equal("\"1\"", Contar(s, "9205", new[] { "INVT-7A", "4", "100" }));
+            Assert.Contains("{\"Result\":1}", s.Post("Inventario/AprobarAjuste_Seleccionados", "registros", Ref("INVT-7A")));
+            // INVT-7B is counted at zero; INVT-7C is left unapproved.
+            Assert.Equal("\"1\"", Contar(s, "9204", new[] { "INVT-7A", "8", "100" }, new[] { "INVT-7B", "0", "300" }, new[] { "INVT-7C", "2", "50" }));
+            var aprobar = new[] { "INVT-7A", "INVT-7B" }.SelectMany(c => new[] { "registros", Bd.Valor("SELECT referencia FROM inventarios WHERE bodega=9204 AND codigo=@p0", c) }).ToArray();
+            Assert.Contains("{\"Result\":1}", s.Post("Inventario/AprobarAjuste_Seleccionados", aprobar));
+            // The next number, 6, is already in the libro.
+            Bd.Ejecutar("INSERT correlativos SET bodega=9204, tipomov='AI', tipodoc=0, numerodoc=5");
+            Bd.Ejecutar("INSERT libro SET bodega=9204, tipomov='AI', comprobante=6, fecha=CURDATE(), nombre='AJUSTE ANTERIOR'");
+
+            Assert.Equal("\"1\"", s.Post("Inventario/Aplicar_inventario", "bodega", "9204"));
+            Assert.Equal("6,7", Bd.Valor("SELECT GROUP_CONCAT(comprobante ORDER BY registro) FROM libro WHERE bodega=9204 AND tipomov='AI'"));
+            Assert.Equal("7", Bd.Valor("SELECT numerodoc FROM correlativos WHERE bodega=9204 AND tipomov='AI'"));
+            Assert.Equal("INVT-7A|8|800|100;INVT-7B|0|0|0", Bd.Valor("SELECT GROUP_CONCAT(CONCAT_WS('|', codigo, saldo, saldov, ponderado) ORDER BY codigo SEPARATOR ';') FROM stocks WHERE bodega=9204"));
+            Assert.Equal("9204 INVT-7C 0;9205 INVT-7A 0", Bd.Valor("SELECT GROUP_CONCAT(CONCAT_WS(' ', bodega, codigo, aplicado) ORDER BY bodega SEPARATOR ';') FROM inventarios WHERE bodega IN (9204, 9205) AND aplicado=0"));
         }
 
         [Fact]

@@ -219,13 +219,21 @@ namespace NormeRia.Tests
         }
 
         [Fact]
-        public void Sin_sesion_la_vista_previa_y_el_grabado_responden_menos_uno()
+        public void Sin_sesion_la_vista_previa_el_grabado_y_la_aprobacion_responden_menos_uno()
         {
             Preparar(77009108);
             var anon = new Sesion();
             Assert.Equal("-1", anon.Get("OrdenCompras/PrevioConfirmaOrdenesCompra?fecha=01-01-2026&rutproveedor=77009108-5&proveedor=X&nroorden=1&subtotal=1"));
             Assert.Equal("{\"existe\":-1}", Guardar(anon, 77009108));
             Assert.Equal("0", Bd.Valor("SELECT COUNT(*) FROM ordenes WHERE rut=77009108"));
+
+            // Nor do quitting a line, approving or rejecting an order.
+            var numero = Crear(Sesion.Ingresar(), 77009109);
+            var referencia = Bd.Valor("SELECT referencia FROM ordenesd WHERE numero=@p0 AND codigop='OCT-B'", numero);
+            Assert.Equal("{\"existe\":-1}", anon.Post("OrdenCompras/EliminarOrdenD", "numero", numero, "referencia", referencia));
+            Assert.Equal("-1", anon.Post("OrdenCompras/AceptarVBuno", "numero", numero));
+            Assert.Equal("-1", anon.Post("OrdenCompras/RechazarVBuno", "numero", numero, "observacion", "Sin sesion"));
+            Assert.Equal("2|0|0|29750", Bd.Valor("SELECT CONCAT_WS('|', (SELECT COUNT(*) FROM ordenesd WHERE numero=@p0), vb, anulada, total) FROM ordenes WHERE numero=@p0", numero));
         }
     }
 }
