@@ -505,7 +505,7 @@ namespace NormeRia.Controllers
                 SQL += " productos.nombre,";
                 SQL += " productos.unidad, ";
                 SQL += " CASE ";
-                SQL += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN IF(productos.tipooferta=1, ROUND(productos.precio - productos.precio * productos.preciooferta / 100), productos.preciooferta) ";
+                SQL += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN IF(productos.tipooferta=1, FLOOR(productos.precio - productos.precio * productos.preciooferta / 100 + 0.5), productos.preciooferta) ";
                 SQL += " ELSE productos.precio ";  
                 SQL += " END ";
                 SQL += " AS precio,";

@@ -490,7 +490,7 @@ namespace NormeRia.Controllers
                 SQL += " productos.nombre,";
                 SQL += " productos.unidad, ";
                 SQL += " CASE ";
-                SQL += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN IF(productos.tipooferta=1, ROUND(productos.precio - productos.precio * productos.preciooferta / 100), productos.preciooferta) ";
+                SQL += " WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN IF(productos.tipooferta=1, FLOOR(productos.precio - productos.precio * productos.preciooferta / 100 + 0.5), productos.preciooferta) ";
                 SQL += " ELSE productos.precio ";
                 SQL += " END ";
                 SQL += " AS precio,";
@@ -1837,7 +1837,7 @@ namespace NormeRia.Controllers
                 string SQLPrecios = "";
                 SQLPrecios = "SELECT insumos.tipo,productos.nombre,";
                 SQLPrecios += "CASE ";
-                SQLPrecios += "WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN IF(productos.tipooferta=1, ROUND(productos.precio - productos.precio * productos.preciooferta / 100), productos.preciooferta) ";
+                SQLPrecios += "WHEN productos.oferta=1 AND productos.venceoferta >= NOW() THEN IF(productos.tipooferta=1, FLOOR(productos.precio - productos.precio * productos.preciooferta / 100 + 0.5), productos.preciooferta) ";
                 SQLPrecios += "ELSE productos.precio ";
                 SQLPrecios += "END ";
                 SQLPrecios += "AS precio,";

@@ -179,14 +179,14 @@ namespace NormeRia.Tests
             var s = Sesion.Ingresar();
             var insumo = NuevoInsumo(s, "Insumo TPR9");
             Bd.Ejecutar("INSERT INTO productos (codigo, nombre, unidad, insumo, precio, oferta, tipooferta, preciooferta, venceoferta) VALUES " +
-                "('TPR9A', 'Vigente TPR9A', 'KG', @p0, 1000, 1, 1, 10, CURDATE() + INTERVAL 5 DAY), ('TPR9B', 'Vencida TPR9B', 'KG', @p0, 2000, 1, 1, 10, CURDATE() - INTERVAL 5 DAY), " +
+                "('TPR9A', 'Vigente TPR9A', 'KG', @p0, 1005, 1, 1, 10, CURDATE() + INTERVAL 5 DAY), ('TPR9B', 'Vencida TPR9B', 'KG', @p0, 2000, 1, 1, 10, CURDATE() - INTERVAL 5 DAY), " +
                 "('TPR9C', 'Fija TPR9C', 'KG', @p0, 3000, 1, 0, 2500, CURDATE() + INTERVAL 5 DAY)", insumo);
             var lista = s.Post("Productos/partialListadePrecios", "insumo", insumo);
             var excel = Archivos.TextoExcel(s.Bytes("Productos/Excel_Precios"));
             var pdf = Archivos.TextoPdf(s.Bytes("Productos/PDFListadePrecios?ordenamiento=1"));
-            Assert.Contains("<td>TPR9A</td><td>Vigente TPR9A</td><td>KG</td><td>900</td>", lista);
-            Assert.Contains("TPR9A|Vigente TPR9A|KG|900|", excel);
-            Assert.Matches(@"Vigente TPR9A\W+Oferta\W+900KG", pdf);
+            Assert.Contains("<td>TPR9A</td><td>Vigente TPR9A</td><td>KG</td><td>905</td>", lista);
+            Assert.Contains("TPR9A|Vigente TPR9A|KG|905|", excel);
+            Assert.Matches(@"Vigente TPR9A\W+Oferta\W+905KG", pdf);
             Assert.Contains("<td>TPR9B</td><td>Vencida TPR9B</td><td>KG</td><td>2000</td>", lista);
             Assert.Matches(@"TPR9B\|Vencida TPR9B\|KG\|2[.,]?000\|", excel);
             Assert.Matches(@"Vencida TPR9B2[.,]000KG", pdf);
