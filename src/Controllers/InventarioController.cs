@@ -616,6 +616,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult AprobarAjuste_Seleccionados(String[] registros)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(new { Result = -1 });
+            }
             int sumar = 0;
             String exs = "";
 
@@ -1264,6 +1268,10 @@ namespace NormeRia.Controllers
 
         public ActionResult Aplicar_inventario(string bodega)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             string mensaje = "0";
             DataTable datatable = new DataTable();
             int existe = 0;
@@ -1553,6 +1561,10 @@ namespace NormeRia.Controllers
 
        public ActionResult Eliminar_Inventario(string referencia)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             String mensaje = "0";
 
 
@@ -1592,6 +1604,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult Grabar_inventario(List<CarritoInventarioModels> carrito, String bodega)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             string mensaje = "0";
             DataTable datatable = new DataTable();
 
@@ -1846,6 +1862,10 @@ namespace NormeRia.Controllers
 
         public ActionResult EditaStockMinMax(System.Web.Mvc.FormCollection form_)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(new { Result = "-1" });
+            }
 
 
             string mensaje = "";

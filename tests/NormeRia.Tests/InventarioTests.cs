@@ -141,6 +141,24 @@ namespace NormeRia.Tests
         }
 
         [Fact]
+        public void Sin_sesion_el_conteo_la_aprobacion_el_ajuste_y_el_stock_no_cambian_nada()
+        {
+            var s = Sesion.Ingresar();
+            Producto("INVT-8A", "Pejerrey sin sesion", 400, 9206, 3);
+            Assert.Equal("\"1\"", Contar(s, "9206", new[] { "INVT-8A", "5", "400" }));
+            var referencia = Ref("INVT-8A");
+            var anon = new Sesion();
+            var respuestas = new[] { Contar(anon, "9206", new[] { "INVT-8A", "9", "400" }),
+                anon.Post("Inventario/AprobarAjuste_Seleccionados", "registros", referencia),
+                anon.Post("Inventario/Aplicar_inventario", "bodega", "9206"),
+                anon.Post("Inventario/Eliminar_Inventario", "referencia", referencia),
+                anon.Post("Inventario/EditaStockMinMax", "codigo", "INVT-8A", "stockmin", "1", "stockmax", "2") };
+            Assert.Equal("-1 {\"Result\":-1} -1 -1 {\"Result\":\"-1\"}", string.Join(" ", respuestas));
+            Assert.Equal(referencia + "|5|0|0", Bd.Valor("SELECT CONCAT_WS('|', referencia, cantidad, vb, aplicado) FROM inventarios WHERE codigo='INVT-8A'"));
+            Assert.Equal("3|0|0", Bd.Valor("SELECT CONCAT_WS('|', saldo, stockmin, stockmax) FROM stocks WHERE codigo='INVT-8A'"));
+        }
+
+        [Fact]
         public void Libro_de_inventario_lista_el_ajuste_su_detalle_y_su_pdf()
         {
             var s = Sesion.Ingresar();
