@@ -378,7 +378,8 @@ namespace NormeRia.Controllers
             sql += " direccion,";
             sql += " comuna,";
             sql += " condominio,";
-            sql += " telefono";
+            sql += " telefono,";
+            sql += " lista";
             sql += " FROM clientes";
             sql += " WHERE referencia=@referencia LIMIT 1";
             MySqlDataAdapter adapter = new MySqlDataAdapter(sql, conexion.con);
@@ -389,8 +390,8 @@ namespace NormeRia.Controllers
                 nombre = row[0].ToString();
                 direccion = row[1].ToString();
                 comuna = row[2].ToString();
-                lista = row[3].ToString();
-                condominio = row[4].ToString();
+                lista = row[5].ToString();
+                condominio = row[3].ToString();
             }
             string[] datos = new string[11];
             datos[0] = nombre;

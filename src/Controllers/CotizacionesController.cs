@@ -28,6 +28,10 @@ namespace NormeRia.Controllers
 
         public ActionResult partialCotizaciones(string telefono)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(new { resp = -1 }, JsonRequestBehavior.AllowGet);
+            }
             List<CotizacionesModels> cotizaciones = new List<CotizacionesModels>();
             DataTable dtotizaciones = new DataTable();
 
@@ -72,6 +76,10 @@ namespace NormeRia.Controllers
 
         public JsonResult GetCotizacion(string registro)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(new { resp = -1 }, JsonRequestBehavior.AllowGet);
+            }
             List<PedidosDetalleModels> cotizaciones = new List<PedidosDetalleModels>();
 
             int res = 0;
@@ -97,11 +105,17 @@ namespace NormeRia.Controllers
             msg += " from cotizacionesd ";
             msg += " where registro=@registro and anulado=0 AND codigo!=405";
 
-            conexion.conectar();
-            MySqlDataAdapter adapter = new MySqlDataAdapter(msg, conexion.con);
-            adapter.SelectCommand.Parameters.AddWithValue("@registro", registro);
-            adapter.Fill(dt);
-            conexion.cerrar();
+            try
+            {
+                conexion.conectar();
+                MySqlDataAdapter adapter = new MySqlDataAdapter(msg, conexion.con);
+                adapter.SelectCommand.Parameters.AddWithValue("@registro", registro);
+                adapter.Fill(dt);
+            }
+            finally
+            {
+                conexion.cerrar();
+            }
             foreach (DataRow row in dt.Rows)
             {
                 cotizaciones.Add(new PedidosDetalleModels
@@ -279,9 +293,13 @@ namespace NormeRia.Controllers
                         Body = "Estimado(a) " + HttpUtility.HtmlEncode(nombreCliente) + ", se adjunta cotización de presupuesto <br/>"
                     };
 
-                    message.To.Add(new MailAddress(destinatario));
-                    message.Attachments.Add(new System.Net.Mail.Attachment(new MemoryStream(_cotizacionpdf), "Cotizacion.Pdf"));
-                    smtpp.Send(message);
+                    using (smtpp)
+                    using (message)
+                    {
+                        message.To.Add(new MailAddress(destinatario));
+                        message.Attachments.Add(new System.Net.Mail.Attachment(new MemoryStream(_cotizacionpdf), "Cotizacion.Pdf"));
+                        smtpp.Send(message);
+                    }
 
                     resp = "1"; // enviado
                 }

@@ -50,6 +50,10 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult datosGrafico_1(string fechainicio, string fechacorte)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1);
+            }
             int tvendido = 0;
             fechainicio = DateTime.Parse(fechainicio).ToString("yyyy-MM-dd");
             fechacorte = DateTime.Parse(fechacorte).ToString("yyyy-MM-dd");
@@ -84,6 +88,10 @@ namespace NormeRia.Controllers
 
         public ActionResult partialGrafico_1(string fechainicio, string fechacorte)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1, JsonRequestBehavior.AllowGet);
+            }
             string empresa=Session["ss_Empresa"].ToString();
             fechainicio = DateTime.Parse(fechainicio).ToString("yyyy-MM-dd");
             fechacorte = DateTime.Parse(fechacorte).ToString("yyyy-MM-dd");
@@ -142,6 +150,10 @@ namespace NormeRia.Controllers
         [HttpGet]
         public ActionResult Excel_Historico(string fechai, string fechac)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1, JsonRequestBehavior.AllowGet);
+            }
             //MODO DE LISTADO EN EXCEL CON TODOS LOS DETALLES
             string mpath = Server.MapPath("~/Upload/Excel/");
             string mhare = "";
@@ -313,6 +325,10 @@ namespace NormeRia.Controllers
 
         public ActionResult Excel_Historico_Resumen(string fechai, string fechac)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1, JsonRequestBehavior.AllowGet);
+            }
             //MODO DE LISTADO EN EXCEL CON RESUMEN
             string mpath = Server.MapPath("~/Upload/Excel/");
             string mhare = "";
@@ -413,7 +429,7 @@ namespace NormeRia.Controllers
                                 string _total = reader["total"].ToString();
                                 string _costo = reader["costo"].ToString();
 
-                                double _margen = Math.Round(((Convert.ToDouble(_total) - Convert.ToDouble(_costo)) / Convert.ToDouble(_total) * 100));
+                                double _margen = _total == "" ? 0 : Math.Round(((Convert.ToDouble(_total) - Convert.ToDouble(_costo)) / Convert.ToDouble(_total) * 100));
 
                                 //grabando en el archivo
                                 mFilaInicio = mFilaInicio + 1;
@@ -474,6 +490,10 @@ namespace NormeRia.Controllers
 
         public ActionResult Excel_Comisiones_Operarios(string fechai, string fechac)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1, JsonRequestBehavior.AllowGet);
+            }
             //MODO DE LISTADO EN EXCEL CON TODOS LOS DETALLES
             string mpath = Server.MapPath("~/Upload/Excel/");
             string mhare = "";
@@ -615,6 +635,10 @@ namespace NormeRia.Controllers
 
         public ActionResult Excel_Comisiones_Vendedores(string fechai, string fechac)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1, JsonRequestBehavior.AllowGet);
+            }
             //MODO DE LISTADO EN EXCEL CON TODOS LOS DETALLES
             string mpath = Server.MapPath("~/Upload/Excel/");
             string mhare = "";
@@ -733,7 +757,7 @@ namespace NormeRia.Controllers
                                                 string _fecha = readerd["fecha"].ToString();
                                                 string _cliente = readerd["cliente"].ToString();
                                                 string _total = readerd["total"].ToString();
-                                                double pmargen = Math.Round((Convert.ToDouble(readerd["total"]) - Convert.ToDouble(readerd["costo"])) / Convert.ToDouble(readerd["total"]) * 100, 2);
+                                                double pmargen = Math.Round((Convert.ToDouble(readerd["total"]) - (readerd["costo"] == DBNull.Value ? 0 : Convert.ToDouble(readerd["costo"]))) / Convert.ToDouble(readerd["total"]) * 100, 2);
                                               
                                                 //grabando en el archivo
                                                 mFilaInicio = mFilaInicio + 1;
@@ -837,6 +861,7 @@ namespace NormeRia.Controllers
 
             foreach (DataRow row in dt.Rows)
             {
+                if (row[0] == DBNull.Value) { continue; }
                 objModels.Add(new PedidosDetalleModels
                 {
                     codigo = row[0].ToString(),
@@ -871,6 +896,10 @@ namespace NormeRia.Controllers
         [HttpGet]
         public ActionResult Excel_MargenesVendedores(string fechai, string fechac, string vendedor)
         {
+            if (Session["ss_UsuarioCodigo"] == null)
+            {
+                return Json(-1, JsonRequestBehavior.AllowGet);
+            }
             string mpath = Server.MapPath("~/Upload/Excel/");
             string mhare = "";
             try
@@ -1130,6 +1159,7 @@ namespace NormeRia.Controllers
 
             foreach (DataRow row in dt.Rows)
             {
+                if (row[2] == DBNull.Value) { continue; }
                 objModels.Add(new PedidosMaestroModels
                 {
                     telefono = row[0].ToString(),
@@ -1186,6 +1216,7 @@ namespace NormeRia.Controllers
 
             foreach (DataRow row in dt.Rows)
             {
+                if (row[0] == DBNull.Value) { continue; }
                 objModels.Add(new PedidosDetalleModels
                 {
                     codigo = row[0].ToString(),

@@ -295,6 +295,7 @@ namespace NormeRia.Controllers
                     }
                 }
             }
+            conexion.cerrar();
 
             ViewData["sefectivo"] = totalefectivo.ToString("N0");
             ViewData["schequedia"] = totalchequedia.ToString("N0");
@@ -326,7 +327,6 @@ namespace NormeRia.Controllers
         {
             List<PagosDModels> Lista = new List<PagosDModels>();
             DataTable dt = new DataTable();
-            conexion.conectar();
 
             double TotalGeneral = 0,totalefectivo=0,totalchequedia=0,totalchequefecha=0,totaltarjetacr=0,totaltarjetadb=0,totalvuelto=0,totaltransferencia=0;
 
@@ -367,6 +367,7 @@ namespace NormeRia.Controllers
                 sql.Append(filtroporfechacorte);
             }
             sql.Append(" ORDER BY formapago.fecha ASC");
+            conexion.conectar();
 
             using (MySqlCommand command = new MySqlCommand(sql.ToString(), conexion.con))
             {
@@ -411,6 +412,7 @@ namespace NormeRia.Controllers
                     }
                 }
             }
+            conexion.cerrar();
 
             ViewData["sefectivo"] = totalefectivo.ToString("N0");
             ViewData["schequedia"] = totalchequedia.ToString("N0");
@@ -457,7 +459,7 @@ namespace NormeRia.Controllers
                 xWorkSheet.Range("A1:E1").Style.Font.FontSize = 14;
                 xWorkSheet.Range("A1:E1").Style.Font.Bold = true;
                 xWorkSheet.Range("A1:E1").Style.Alignment.SetHorizontal(ClosedXML.Excel.XLAlignmentHorizontalValues.Left);
-                xWorkSheet.Range("B1:E1").Value = "INFORME DE CAJA DESDE " + Convert.ToDateTime(fechainicio).ToString("dd-MM-yyyy") + " HASTA " + Convert.ToDateTime(fechacorte).ToString("dd-MM-yyyy");
+                xWorkSheet.Range("B1:E1").Value = "INFORME DE CAJA DESDE " + (fechainicio == "" ? "" : Convert.ToDateTime(fechainicio).ToString("dd-MM-yyyy")) + " HASTA " + (fechacorte == "" ? "" : Convert.ToDateTime(fechacorte).ToString("dd-MM-yyyy"));
 
                 string rutalogo = "~/images/ZenreRex.png";
                 if (rutalogo.Contains("~"))
@@ -646,7 +648,6 @@ namespace NormeRia.Controllers
         {
             List<PagosDModels> Lista = new List<PagosDModels>();
             DataTable dt = new DataTable();
-            conexion.conectar();
 
             StringBuilder sql = new StringBuilder();
             sql.Append("SELECT formapago.numerodoc,");
@@ -684,6 +685,7 @@ namespace NormeRia.Controllers
                 sql.Append(filtroporfechacorte);
             }
             sql.Append(" ORDER BY formapago.fecha ASC");
+            conexion.conectar();
 
             using (MySqlCommand command = new MySqlCommand(sql.ToString(), conexion.con))
             {
@@ -1027,6 +1029,7 @@ namespace NormeRia.Controllers
                                 }
                                 if (TotalPedido > 0)
                                 {
+                                    cliente_con_referencia.moroso_menor30 = cliente_con_referencia.moroso_mayor30 = cliente_con_referencia.moroso_mayor60 = cliente_con_referencia.moroso_mayor90 = 0;
                                     cliente_con_referencia.fecha = fechacompara.ToString("dd/MM/yyyy");
                                     if (totaldias > diamorosos3)
                                     {
@@ -1156,7 +1159,7 @@ namespace NormeRia.Controllers
                 {
                     ruta = Server.MapPath(ruta);
                 }
-                string xNombreArchivo = "Cte_" + cliente + "_" + fecha_actual_excel + ".xlsx";
+                string xNombreArchivo = "Cte_" + System.IO.Path.GetFileName(cliente) + "_" + fecha_actual_excel + ".xlsx";
                 string xPathAndFileName = ruta + xNombreArchivo;
                 #region creacion excel
                 var xWorkBook = new ClosedXML.Excel.XLWorkbook();

@@ -144,5 +144,14 @@ namespace NormeRia.Tests
             Assert.Contains("\"res\":-3", respuesta);
             Assert.Equal(antes, Bd.Valor("SELECT COUNT(*) FROM cotizaciones"));
         }
+
+        [Fact]
+        public void Sin_sesion_no_se_ven_las_cotizaciones_ni_sus_lineas()
+        {
+            var registro = Registro(Guardar(Sesion.Ingresar()));
+            var anon = new Sesion();
+            Assert.Equal("{\"resp\":-1}", anon.Get("Cotizaciones/GetCotizacion?registro=" + registro));
+            Assert.Equal("{\"resp\":-1}", anon.Get("Cotizaciones/partialCotizaciones?telefono=" + Telefono));
+        }
     }
 }

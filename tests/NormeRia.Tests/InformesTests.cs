@@ -158,8 +158,26 @@ namespace NormeRia.Tests
             var s = new Sesion();
             foreach (var url in new[] { "Grafico_1", "Exportador_Excel", "Exportador_Excel_Comisiones_Operarios", "Exportador_Excel_Comisiones_Vendedores",
                 "Margenes_Comunas", "Margenes_Vendedores", "Margenes_Clientes", "partialMargenesComunas?" + Rango, "partialMargenesVendedores?" + Rango,
-                "partialMargenesClientesResumen?" + Rango, "partialMargenesClientesDetalle?" + Rango })
+                "partialMargenesClientesResumen?" + Rango, "partialMargenesClientesDetalle?" + Rango, "Excel_Historico?" + Rango, "Excel_Historico_Resumen?" + Rango,
+                "Excel_Comisiones_Operarios?" + Rango, "Excel_Comisiones_Vendedores?" + Rango, "Excel_MargenesVendedores?" + Rango + "&vendedor=",
+                "partialGrafico_1?fechainicio=2017-05-01&fechacorte=2017-05-06" })
                 Assert.Equal("-1", s.Get("Informes/" + url));
+            Assert.Equal("-1", s.Post("Informes/datosGrafico_1", "fechainicio", "01-05-2017", "fechacorte", "06-05-2017"));
+        }
+
+        [Fact]
+        public void Un_pedido_sin_lineas_no_rompe_los_informes()
+        {
+            Pedidos();
+            int gama = Pedido("2017-05-05", "9170003", "INF Cliente Gama", "INFNORTE", 1500, 9171, "INFOP1", 1, 1, 0);
+            var s = Sesion.Ingresar();
+            Assert.Contains("|9170003|INF Cliente Gama|Calle 1|INFNORTE|||0", Filas(s.Bytes("Informes/Excel_Historico_Resumen?" + Rango)));
+            Assert.Contains("INF Vendedor Uno|" + gama + "|05/05/2017 00:00:00|INF Cliente Gama|1500|100|2.5", Filas(s.Bytes("Informes/Excel_Comisiones_Vendedores?" + Rango)));
+            Assert.Equal(new[] { "INF01|Merluza|5,5|KG|5500|3300|2200|40", "INF02|Reineta|1|KG|2500|1000|1500|60" },
+                Celdas(s.Get("Informes/partialMargenesComunas?" + Rango + "&comuna=INFNORTE")).Skip(1));
+            Assert.Equal(new[] { "9170001|INF Cliente Alfa|0|8000|4300|3700|46", "9170002|INF Cliente Beta|0|4000|1600|2400|60" },
+                Celdas(s.Get("Informes/partialMargenesClientesResumen?" + Rango + "&cliente=TODOS")).Skip(1));
+            Assert.Empty(Celdas(s.Get("Informes/partialMargenesClientesDetalle?" + Rango + "&cliente=Gama")).Skip(1));
         }
 
         [Fact]

@@ -215,6 +215,38 @@ namespace NormeRia.Tests
         }
 
         [Fact]
+        public void Los_informes_de_cuenta_corriente_deudores_y_caja_salen_con_sus_datos()
+        {
+            int[] p;
+            string tel = Cliente(out p, 1000, 2000, 3000, 4000);
+            // Orders of 0, 45, 75 and 200 days: the client's whole balance goes to the bucket of its oldest order.
+            for (int i = 1; i < 4; i++) Bd.Ejecutar("UPDATE pedidos SET fecha=CURDATE() - INTERVAL @p0 DAY WHERE registro=@p1", new[] { 0, 45, 75, 200 }[i], p[i]);
+            var deudores = Archivos.TextoExcel(s.Bytes("Pagos/Excel_InformeCteDeudores_Listado?telefono=&diamorosos1=30&diamorosos2=60&diamorosos3=90"));
+            Assert.Matches(@"\|" + tel + @"\|Calle Uno 1(\|[^|]*)?\|10.?000\|0\|0\|0\|10.?000", deudores);
+
+            Assert.Contains("\"value\":1", Pagar(tel, p.Take(1).ToArray(), new[] { 1000 }, 1000, 0));
+            Assert.Matches(@"INFORME DE CAJA DESDE\s+HASTA\s*\n(.*\n)*" + Comprobante(tel) + @"\|", Archivos.TextoExcel(s.Bytes("Pagos/Excel_InformeCaja?telefono=" + tel + "&comprobante=&fechainicio=&fechacorte=")));
+
+            // A client's name with a slash stays a file of the export folder.
+            Assert.Contains("Pesca " + tel + " A/B", Archivos.TextoExcel(s.Bytes("Pagos/Excel_InformeCte?telefono=" + tel + "&rutcompleto=1-K&cliente=Pesca " + tel + " A%2FB")));
+            var raiz = new System.IO.DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!System.IO.Directory.Exists(System.IO.Path.Combine(raiz.FullName, "src", "Upload", "Excel"))) raiz = raiz.Parent;
+            Assert.False(System.IO.Directory.Exists(System.IO.Path.Combine(raiz.FullName, "src", "Upload", "Excel", "Cte_Pesca " + tel + " A")));
+        }
+
+        [Fact]
+        public void Los_listados_de_caja_devuelven_su_conexion()
+        {
+            Func<int> conexiones = () => int.Parse(Bd.Valor("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE DB='normeria_prueba3'"));
+            foreach (var url in new[] { "partialListadoFormaPago?comprobante=0", "partialListadoPagosInformeCaja?telefono=&comprobante=0&fechainicio=&fechacorte=" })
+            {
+                int antes = conexiones();
+                for (int i = 0; i < 20; i++) s.Get("Pagos/" + url);
+                Assert.True(conexiones() - antes < 3, url + ": " + antes + " -> " + conexiones());
+            }
+        }
+
+        [Fact]
         public void GuardarPago_sin_sesion_por_GET_responde_menos_uno()
         {
             Assert.Equal("-1", new Sesion().Get("Pagos/GuardarPago?telefono=1"));
