@@ -1269,6 +1269,7 @@ namespace NormeRia.Controllers
                 double PagadoCli = 0;
                 double pendienteCli = 0;
                 double TotalGeneral_saldo = 0;
+                string pedidoant = "";
 
                 using (MySqlCommand command = new MySqlCommand(sqlpedidos, conexion.con))
                 {
@@ -1282,8 +1283,9 @@ namespace NormeRia.Controllers
                             pendienteCli = Convert.ToDouble(reader["abonos"]);
                            
 
-                            TotalDocumento = PagadoCli - pendienteCli;
-                            TotalGeneral_saldo = TotalDocumento + TotalGeneral_saldo;
+                            if (reader["registro"].ToString() != pedidoant) { TotalDocumento = PagadoCli; TotalGeneral_saldo += PagadoCli; pedidoant = reader["registro"].ToString(); }
+                            TotalDocumento = TotalDocumento - pendienteCli;
+                            TotalGeneral_saldo = TotalGeneral_saldo - pendienteCli;
 
                             string join_comprobante = reader[0].ToString();
                             string join_pedido = reader[1].ToString();
@@ -1366,6 +1368,7 @@ namespace NormeRia.Controllers
             double total = 0;
             double abono = 0;
             double saldo = 0;
+            string pedidoant = "";
 
 
             conexion.conectar();
@@ -1394,8 +1397,9 @@ namespace NormeRia.Controllers
                 total_items++;
                 total = Convert.ToDouble(row["total"]);
                 abono = Convert.ToDouble(row["abonos"]);
-                saldo = total - abono;
-                totalGeneral = saldo + totalGeneral;
+                if (row[0].ToString() != pedidoant) { saldo = total; totalGeneral += total; pedidoant = row[0].ToString(); }
+                saldo = saldo - abono;
+                totalGeneral = totalGeneral - abono;
                 Lista.Add(new PagosDModels()
                 {
                     pedido = row[0].ToString(),

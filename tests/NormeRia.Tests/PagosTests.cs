@@ -200,6 +200,9 @@ namespace NormeRia.Tests
             Assert.Contains("\"value\":1", Pagar(tel, p, new[] { 4000 }, 4000, 0));
             Assert.DoesNotContain("<td>" + p[0] + "</td>", s.Get("Pagos/partialDeudaPorClientes_Pagar?telefono=" + tel));
             Assert.Equal("2", Bd.Valor("SELECT COUNT(*) FROM pagosd WHERE numerodoc=@p0 AND tipodoc=11", p[0]));
+            // The account statement shows each instalment and ends with nothing owed.
+            Assert.Contains("<th>0</th>", s.Get("Pagos/partialDeudaPorClientes?telefono=" + tel));
+            Assert.EndsWith("TOTAL|0", Archivos.TextoExcel(s.Bytes("Pagos/Excel_InformeCte?telefono=" + tel + "&rutcompleto=1-K&cliente=Cliente " + tel)));
         }
 
         [Fact]
