@@ -107,14 +107,14 @@ namespace NormeRia.Controllers
 
             try
             {
-                conexion.conectar();
-                MySqlDataAdapter adapter = new MySqlDataAdapter(msg, conexion.con);
-                adapter.SelectCommand.Parameters.AddWithValue("@registro", registro);
-                adapter.Fill(dt);
+            conexion.conectar();
+            MySqlDataAdapter adapter = new MySqlDataAdapter(msg, conexion.con);
+            adapter.SelectCommand.Parameters.AddWithValue("@registro", registro);
+            adapter.Fill(dt);
             }
             finally
             {
-                conexion.cerrar();
+            conexion.cerrar();
             }
             foreach (DataRow row in dt.Rows)
             {
