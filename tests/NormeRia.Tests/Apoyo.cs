@@ -88,6 +88,9 @@ namespace NormeRia.Tests
 
         public static int Ejecutar(string sql, params object[] valores) { return Ejecutar(Principal, sql, valores); }
 
+        // The connections open on the application's database (a job that leaks leaves them behind).
+        public static int Conexiones() { return int.Parse(Valor("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE DB='normeria_prueba3'")); }
+
         public static int Ejecutar(Base conexion, string sql, params object[] valores)
         {
             using (var con = new MySqlConnection(conexion.Cadena))

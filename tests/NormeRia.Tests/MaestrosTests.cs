@@ -181,14 +181,13 @@ namespace NormeRia.Tests
         {
             var s = Sesion.Ingresar();
             var region = Unico("R");
-            Func<int> conexiones = () => int.Parse(Bd.Valor("SELECT COUNT(*) FROM information_schema.processlist WHERE db='normeria_prueba3'"));
-            var antes = conexiones();
+            var antes = Bd.Conexiones();
             for (int i = 0; i < 20; i++)
             {
                 Bd.Ejecutar("INSERT INTO comunas (nombre, region) VALUES ('Borrar', @p0)", region);
                 Assert.Equal("1", s.Post("Zonas/EliminarZona", "codigo", Bd.Valor("SELECT MAX(codigo) FROM comunas WHERE region=@p0", region)));
             }
-            Assert.True(conexiones() - antes <= 2);
+            Assert.True(Bd.Conexiones() - antes <= 2);
         }
 
         [Fact]

@@ -240,12 +240,11 @@ namespace NormeRia.Tests
         [Fact]
         public void Los_listados_de_caja_devuelven_su_conexion()
         {
-            Func<int> conexiones = () => int.Parse(Bd.Valor("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE DB='normeria_prueba3'"));
             foreach (var url in new[] { "partialListadoFormaPago?comprobante=0", "partialListadoPagosInformeCaja?telefono=&comprobante=0&fechainicio=&fechacorte=" })
             {
-                int antes = conexiones();
+                int antes = Bd.Conexiones();
                 for (int i = 0; i < 20; i++) s.Get("Pagos/" + url);
-                Assert.True(conexiones() - antes < 3, url + ": " + antes + " -> " + conexiones());
+                Assert.True(Bd.Conexiones() - antes < 3, url + ": " + antes + " -> " + Bd.Conexiones());
             }
         }
 

@@ -200,15 +200,14 @@ namespace NormeRia.Tests
         {
             var s = Sesion.Ingresar();
             Bd.Ejecutar("REPLACE INTO productos (codigo, nombre) VALUES ('TPR10', 'Conexiones TPR10')");
-            var conexiones = "SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE USER='admin'";
-            var antes = int.Parse(Bd.Valor(conexiones));
+            var antes = Bd.Conexiones();
             for (int i = 0; i < 20; i++)
             {
                 Assert.Equal("1", s.Post("Productos/ModificarPresentacion", "codigo", "0", "nombre", "TPR10"));
                 Assert.Equal("1", s.Post("Productos/GuardarPrecio", "codigo", "TPR10", "precio", "100", "costo", "1"));
                 Assert.Equal("1", s.Post("Productos/GuardarPrecioRestaurant", "codigo", "TPR10", "precio", "100", "costo", "1"));
             }
-            Assert.InRange(int.Parse(Bd.Valor(conexiones)) - antes, -100, 2);
+            Assert.InRange(Bd.Conexiones() - antes, -100, 2);
         }
 
         [Fact]
