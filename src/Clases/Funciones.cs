@@ -173,7 +173,7 @@ namespace NormeRia.Clases
         /// </summary>
         public string StrExtract(string cSearchExpression, string cBeginDelim, string cEndDelim, int nFlags, int nOccur)
         {
-            string cDelim, cDelim2, cResult;
+            string cTexto, cInicio, cFin;
             int nStart, nFinish, nNesting, nI, nOcurrences;
 
             string result = "";
@@ -181,14 +181,14 @@ namespace NormeRia.Clases
             int finish = 0;
             int delim = 0;
 
-            cDelim = cSearchExpression;
-            cDelim2 = cBeginDelim;
-            cResult = cEndDelim;
+            cTexto = cSearchExpression;
+            cInicio = cBeginDelim;
+            cFin = cEndDelim;
             nNesting = 0;
             for (nI = 1; nI <= nOccur; nI++)
             {
-                start = cDelim.IndexOf(cDelim2, delim);
-                finish = start < 0 ? -1 : cDelim.IndexOf(cResult, start + cDelim2.Length);
+                start = cTexto.IndexOf(cInicio, delim);
+                finish = start < 0 ? -1 : cTexto.IndexOf(cFin, start + cInicio.Length);
 
                 nNesting = finish;
             }
@@ -202,14 +202,14 @@ namespace NormeRia.Clases
             {
                 if (finish > start)
                 {
-                    result = cDelim.Substring(start + cDelim2.Length, finish - (start + cDelim2.Length));
+                    result = cTexto.Substring(start + cInicio.Length, finish - (start + cInicio.Length));
                 }
             }
             else
             {
                 if (finish > start)
                 {
-                    result = cDelim.Substring(start, (finish + cResult.Length) - start);
+                    result = cTexto.Substring(start, (finish + cFin.Length) - start);
                 }
             }
             return result;

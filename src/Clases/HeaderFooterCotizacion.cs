@@ -64,7 +64,7 @@ namespace NormeRia.Clases
             HeaderTable.AddCell(cell);
 
             // Position matters here. Index 0 is the tax ID, then name, business line, head office,
-            // city, phone, web and email, and at least eight entries are expected.
+            // city, phone, commune and email, and at least eight entries are expected.
             string[] datosempresa = funciones.ObtieneDatosEmpresa();
 
             string RT = datosempresa[0];
@@ -143,8 +143,8 @@ namespace NormeRia.Clases
             Header2Table.DefaultCell.Border = 0;
 
             //Ancho de columa en porcentajes
-            float[] hedetc23 = new float[] { 100f };
-            Header2Table.SetWidths(hedetc23);
+            float[] widthsHeader2 = new float[] { 100f };
+            Header2Table.SetWidths(widthsHeader2);
 
             Paragraph rutk = new Paragraph();
             rutk.Add(new Chunk("RUT: " + rut, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
@@ -358,8 +358,8 @@ namespace NormeRia.Clases
             recepTable23.DefaultCell.Border = 0;
 
             //Ancho de columa en porcentajes
-            float[] hedetc786 = new float[] { 50f, 50f };
-            recepTable23.SetWidths(hedetc786);
+            float[] widthsRecep23 = new float[] { 50f, 50f };
+            recepTable23.SetWidths(widthsRecep23);
 
             // Stays 0 and only adds nothing to the footer's y below.
             float mn_largo2 = 0;

@@ -62,8 +62,8 @@ namespace NormeRia.Clases
             // with a date of 5 March 2024 gives "SANTIAGO, 5 " + the upper-cased MonthName(3) + "
             // 2024".
             string meshead = funciones.MonthName(DateTime.Parse(InventarioMaestro.fecha).Month).ToUpper();
-            string dueMes = DateTime.Parse(InventarioMaestro.fecha).Day.ToString();
-            string ciudadFechaInv = ciudad.ToUpper() + ", " + dueMes + " " + meshead + " " + DateTime.Parse(InventarioMaestro.fecha).Year.ToString();
+            string dia = DateTime.Parse(InventarioMaestro.fecha).Day.ToString();
+            string ciudadFechaInv = ciudad.ToUpper() + ", " + dia + " " + meshead + " " + DateTime.Parse(InventarioMaestro.fecha).Year.ToString();
 
             Paragraph linea = new Paragraph();
             linea.Add(new Chunk(""));

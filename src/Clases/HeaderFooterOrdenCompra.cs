@@ -147,8 +147,7 @@ namespace NormeRia.Clases
             cell.AddElement(p10);
             cell.PaddingTop = 10f;
             cell.PaddingBottom = 20f;
-            // Evaluates to 2, giving a 2-point box around the RUT, title and order number.
-            cell.BorderWidth = 3 - 1;
+            cell.BorderWidth = 2f;
 
 
             Col_3.AddCell(cell);
@@ -372,7 +371,7 @@ namespace NormeRia.Clases
                        0,// first row
                        -1,  // last row
                        document.LeftMargin,
-                       writer.PageSize.GetTop(document.TopMargin) + 290 - 155,
+                       writer.PageSize.GetTop(document.TopMargin) + 135,
                        writer.DirectContent
            );
 
@@ -438,7 +437,7 @@ namespace NormeRia.Clases
             // under es-CL.
             pr.Add(new Chunk(Encabezado.subtotal.ToString("N0"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
             cell = new PdfPCell();
-            cell.PaddingTop = 0; ;
+            cell.PaddingTop = 0;
             pr.Alignment = 2;
             cell.BorderWidthLeft = 1f;
             cell.BorderWidthTop = 0;
@@ -534,7 +533,7 @@ namespace NormeRia.Clases
             pr = new Paragraph();
             // The two empty full-width rows add bottom space inside the amounts column so it lines
             // up with the observation box.
-            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, BaseColor.Black))); ;
+            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.SetLeading(0, 1f);
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;
@@ -546,7 +545,7 @@ namespace NormeRia.Clases
             Col_23.AddCell(cell);
 
             pr = new Paragraph();
-            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, BaseColor.Black))); ;
+            pr.Add(new Chunk("", FontFactory.GetFont("Arial", 5, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
             pr.SetLeading(0, 1f);
             cell = new PdfPCell();
             cell.BorderWidthLeft = 0;

@@ -37,12 +37,12 @@ namespace NormeRia.Clases
             // unreadable path throws here, and that stops the page from closing.
             iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(PathImageMW);
             // The vertical coordinate: half the page height less half the image height.
-            // Example: on a 595 x 842 page with a 200 x 100 image, x = 421 - 50 = 371.
-            float x = (writer.PageSize.Top / 2) - (img.Height / 2);
+            // Example: on a 595 x 842 page with a 200 x 100 image, y = 421 - 50 = 371.
+            float y = (writer.PageSize.Top / 2) - (img.Height / 2);
             // The horizontal coordinate: half the page width less half the image width. With the
-            // same numbers, y = 297.5 - 100 = 197.5, and the image lands at (327.5, 371).
-            float y = (writer.PageSize.Right / 2) - (img.Width / 2);
-            img.SetAbsolutePosition(y + 130, x);
+            // same numbers, x = 297.5 - 100 = 197.5, and the image lands at (327.5, 371).
+            float x = (writer.PageSize.Right / 2) - (img.Width / 2);
+            img.SetAbsolutePosition(x + 130, y);
             PdfGState graphicsState = new PdfGState();
             // The 0.72 fill opacity is set in the graphics state of the under layer, so it affects
             // the watermark drawn next and anything later drawn on that layer of this page.

@@ -67,9 +67,9 @@ namespace NormeRia.Clases
             string razon_social = datosEmpresa[1];
             string giro = datosEmpresa[2];
             string direccion = datosEmpresa[3];
-            string comuna = datosEmpresa[4];
+            string ciudad = datosEmpresa[4];
             string telefono = datosEmpresa[5];
-            string web = datosEmpresa[6];
+            string comuna = datosEmpresa[6];
             string email_data = datosEmpresa[7];
 
             rut = funciones.formatearRut(rut);
@@ -79,7 +79,7 @@ namespace NormeRia.Clases
             String nommes = funciones.MonthName(DateTime.Now.Month).ToUpper();
             String diahoy = DateTime.Now.Day.ToString();
 
-            String ciudad_fecha = comuna.ToUpper() + ", " + diahoy + " " + nommes + " " + DateTime.Now.Year.ToString();
+            String ciudad_fecha = ciudad.ToUpper() + ", " + diahoy + " " + nommes + " " + DateTime.Now.Year.ToString();
 
 
             // Empty spacer paragraph. The same instance is added between each company line.
