@@ -63,29 +63,29 @@ namespace NormeRia.Controllers
         }
         public ActionResult obtiene_pdf_inventario(String registro, String comprobante)
         {
-            String mensaje = "";
+            String query = "";
 
             conexion.conectar(); //conectamos a la bd
 
-            mensaje += " SELECT";
-            mensaje += " comprobante,";
-            mensaje += " DATE_FORMAT(fecha ,'%Y-%m-%d') AS fecha,";
-            mensaje += " CONCAT(CAST(rut AS CHAR),'-',dv) AS rut,";
-            mensaje += " nombre,";
-            mensaje += " subtotal,";
-            mensaje += " descuentos,";
-            mensaje += " afectoiva,";
-            mensaje += " exento,";
-            mensaje += " iva,";
-            mensaje += " ila,";
-            mensaje += " total,";
-            mensaje += " obs";
-            mensaje += " from libro";
-            mensaje += " where registro=@registro";
+            query += " SELECT";
+            query += " comprobante,";
+            query += " DATE_FORMAT(fecha ,'%Y-%m-%d') AS fecha,";
+            query += " CONCAT(CAST(rut AS CHAR),'-',dv) AS rut,";
+            query += " nombre,";
+            query += " subtotal,";
+            query += " descuentos,";
+            query += " afectoiva,";
+            query += " exento,";
+            query += " iva,";
+            query += " ila,";
+            query += " total,";
+            query += " obs";
+            query += " from libro";
+            query += " where registro=@registro";
 
             DataTable datatableMaestro = new DataTable();
 
-            MySqlDataAdapter adapter = new MySqlDataAdapter(mensaje, conexion.con);
+            MySqlDataAdapter adapter = new MySqlDataAdapter(query, conexion.con);
             adapter.SelectCommand.Parameters.AddWithValue("@registro", registro);
             adapter.Fill(datatableMaestro);
 
@@ -125,19 +125,19 @@ namespace NormeRia.Controllers
 
             List<CarritoInventarioModels> detalleRecepcion = new List<CarritoInventarioModels>();
 
-            mensaje = "SELECT ";
-            mensaje += "codigo,";
-            mensaje += "cantidad,";
-            mensaje += "unidad,";
-            mensaje += "detalle,";
-            mensaje += "precio,";
-            mensaje += "valor,";
-            mensaje += "obs ";
-            mensaje += "from librod where registro=@registro";
+            query = "SELECT ";
+            query += "codigo,";
+            query += "cantidad,";
+            query += "unidad,";
+            query += "detalle,";
+            query += "precio,";
+            query += "valor,";
+            query += "obs ";
+            query += "from librod where registro=@registro";
 
             DataTable dataTable = new DataTable();
 
-            MySqlDataAdapter dataadapter = new MySqlDataAdapter(mensaje, conexion.con);
+            MySqlDataAdapter dataadapter = new MySqlDataAdapter(query, conexion.con);
             dataadapter.SelectCommand.Parameters.AddWithValue("@registro", registro);
             dataadapter.Fill(dataTable);
 
@@ -166,8 +166,8 @@ namespace NormeRia.Controllers
 
             conexion.cerrar();
 
-            byte[] logo = generapdfInventario(inventario, fecha, rutproveedor, nombreproveedor, subtotal, descuentos, afecto, exento, iva, ila, total, observacion, comprobante, detalleRecepcion);
-            return File(logo, "application/pdf");
+            byte[] pdf = generapdfInventario(inventario, fecha, rutproveedor, nombreproveedor, subtotal, descuentos, afecto, exento, iva, ila, total, observacion, comprobante, detalleRecepcion);
+            return File(pdf, "application/pdf");
 
         }
 
@@ -185,52 +185,51 @@ namespace NormeRia.Controllers
             DocumentoMaestro.numero = inventario;
 
 
-            byte[] buffer = itext_anulacion_inventario(DocumentoMaestro, detalleRecepcion);
-            return buffer;
+            return itext_anulacion_inventario(DocumentoMaestro, detalleRecepcion);
         }
 
         public byte[] itext_anulacion_inventario(InventarioMaestroModels DocumentoMaestro, List<CarritoInventarioModels> carrito)
         {
             String mensajeError = "";
             String Server_Path = Server.MapPath("~/Upload/");
-            String dtb = "";
+            String paso = "";
             try
             {
-                dtb = "1";
+                paso = "1";
 
 
-                dtb = "2";
-                dtb = "3";
-                dtb = "4";
+                paso = "2";
+                paso = "3";
+                paso = "4";
 
                 byte[] buffer = null;
                 int TopMar = 140;
 
-                dtb = "5";
+                paso = "5";
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
 
 
-                    dtb = "6";
+                    paso = "6";
                     var BottomMar = 170;
-                    dtb = "7";
+                    paso = "7";
                     byte[] Logo = func.obtieneLogo(); //obtenemos LOGO
 
 
 
                     using (iTextSharp.text.Document document = new iTextSharp.text.Document(iTextSharp.text.PageSize.Letter, 25, 25, TopMar, BottomMar))
                     {
-                        dtb = "8";
+                        paso = "8";
                         iTextSharp.text.pdf.PdfWriter writer = iTextSharp.text.pdf.PdfWriter.GetInstance(document, memoryStream);
                         int campo_tom = 0;
-                        dtb = "9";
+                        paso = "9";
                         writer.PageEvent = new NormeRia.Clases.HeaderFooterInventario(Logo, DocumentoMaestro);
 
-                        dtb = "10";
+                        paso = "10";
                         document.Open();
 
-                        dtb = "11";
+                        paso = "11";
                         iTextSharp.text.pdf.PdfPTable tabecabecera = new iTextSharp.text.pdf.PdfPTable(3);
                         tabecabecera.DefaultCell.Border = 0;
                         tabecabecera.WidthPercentage = 100;
@@ -255,8 +254,8 @@ namespace NormeRia.Controllers
                         tabecabecera.AddCell(cell);
                         document.Add(tabecabecera);
 
-                        dtb = "12";
-                        dtb = "15";
+                        paso = "12";
+                        paso = "15";
 
 
                         iTextSharp.text.pdf.PdfPTable tableCarrito = new iTextSharp.text.pdf.PdfPTable(6);
@@ -344,7 +343,7 @@ namespace NormeRia.Controllers
 
                         foreach (CarritoInventarioModels row in carrito)
                         {
-                            dtb = "16";
+                            paso = "16";
 
 
                             prTitle = new iTextSharp.text.Paragraph();
@@ -394,7 +393,7 @@ namespace NormeRia.Controllers
                             tableCarrito.AddCell(cell);
 
                             prTitle = new iTextSharp.text.Paragraph();
-                            prTitle.Add(new iTextSharp.text.Chunk(Convert.ToInt32(row.valor).ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
+                            prTitle.Add(new iTextSharp.text.Chunk(row.valor.ToString("N0"), iTextSharp.text.FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, iTextSharp.text.BaseColor.Black)));
                             prTitle.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
 
                             cell = new iTextSharp.text.pdf.PdfPCell();
@@ -403,29 +402,29 @@ namespace NormeRia.Controllers
                             tableCarrito.AddCell(cell);
 
                         }
-                        dtb = "17";
+                        paso = "17";
 
                         document.Add(tableCarrito);
 
-                        dtb = "18";
+                        paso = "18";
                         document.Close();
 
 
-                        dtb = "19";
+                        paso = "19";
                         buffer = memoryStream.ToArray();
                         Session["ss_anulacion_ajuste"] = buffer;
                         Session["ss_comprobante_inventario"] = DocumentoMaestro.numero;
                     }
                 }
 
-                dtb = "xx";
+                paso = "xx";
                 return buffer;
             }
             catch (Exception ex)
             {
 
                 mensajeError = ex.Message;
-                System.IO.File.WriteAllText(Server_Path + "wow_error.txt", dtb + ": " + mensajeError);
+                System.IO.File.WriteAllText(Server_Path + "wow_error.txt", paso + ": " + mensajeError);
                 return null;
 
             }
@@ -803,11 +802,11 @@ namespace NormeRia.Controllers
                 DocumentoMaestro.email_prov = email_prov;
                 DocumentoMaestro.ordendecompra = ordendecompra;
                 DocumentoMaestro.subtotal = subtotal.ToString("N0");
-                DocumentoMaestro.afecto = Convert.ToInt32(afecto).ToString("N0");
-                DocumentoMaestro.exento = Convert.ToInt32(exento).ToString("N0");
-                DocumentoMaestro.iva = Convert.ToInt32(iva).ToString("N0");
+                DocumentoMaestro.afecto = afecto.ToString("N0");
+                DocumentoMaestro.exento = exento.ToString("N0");
+                DocumentoMaestro.iva = iva.ToString("N0");
                 DocumentoMaestro.porc_iva = porc.ToString() + "%";
-                DocumentoMaestro.total = Convert.ToInt32(total).ToString("N0");
+                DocumentoMaestro.total = total.ToString("N0");
                 DocumentoMaestro.observacion = observacion;
 
                 List<OrdenesDModels> lista = new List<OrdenesDModels>();
@@ -1077,7 +1076,7 @@ namespace NormeRia.Controllers
                                 ws.Cell(fila, 8).Value = xexento.ToString();
                                 ws.Cell(fila, 9).Value = xiva.ToString();
                                 ws.Cell(fila, 10).Value = xtotal.ToString();
-                                ws.Cell(fila, 11).Value = xordendecompra.ToString();
+                                ws.Cell(fila, 11).Value = xordendecompra;
                                    
                                 for (int i = 6; i < columnas; i++)
                                 {
@@ -1292,8 +1291,8 @@ namespace NormeRia.Controllers
 
                 int item = 0;
                 int ordenid = 0;
-                double saldoU = 0;
-                double saldoV = 0;
+                double saldoValor = 0;
+                double saldoUnidades = 0;
                 double saldoNuevo = 0;
                 double ponderado = 0;
                 double entradas = 0;
@@ -1310,7 +1309,7 @@ namespace NormeRia.Controllers
                     cmdinicio.ExecuteScalar();
 
                     String tipomov = "AI";
-                    int numeroOTO = Obtener_Numero_Documento(tipomov, bodega);
+                    int numeroComprobante = Obtener_Numero_Documento(tipomov, bodega);
 
                     query = "INSERT libro SET bodega = @bodega, tipomov = @tipomov, comprobante = @comprobante, tipodoc = @bodega, numerodoc = @comprobante, fecha = curdate(), nombre = @nombre";
 
@@ -1318,7 +1317,7 @@ namespace NormeRia.Controllers
                     MySqlCommand command = new MySqlCommand(query, conexion.con);
                     command.Parameters.Add(new MySqlParameter("@bodega", (bodega)));
                     command.Parameters.Add(new MySqlParameter("@tipomov", (tipomov)));
-                    command.Parameters.Add(new MySqlParameter("@comprobante", (numeroOTO)));
+                    command.Parameters.Add(new MySqlParameter("@comprobante", (numeroComprobante)));
                     command.Parameters.Add(new MySqlParameter("@nombre", ("AJUSTE INVENTARIO")));
                     command.ExecuteNonQuery();
 
@@ -1345,15 +1344,15 @@ namespace NormeRia.Controllers
                                 if (readerStockproducto.Read())
                                 {
                                     existe = 1;
-                                    saldoU = Convert.ToDouble(readerStockproducto["saldov"]);
-                                    saldoV = Convert.ToDouble(readerStockproducto["saldo"]);
+                                    saldoValor = Convert.ToDouble(readerStockproducto["saldov"]);
+                                    saldoUnidades = Convert.ToDouble(readerStockproducto["saldo"]);
 
                                 }
                                 else
                                 {
                                     existe = 0;
-                                    saldoU = 0;
-                                    saldoV = 0;
+                                    saldoValor = 0;
+                                    saldoUnidades = 0;
                                 }
                             }
                         }
@@ -1366,15 +1365,15 @@ namespace NormeRia.Controllers
 
                         String referencia = row[5].ToString().Replace(",", ".");
 
-                        double calculoa = (saldoV - cantidadnueva) * -1;
+                        double calculoa = (saldoUnidades - cantidadnueva) * -1;
                         double calculov = 0;
                         double precio = Convert.ToDouble(row["precio"]);
-                        double cantidadantts = Math.Round(saldoU - valornuevo ,0, MidpointRounding.AwayFromZero) * -1;
+                        double cantidadantts = Math.Round(saldoValor - valornuevo ,0, MidpointRounding.AwayFromZero) * -1;
                         calculov = Math.Round(precio, 2, MidpointRounding.AwayFromZero);
                         double valor = calculov * calculoa;
 
                         item = item + 1;
-                        saldoNuevo = saldoU + valor;
+                        saldoNuevo = saldoValor + valor;
 
 
                         ponderado = 0;
@@ -1402,7 +1401,7 @@ namespace NormeRia.Controllers
                         MySqlCommand command2 = new MySqlCommand(query, conexion.con);
                         command2.Parameters.AddWithValue("@bodega", bodega);
                         command2.Parameters.AddWithValue("@registro", ordenid);
-                        command2.Parameters.AddWithValue("@comprobante", numeroOTO);
+                        command2.Parameters.AddWithValue("@comprobante", numeroComprobante);
                         command2.Parameters.AddWithValue("@item", item);
                         command2.Parameters.AddWithValue("@tipomov", tipomov);
                         command2.Parameters.AddWithValue("@saldou", cantidadnueva);
@@ -1453,7 +1452,7 @@ namespace NormeRia.Controllers
                             }
                             else
                             {
-                                saldoNuevo = saldoU + valor;
+                                saldoNuevo = saldoValor + valor;
                             }
 
                             string querystock = " UPDATE stocks";
@@ -1541,13 +1540,13 @@ namespace NormeRia.Controllers
 
             double stock = 0;
 
-            DataTable datatablePrecioMaterial = new DataTable();
+            DataTable datatableStock = new DataTable();
             MySqlDataAdapter adapter = new MySqlDataAdapter("SELECT saldo FROM stocks WHERE bodega=@bodega AND codigo=@codigo", conexion.con);
             adapter.SelectCommand.Parameters.AddWithValue("@codigo", codigo);
             adapter.SelectCommand.Parameters.AddWithValue("@bodega", bodega);
-            adapter.Fill(datatablePrecioMaterial);
+            adapter.Fill(datatableStock);
 
-            foreach (DataRow row in datatablePrecioMaterial.Rows)
+            foreach (DataRow row in datatableStock.Rows)
             {
 
                 stock = Convert.ToDouble(row[0]);
@@ -1632,7 +1631,7 @@ namespace NormeRia.Controllers
                 {
 
                     double precioincno = Convert.ToDouble(row.valor);
-                    double subtotal = Convert.ToDouble(row.valor) * Convert.ToDouble(row.cantidad);
+                    double subtotal = Convert.ToDouble(row.valor) * row.cantidad;
 
                     query = "INSERT inventarios Set bodega = @bodega,fecha ='0000-00-00',codigo = @codigo,nombre =@nombre,unidad = @unidad,cantidad = @cantidad,precio = @precio,valor = @valor,obs =@obs";
                     MySqlCommand cmd3 = new MySqlCommand(query, conexion.con);

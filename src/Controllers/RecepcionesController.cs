@@ -496,7 +496,7 @@ namespace NormeRia.Controllers
         {
 
             string loglocalupload = Server.MapPath("~/Upload/");
-            String erroresquevender = "";
+            String mensajeError = "";
             string seq = "";
             try
             {
@@ -508,7 +508,7 @@ namespace NormeRia.Controllers
                 seq = "2";
                 byte[] fileb = null;
 
-                int vertical = 235;
+                int margensuperior = 235;
 
                 seq = "5";
 
@@ -516,12 +516,12 @@ namespace NormeRia.Controllers
                 {
                     seq = "6";
 
-                    int margentop = 180;
+                    int margeninferior = 180;
                     seq = "7";
                     conexion.conectar();
                     byte[] fileb2 = obtieneLogo();
                     conexion.cerrar();
-                    using (Document document = new Document(PageSize.Letter, 25, 25, vertical, margentop))
+                    using (Document document = new Document(PageSize.Letter, 25, 25, margensuperior, margeninferior))
                     {
                         seq = "8";
                         PdfWriter writer = PdfWriter.GetInstance(document, ms);
@@ -690,7 +690,7 @@ namespace NormeRia.Controllers
                             tablaresumen.AddCell(cell27);
 
                             paragraph27 = new Paragraph();
-                            paragraph27.Add(new Chunk(Convert.ToDouble(docdet.precio).ToString("N2"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
+                            paragraph27.Add(new Chunk(docdet.precio.ToString("N2"), FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.NORMAL, BaseColor.Black)));
                             paragraph27.Alignment = Element.ALIGN_RIGHT;
                             cell27 = new PdfPCell();
                             cell27.Border = 0;
@@ -738,9 +738,9 @@ namespace NormeRia.Controllers
             }
             catch (Exception e)
             {
-                erroresquevender = e.Message;
+                mensajeError = e.Message;
 
-                System.IO.File.WriteAllText(loglocalupload + "wow_error.txt", seq + ": " + erroresquevender);
+                System.IO.File.WriteAllText(loglocalupload + "wow_error.txt", seq + ": " + mensajeError);
 
                 return null;
             }
@@ -765,13 +765,13 @@ namespace NormeRia.Controllers
                 clist.Add(new OrdenesDModels
                 {
                     codigo = dr[0].ToString(),
-                    pendiente = (double)(Double.Parse(dr[1].ToString())),
+                    pendiente = Double.Parse(dr[1].ToString()),
                     unidad = dr[2].ToString(),
                     detalle = dr[3].ToString(),
                     observacion = dr[4].ToString(),
-                    precio = (double)(Double.Parse(dr[5].ToString())),
-                    desc1 = (double)(Double.Parse(dr[6].ToString())),
-                    valor = (double)(Double.Parse(dr[7].ToString())),
+                    precio = Double.Parse(dr[5].ToString()),
+                    desc1 = Double.Parse(dr[6].ToString()),
+                    valor = Double.Parse(dr[7].ToString()),
                     ex = Int32.Parse(dr[8].ToString()),
                 });
             }
@@ -790,9 +790,9 @@ namespace NormeRia.Controllers
             }
 
             double porc_iva = 19;
-            DataTable morgreso = new DataTable();
+            DataTable datos_iva = new DataTable();
            
-            foreach (DataRow dr in morgreso.Rows)
+            foreach (DataRow dr in datos_iva.Rows)
             {
                 porc_iva = Double.Parse(dr[0].ToString());
             }
