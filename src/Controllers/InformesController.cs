@@ -156,7 +156,7 @@ namespace NormeRia.Controllers
             }
             //MODO DE LISTADO EN EXCEL CON TODOS LOS DETALLES
             string mpath = Server.MapPath("~/Upload/Excel/");
-            string mhare = "";
+            string merror = "";
             try
             {
                 //configuracion
@@ -288,10 +288,10 @@ namespace NormeRia.Controllers
                             worksheet.Cell(mFilaInicio, 11).Value = _precio;
                             worksheet.Cell(mFilaInicio, 12).Value = _valor;
                             worksheet.Cell(mFilaInicio, 13).Value = _costo;
-                            for (int gtot = 11; gtot < (mcolumnas + 1); gtot++)
+                            for (int columna = 11; columna < mcolumna; columna++)
                             {
-                                worksheet.Cell(mFilaInicio, gtot).Style.NumberFormat.Format = "#,##0";
-                                worksheet.Cell(mFilaInicio, gtot).Style.Alignment.SetHorizontal(XLAlignmentHorizontalValues.Right);
+                                worksheet.Cell(mFilaInicio, columna).Style.NumberFormat.Format = "#,##0";
+                                worksheet.Cell(mFilaInicio, columna).Style.Alignment.SetHorizontal(XLAlignmentHorizontalValues.Right);
                             }
 
 
@@ -317,8 +317,8 @@ namespace NormeRia.Controllers
             }
             catch (Exception ex)
             {
-                mhare = ex.Message;
-                System.IO.File.WriteAllText(mpath + "wow_error", mhare);
+                merror = ex.Message;
+                System.IO.File.WriteAllText(mpath + "wow_error", merror);
                 return null;
             }
         }
@@ -331,7 +331,7 @@ namespace NormeRia.Controllers
             }
             //MODO DE LISTADO EN EXCEL CON RESUMEN
             string mpath = Server.MapPath("~/Upload/Excel/");
-            string mhare = "";
+            string merror = "";
             try
             {
                 //configuracion
@@ -465,8 +465,8 @@ namespace NormeRia.Controllers
             }
             catch (Exception ex)
             {
-                mhare = ex.Message;
-                System.IO.File.WriteAllText(mpath + "wow_error", mhare);
+                merror = ex.Message;
+                System.IO.File.WriteAllText(mpath + "wow_error", merror);
                 return null;
             }
         }
@@ -496,7 +496,7 @@ namespace NormeRia.Controllers
             }
             //MODO DE LISTADO EN EXCEL CON TODOS LOS DETALLES
             string mpath = Server.MapPath("~/Upload/Excel/");
-            string mhare = "";
+            string merror = "";
             try
             {
                 //configuracion
@@ -610,8 +610,8 @@ namespace NormeRia.Controllers
             }
             catch (Exception ex)
             {
-                mhare = ex.Message;
-                System.IO.File.WriteAllText(mpath + "wow_error", mhare);
+                merror = ex.Message;
+                System.IO.File.WriteAllText(mpath + "wow_error", merror);
                 return null;
             }
         }
@@ -641,7 +641,7 @@ namespace NormeRia.Controllers
             }
             //MODO DE LISTADO EN EXCEL CON TODOS LOS DETALLES
             string mpath = Server.MapPath("~/Upload/Excel/");
-            string mhare = "";
+            string merror = "";
             try
             {
                 //configuracion
@@ -794,8 +794,8 @@ namespace NormeRia.Controllers
             }
             catch (Exception ex)
             {
-                mhare = ex.Message;
-                System.IO.File.WriteAllText(mpath + "wow_error", mhare);
+                merror = ex.Message;
+                System.IO.File.WriteAllText(mpath + "wow_error", merror);
                 return null;
             }
         }
@@ -901,7 +901,7 @@ namespace NormeRia.Controllers
                 return Json(-1, JsonRequestBehavior.AllowGet);
             }
             string mpath = Server.MapPath("~/Upload/Excel/");
-            string mhare = "";
+            string merror = "";
             try
             {
                 //configuracion
@@ -1040,8 +1040,8 @@ namespace NormeRia.Controllers
             }
             catch (Exception ex)
             {
-                mhare = ex.Message;
-                System.IO.File.WriteAllText(mpath + "wow_error", mhare);
+                merror = ex.Message;
+                System.IO.File.WriteAllText(mpath + "wow_error", merror);
                 return null;
             }
         }

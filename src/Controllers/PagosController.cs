@@ -473,7 +473,7 @@ namespace NormeRia.Controllers
                 filaA.Height = 45;
 
                 int row = 3;
-                int col = 11 + 3;
+                int col = 13 + 1;
                 xWorkSheet.Style.Font.SetFontName("Arial");
 
                 xWorkSheet.Cell(3, 1).Value = "N°Doc";
@@ -972,7 +972,6 @@ namespace NormeRia.Controllers
                                 if (fechadocumento < fechacompara)
                                 {
                                     totaldias = (fechaactual - fechadocumento).TotalDays;
-                                    int aT = (fechaactual - fechadocumento).Days;
                                     fechacompara = fechadocumento;
                                 }
 
@@ -1024,7 +1023,6 @@ namespace NormeRia.Controllers
                                 if (fechadocumento < fechacompara)
                                 {
                                     totaldias = (fechaactual - fechadocumento).TotalDays;
-                                    int aT = (fechaactual - fechadocumento).Days;
                                     fechacompara = fechadocumento;
                                 }
                                 if (TotalPedido > 0)
@@ -1199,11 +1197,6 @@ namespace NormeRia.Controllers
                 filaA = xWorkSheet.Rows("2");
                 filaA.Height = 45;
 
-                filaA = xWorkSheet.Rows("1");
-                filaA.Height = 45;
-                filaA = xWorkSheet.Rows("2");
-                filaA.Height = 45;
-
                 int row = 3;
                 int col = 9 + 2;
                 xWorkSheet.Style.Font.SetFontName("Arial");
@@ -1266,8 +1259,8 @@ namespace NormeRia.Controllers
                 conexion.conectar();
 
                 double TotalDocumento = 0;
-                double PagadoCli = 0;
-                double pendienteCli = 0;
+                double totalCli = 0;
+                double abonoCli = 0;
                 double TotalGeneral_saldo = 0;
                 string pedidoant = "";
 
@@ -1279,32 +1272,32 @@ namespace NormeRia.Controllers
                     {
                         while (reader.Read())
                         {
-                            PagadoCli = Convert.ToDouble(reader["total"]);
-                            pendienteCli = Convert.ToDouble(reader["abonos"]);
+                            totalCli = Convert.ToDouble(reader["total"]);
+                            abonoCli = Convert.ToDouble(reader["abonos"]);
                            
 
-                            if (reader["registro"].ToString() != pedidoant) { TotalDocumento = PagadoCli; TotalGeneral_saldo += PagadoCli; pedidoant = reader["registro"].ToString(); }
-                            TotalDocumento = TotalDocumento - pendienteCli;
-                            TotalGeneral_saldo = TotalGeneral_saldo - pendienteCli;
+                            if (reader["registro"].ToString() != pedidoant) { TotalDocumento = totalCli; TotalGeneral_saldo += totalCli; pedidoant = reader["registro"].ToString(); }
+                            TotalDocumento = TotalDocumento - abonoCli;
+                            TotalGeneral_saldo = TotalGeneral_saldo - abonoCli;
 
-                            string join_comprobante = reader[0].ToString();
-                            string join_pedido = reader[1].ToString();
+                            string join_pedido = reader[0].ToString();
+                            string join_numerodoc = reader[1].ToString();
                             string join_fecha = reader[2].ToString();
                             string join_tipodoc = reader["tipodoc"].ToString();
                             string join_fecha_comprobante = reader["fechapag"].ToString();
-                            string join_registro = reader["comprobante"].ToString();
-                            string join_registro_ = reader["registro"].ToString();
+                            string join_comprobante = reader["comprobante"].ToString();
+                            string join_registro = reader["registro"].ToString();
 
 
                             row++;
                             xWorkSheet.Cell(row, 2).Value = join_tipodoc;
-                            xWorkSheet.Cell(row, 3).Value = join_comprobante;
-                            xWorkSheet.Cell(row, 4).Value = join_pedido;
+                            xWorkSheet.Cell(row, 3).Value = join_pedido;
+                            xWorkSheet.Cell(row, 4).Value = join_numerodoc;
                             xWorkSheet.Cell(row, 5).Value = join_fecha;
-                            xWorkSheet.Cell(row, 6).Value = PagadoCli;
-                            xWorkSheet.Cell(row, 7).Value = join_registro;
+                            xWorkSheet.Cell(row, 6).Value = totalCli;
+                            xWorkSheet.Cell(row, 7).Value = join_comprobante;
                             xWorkSheet.Cell(row, 8).Value = join_fecha_comprobante;
-                            xWorkSheet.Cell(row, 9).Value = pendienteCli;
+                            xWorkSheet.Cell(row, 9).Value = abonoCli;
                             xWorkSheet.Cell(row, 10).Value = TotalDocumento;
                             xWorkSheet.Cell(row, 2).Style.Alignment.SetHorizontal(ClosedXML.Excel.XLAlignmentHorizontalValues.Left);
                             xWorkSheet.Cell(row, 3).Style.Alignment.SetHorizontal(ClosedXML.Excel.XLAlignmentHorizontalValues.Left);
@@ -1468,14 +1461,14 @@ namespace NormeRia.Controllers
             DataTable dt = new DataTable();
             conexion.conectar();
 
-            string total = "SELECT ";
-            total += " DATE_FORMAT(pagosd.fechapag,'%d/%m/%Y') AS fecha,";
-            total += " pagosd.valor";
-            total += " FROM pagosd ";
-            total = total + " WHERE pagosd.numerodoc=@numerodoc AND pagosd.tipodoc = @tipodoc";
-            total += " ORDER BY pagosd.fechapag ASC";
+            string consulta = "SELECT ";
+            consulta += " DATE_FORMAT(pagosd.fechapag,'%d/%m/%Y') AS fecha,";
+            consulta += " pagosd.valor";
+            consulta += " FROM pagosd ";
+            consulta = consulta + " WHERE pagosd.numerodoc=@numerodoc AND pagosd.tipodoc = @tipodoc";
+            consulta += " ORDER BY pagosd.fechapag ASC";
 
-            MySqlDataAdapter adapter = new MySqlDataAdapter(total, conexion.con);
+            MySqlDataAdapter adapter = new MySqlDataAdapter(consulta, conexion.con);
             adapter.SelectCommand.Parameters.AddWithValue("@numerodoc", numerodoc);
             adapter.SelectCommand.Parameters.AddWithValue("@tipodoc", tipodoc);
             adapter.Fill(dt);
@@ -1764,17 +1757,17 @@ namespace NormeRia.Controllers
                     sqlpagosDetalle.Append("registro = @registro,");
                     sqlpagosDetalle.Append("valor = @pago");
 
-                    using (MySqlCommand commandpaguesti = new MySqlCommand(sqlpagosDetalle.ToString(), conexion.con))
+                    using (MySqlCommand commandpagosd = new MySqlCommand(sqlpagosDetalle.ToString(), conexion.con))
                     {
-                        commandpaguesti.Parameters.Add(new MySqlParameter("@fechapag", fechapag));
-                        commandpaguesti.Parameters.Add(new MySqlParameter("@registro", comprobante));
-                        commandpaguesti.Parameters.Add(new MySqlParameter("@pedido", item.pedido));
-                        commandpaguesti.Parameters.Add(new MySqlParameter("@rut", rutsindv));
-                        commandpaguesti.Parameters.Add(new MySqlParameter("@fecha", fecha_actual));
-                        commandpaguesti.Parameters.Add(new MySqlParameter("@tipodoc", item.tipodoc));
-                        commandpaguesti.Parameters.Add(new MySqlParameter("@numerodoc", item.numerodoc));
-                        commandpaguesti.Parameters.Add(new MySqlParameter("@pago", item.abono));
-                        commandpaguesti.ExecuteNonQuery();
+                        commandpagosd.Parameters.Add(new MySqlParameter("@fechapag", fechapag));
+                        commandpagosd.Parameters.Add(new MySqlParameter("@registro", comprobante));
+                        commandpagosd.Parameters.Add(new MySqlParameter("@pedido", item.pedido));
+                        commandpagosd.Parameters.Add(new MySqlParameter("@rut", rutsindv));
+                        commandpagosd.Parameters.Add(new MySqlParameter("@fecha", fecha_actual));
+                        commandpagosd.Parameters.Add(new MySqlParameter("@tipodoc", item.tipodoc));
+                        commandpagosd.Parameters.Add(new MySqlParameter("@numerodoc", item.numerodoc));
+                        commandpagosd.Parameters.Add(new MySqlParameter("@pago", item.abono));
+                        commandpagosd.ExecuteNonQuery();
                     }
                 }
                 #endregion
