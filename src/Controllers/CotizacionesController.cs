@@ -204,7 +204,7 @@ namespace NormeRia.Controllers
 
         private string[] obtenerParametrosCorreo()
         {
-            string a = "Select password,smtp,email,puerto FROM parametros";
+            string sql = "Select password,smtp,email,puerto FROM parametros";
 
             string clave = "";
             string smtp = "";
@@ -212,7 +212,7 @@ namespace NormeRia.Controllers
             string puerto = "";
 
             DataTable dt = new DataTable();
-            MySqlDataAdapter adap = new MySqlDataAdapter(a, conexion.con);
+            MySqlDataAdapter adap = new MySqlDataAdapter(sql, conexion.con);
             adap.Fill(dt);
             foreach (DataRow row in dt.Rows)
             {
@@ -438,7 +438,7 @@ namespace NormeRia.Controllers
                     cmd.Parameters.Add(new MySqlParameter("registro", cmd.LastInsertedId));
                 }
 
-                int id_joining = Convert.ToInt32(cmd.Parameters["@registro"].Value);
+                int idRegistro = Convert.ToInt32(cmd.Parameters["@registro"].Value);
 
                 int numitem = 0;
                 int numitem2 = 0;
@@ -465,20 +465,20 @@ namespace NormeRia.Controllers
                     sql_detalle += " valor =@valor,";
                     sql_detalle += " obs =@obs";
 
-                    MySqlCommand i = new MySqlCommand(sql_detalle, conexion.con);
-                    i.Parameters.Add(new MySqlParameter("@registro", id_joining));
-                    i.Parameters.Add(new MySqlParameter("@cliente", datos_clienes_obj.nombre));
-                    i.Parameters.Add(new MySqlParameter("@telefono", datos_clienes_obj.telefono));
-                    i.Parameters.Add(new MySqlParameter("@detalle", _items.detalle));
-                    i.Parameters.Add(new MySqlParameter("@vendedor", _vendedor));
-                    i.Parameters.Add(new MySqlParameter("@fecha", _fecha));
-                    i.Parameters.Add(new MySqlParameter("@codigo", _items.codigo));
-                    i.Parameters.Add(new MySqlParameter("@cantidad", _items.cantidad));
-                    i.Parameters.Add(new MySqlParameter("@unidad", _items.unidad));
-                    i.Parameters.Add(new MySqlParameter("@precio", _items.precio));
-                    i.Parameters.Add(new MySqlParameter("@valor", _items.valor));
-                    i.Parameters.Add(new MySqlParameter("@obs", _items.obsdet));
-                    i.ExecuteNonQuery();
+                    MySqlCommand cmdDetalle = new MySqlCommand(sql_detalle, conexion.con);
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@registro", idRegistro));
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@cliente", datos_clienes_obj.nombre));
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@telefono", datos_clienes_obj.telefono));
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@detalle", _items.detalle));
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@vendedor", _vendedor));
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@fecha", _fecha));
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@codigo", _items.codigo));
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@cantidad", _items.cantidad));
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@unidad", _items.unidad));
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@precio", _items.precio));
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@valor", _items.valor));
+                    cmdDetalle.Parameters.Add(new MySqlParameter("@obs", _items.obsdet));
+                    cmdDetalle.ExecuteNonQuery();
                 }
 
                 //ENVIA INFO A GENERAR PDF
@@ -493,7 +493,7 @@ namespace NormeRia.Controllers
                 endCmd.ExecuteScalar();
 
                 // exito
-                return Json(new { res = id_joining, url = Url.Action("genera_report_cotizacion", "Cotizaciones") }, JsonRequestBehavior.AllowGet);
+                return Json(new { res = idRegistro, url = Url.Action("genera_report_cotizacion", "Cotizaciones") }, JsonRequestBehavior.AllowGet);
             }
             catch (Exception e)
             {
@@ -708,7 +708,7 @@ namespace NormeRia.Controllers
                             table1.AddCell(cell);
 
                             parrafo = new Paragraph();
-                            parrafo.Add(new Chunk(Convert.ToDouble(doc.precio).ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
+                            parrafo.Add(new Chunk(doc.precio.ToString("N2"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             parrafo.Alignment = Element.ALIGN_RIGHT;
                             cell = new PdfPCell();
                             cell.Border = 0;
@@ -724,7 +724,7 @@ namespace NormeRia.Controllers
                             table1.AddCell(cell);
 
                             parrafo = new Paragraph();
-                            parrafo.Add(new Chunk(Convert.ToInt32(doc.valor).ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
+                            parrafo.Add(new Chunk(doc.valor.ToString("N0"), FontFactory.GetFont("Arial", 8, Font.NORMAL, BaseColor.Black)));
                             parrafo.Alignment = Element.ALIGN_RIGHT;
                             cell = new PdfPCell();
                             cell.Border = 0;

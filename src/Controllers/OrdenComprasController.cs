@@ -251,7 +251,6 @@ namespace NormeRia.Controllers
 
                 conexion.conectar();
                 string[] parametrosCorreo = obtenerParametrosCorreo();
-                DataTable persmiso = new DataTable();
 
                 string pass = parametrosCorreo[0];
                 string smtp = parametrosCorreo[1];
@@ -500,7 +499,7 @@ namespace NormeRia.Controllers
         private string[] ObtieneDatosProveedor(string rut_proveedor)
         {
             //obtener los datos del proveedor
-            DataTable persmiso = new DataTable();
+            DataTable dtProveedor = new DataTable();
             rut_proveedor = rut_proveedor.Replace("-", "");
 
             string direccion_prov = "";
@@ -508,7 +507,6 @@ namespace NormeRia.Controllers
             String region_prov = "";
             String telefono_prov = "";
             String nombre_prov = "";
-            rut_proveedor = rut_proveedor.Replace("-", "");
 
             string SQL2 = "SELECT proveedores.direccion,communes.nombre AS comuna,regions.nombre AS region,telefonos,proveedores.nombre";
             SQL2 += " FROM proveedores";
@@ -517,9 +515,9 @@ namespace NormeRia.Controllers
             SQL2 += " WHERE TRIM(concat(rut,dv))=@rut";
             MySqlDataAdapter adapter2 = new MySqlDataAdapter(SQL2, conexion.con);
             adapter2.SelectCommand.Parameters.AddWithValue("@rut", rut_proveedor.Trim());
-            adapter2.Fill(persmiso);
+            adapter2.Fill(dtProveedor);
 
-            foreach (DataRow row in persmiso.Rows)
+            foreach (DataRow row in dtProveedor.Rows)
             {
                 direccion_prov = row[0].ToString();
                 comuna_prov = row[1].ToString();
