@@ -99,7 +99,7 @@ namespace NormeRia.Controllers
                         {
                         codigo = dr[0].ToString(),
                         alias = dr[1].ToString(),
-                        }); ;
+                        });
                     }
 
                 }

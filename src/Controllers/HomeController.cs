@@ -94,13 +94,13 @@ namespace NormeRia.Controllers
                 }
                 if (filas > 0 && !sschofer.Equals("1"))
                 {
-                    Session["ss_UsuarioCodigo"] = ss_UsuarioCodigo.ToString();
-                    Session["ss_UsuarioNombre"] = ss_UsuarioNombre.ToString();
-                    Session["ss_UsuarioEmail"] = ss_UsuarioEmail.ToString();
-                    Session["ss_UsuarioEmailPassword"] = ss_UsuarioEmailPassword.ToString();
-                    Session["ss_UsuarioEmailSmpt"] = ss_UsuarioEmailSmpt.ToString();
-                    Session["ss_UsuarioEmailPuerto"] = ss_UsuarioEmailPuerto.ToString();
-                    Session["ss_UsuarioVendedor"] = ss_UsuarioVendedor.ToString();
+                    Session["ss_UsuarioCodigo"] = ss_UsuarioCodigo;
+                    Session["ss_UsuarioNombre"] = ss_UsuarioNombre;
+                    Session["ss_UsuarioEmail"] = ss_UsuarioEmail;
+                    Session["ss_UsuarioEmailPassword"] = ss_UsuarioEmailPassword;
+                    Session["ss_UsuarioEmailSmpt"] = ss_UsuarioEmailSmpt;
+                    Session["ss_UsuarioEmailPuerto"] = ss_UsuarioEmailPuerto;
+                    Session["ss_UsuarioVendedor"] = ss_UsuarioVendedor;
                 }
                 else
                 {
@@ -143,10 +143,10 @@ namespace NormeRia.Controllers
 
                 conexion.conectar();
 
-                String NombreTabla = "DELETE FROM usuarios WHERE referencia=@referencia";
-                MySqlCommand inserta = new MySqlCommand(NombreTabla, conexion.con);
-                inserta.Parameters.Add(new MySqlParameter("@referencia", referencia));
-                inserta.ExecuteNonQuery();
+                String consulta = "DELETE FROM usuarios WHERE referencia=@referencia";
+                MySqlCommand elimina = new MySqlCommand(consulta, conexion.con);
+                elimina.Parameters.Add(new MySqlParameter("@referencia", referencia));
+                elimina.ExecuteNonQuery();
 
 
             }
@@ -184,9 +184,9 @@ namespace NormeRia.Controllers
                 String consulta = "";
                 conexion.conectar();
 
-                String z = "start transaction";
-                MySqlCommand zcmd = new MySqlCommand(z, conexion.con);
-                zcmd.ExecuteScalar();
+                String start = "start transaction";
+                MySqlCommand StartCmd = new MySqlCommand(start, conexion.con);
+                StartCmd.ExecuteScalar();
 
                 //ingreso un usuario nuevo
                 consulta = "INSERT usuarios ";
@@ -209,9 +209,9 @@ namespace NormeRia.Controllers
                 cmdusuario.Parameters.Add(new MySqlParameter("@UsuarioEmailPuerto", (UsuarioEmailPuerto ?? "").Trim()));
                 cmdusuario.ExecuteNonQuery();
 
-                String secon = "commit";
-                MySqlCommand seconcmd = new MySqlCommand(secon, conexion.con);
-                seconcmd.ExecuteScalar();
+                String commit = "commit";
+                MySqlCommand CommitCmd = new MySqlCommand(commit, conexion.con);
+                CommitCmd.ExecuteScalar();
 
             }
             catch (Exception ex)

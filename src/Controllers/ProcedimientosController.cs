@@ -19,7 +19,7 @@ namespace NormeRia.Controllers
         [HttpPost]
         public ActionResult GetWord()
         {
-            Object Binary = 8;
+            Object formatoHtml = 8;
             var myDate = DateTime.Now;
             var myTicks = myDate.Ticks;
             var nombreGenerico = myTicks.ToString();
@@ -57,7 +57,7 @@ namespace NormeRia.Controllers
             oDoc = oWord.ActiveDocument;
 
 
-            oDoc.SaveAs(ref savePath, ref Binary, ref oMissing, ref oMissing,
+            oDoc.SaveAs(ref savePath, ref formatoHtml, ref oMissing, ref oMissing,
             ref oMissing, ref oMissing, ref oMissing, ref oMissing,
             ref oMissing, ref oMissing, ref oMissing, ref oMissing, ref oMissing,
             ref oMissing, ref oMissing, ref oMissing);

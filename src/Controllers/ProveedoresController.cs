@@ -23,23 +23,23 @@ namespace NormeRia.Controllers
             DataTable ListaProveedor = new DataTable();
             try
             {
-                string sqlPass = "";
+                string sql = "";
                 if (nombre_proveedor == "")
                 {
-                    sqlPass = "SELECT CAST(CONCAT(rut, '-', dv) AS CHAR(11)) AS rut,nombre FROM proveedores";
+                    sql = "SELECT CAST(CONCAT(rut, '-', dv) AS CHAR(11)) AS rut,nombre FROM proveedores";
                     conexion.conectar();
-                    MySqlDataAdapter AdapterPassword = new MySqlDataAdapter(sqlPass, conexion.con);
+                    MySqlDataAdapter adapter = new MySqlDataAdapter(sql, conexion.con);
                     conexion.cerrar();
-                    AdapterPassword.Fill(ListaProveedor);
+                    adapter.Fill(ListaProveedor);
                 }
                 else
                 {
-                    sqlPass = "SELECT CAST(CONCAT(rut, '-', dv) AS CHAR(11)) AS rut,nombre FROM proveedores WHERE nombre LIKE @nombre";
+                    sql = "SELECT CAST(CONCAT(rut, '-', dv) AS CHAR(11)) AS rut,nombre FROM proveedores WHERE nombre LIKE @nombre";
                     conexion.conectar();
-                    MySqlDataAdapter AdapterPassword = new MySqlDataAdapter(sqlPass, conexion.con);
-                    AdapterPassword.SelectCommand.Parameters.AddWithValue("@nombre", "%" + nombre_proveedor + "%");
+                    MySqlDataAdapter adapter = new MySqlDataAdapter(sql, conexion.con);
+                    adapter.SelectCommand.Parameters.AddWithValue("@nombre", "%" + nombre_proveedor + "%");
                     conexion.cerrar();
-                    AdapterPassword.Fill(ListaProveedor);
+                    adapter.Fill(ListaProveedor);
                 }
                 foreach (DataRow col in ListaProveedor.Rows)
                 {

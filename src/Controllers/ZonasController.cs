@@ -240,7 +240,7 @@ namespace NormeRia.Controllers
             {
                 conexion.cerrar();
 
-                return Json(e.Message); ;
+                return Json(e.Message);
             }
         }
 
@@ -280,7 +280,7 @@ namespace NormeRia.Controllers
             {
                 conexion.cerrar();
 
-                return Json(e.Message); ;
+                return Json(e.Message);
             }
         }
     }
