@@ -128,7 +128,7 @@ namespace NormeRia.Controllers
                 cmd.Parameters.AddWithValue("@codigoproducto", codigo);
                 MySqlDataReader reader = cmd.ExecuteReader();
                 //Captura Rendimiento "0.01"
-                int alertabucheo = 0;
+                int alertarendimiento = 0;
                 if (reader.HasRows)
                 {
                     while (reader.Read())
@@ -136,7 +136,7 @@ namespace NormeRia.Controllers
                         //Captura si el rendimiento del producto es "0.01"
                         if (reader.GetDouble(2) == 0.01)
                         {
-                            alertabucheo = 1;
+                            alertarendimiento = 1;
                         }
                         //Muestra la lista de Producto
                         presentaciones.Add(new PresentacionesModels
@@ -167,7 +167,7 @@ namespace NormeRia.Controllers
                     }
                 }
                 conexion.cerrar();
-                return Json(new { Presentaciones = presentaciones, Presentacionesdisponibles = presentacionesdisponibles, Alerta = alertabucheo }, JsonRequestBehavior.AllowGet);
+                return Json(new { Presentaciones = presentaciones, Presentacionesdisponibles = presentacionesdisponibles, Alerta = alertarendimiento }, JsonRequestBehavior.AllowGet);
             }
             catch (System.Exception e)
             {
@@ -315,12 +315,12 @@ namespace NormeRia.Controllers
             try
             {
                 string codigo = form_["codigo"];
-                int isGood = 2;
-                if (isGood == 1) //INUTILIZADO(validar foreignkey)
+                int ifexiste = 2;
+                if (ifexiste == 1) //INUTILIZADO(validar foreignkey)
                 {
                     proceso = 2;
                 }
-                else if (isGood == -1)
+                else if (ifexiste == -1)
                 {
                     proceso = -1;
                 }
@@ -885,12 +885,12 @@ namespace NormeRia.Controllers
             try
             {
                 string codigo = form_["codigo"];                
-                int isGood = 2;
-                if (isGood == 1) //INUTILIZADO(validar foreignkey)
+                int ifexiste = 2;
+                if (ifexiste == 1) //INUTILIZADO(validar foreignkey)
                 {
                     proceso = 2;
                 }
-                else if (isGood == -1)//ERROR
+                else if (ifexiste == -1)//ERROR
                 {
                     proceso = -1;
                 }
@@ -976,16 +976,16 @@ namespace NormeRia.Controllers
 
         public ActionResult codigo_existe_producto(FormCollection form_) {
             string codigo = form_["codigo"];
-            bool result = false;
-            int isGood= 2;
-            result = VerificaExistenciaCodigoProducto(codigo);
-            if (result) {
-                isGood = 2;
+            bool existe = false;
+            int ok= 2;
+            existe = VerificaExistenciaCodigoProducto(codigo);
+            if (existe) {
+                ok = 2;
             }
             else {
-                isGood = 1;
+                ok = 1;
             }
-            return Json(isGood);
+            return Json(ok);
         }
 
         public bool VerificaExistenciaCodigoProducto(string codigo)
@@ -1162,12 +1162,12 @@ namespace NormeRia.Controllers
             try
             {
                 string codigo = form_["codigo"];
-                int isGood = VerificaDatosRelacionInsumo(codigo);
-                if (isGood == 1) //INUTILIZADO
+                int ifexiste = VerificaDatosRelacionInsumo(codigo);
+                if (ifexiste == 1) //INUTILIZADO
                 {
                     proceso = 2;
                 }
-                else if (isGood == -1)//ERROR
+                else if (ifexiste == -1)//ERROR
                 {
                     proceso = -1;
                 }
@@ -1323,7 +1323,7 @@ namespace NormeRia.Controllers
         {
 
             string rutaservidor = Server.MapPath("~/Upload/Excel/");
-            string rutadondeestaalojado = ""; //cadena que contiene ruta y nombre del achivo a leer 
+            string mensajeerror = "";
 
             try
             {
@@ -1333,17 +1333,17 @@ namespace NormeRia.Controllers
                 {
                     rutaservidor = Server.MapPath(rutaservidor);
                 }
-                DateTime dt = DateTime.Now;
-                string fechacomentario = dt.ToString("dd-MM-yyyy");
+                DateTime hoy = DateTime.Now;
+                string fechahoy = hoy.ToString("dd-MM-yyyy");
 
-                string nombrearchivo = "Lista de Precios-" + fechacomentario + ".xlsx";
+                string nombrearchivo = "Lista de Precios-" + fechahoy + ".xlsx";
                 string destino = rutaservidor + nombrearchivo;
 
                 ClosedXML.Excel.XLWorkbook workbook;
                 workbook = new XLWorkbook();
                 IXLWorksheet worksheet = workbook.Worksheets.Add("Libro");
 
-                worksheet.Cell(1, 2).Value = "LISTA DE PRECIOS RESTAURANT - " + fechacomentario;
+                worksheet.Cell(1, 2).Value = "LISTA DE PRECIOS RESTAURANT - " + fechahoy;
                 worksheet.Cell(1, 2).Style.Font.FontSize = 14;
                 worksheet.Cell(1, 2).Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Right;
                 worksheet.Cell(1, 2).Style.Font.Bold = true;
@@ -1473,8 +1473,8 @@ namespace NormeRia.Controllers
             }
             catch (Exception e)
             {
-                rutadondeestaalojado = e.Message;
-                System.IO.File.WriteAllText(rutaservidor + "wow_error", rutadondeestaalojado);
+                mensajeerror = e.Message;
+                System.IO.File.WriteAllText(rutaservidor + "wow_error", mensajeerror);
                 return null;
             }
         }
@@ -1485,7 +1485,7 @@ namespace NormeRia.Controllers
         {
 
             string rutaservidor = Server.MapPath("~/Upload/Excel/");
-            string rutadondeestaalojado = ""; //cadena que contiene ruta y nombre del achivo a leer 
+            string mensajeerror = "";
 
             try
             {
@@ -1495,17 +1495,17 @@ namespace NormeRia.Controllers
                 {
                     rutaservidor = Server.MapPath(rutaservidor);
                 }
-                DateTime dt = DateTime.Now;
-                string fechacomentario = dt.ToString("dd-MM-yyyy");
+                DateTime hoy = DateTime.Now;
+                string fechahoy = hoy.ToString("dd-MM-yyyy");
 
-                string nombrearchivo = "Lista de Precios-" + fechacomentario + ".xlsx";
+                string nombrearchivo = "Lista de Precios-" + fechahoy + ".xlsx";
                 string destino = rutaservidor + nombrearchivo;
 
                 ClosedXML.Excel.XLWorkbook workbook;
                 workbook = new XLWorkbook();
                 IXLWorksheet worksheet = workbook.Worksheets.Add("Libro");
 
-                worksheet.Cell(1, 2).Value = "LISTA DE PRECIOS - " + fechacomentario;
+                worksheet.Cell(1, 2).Value = "LISTA DE PRECIOS - " + fechahoy;
                 worksheet.Cell(1, 2).Style.Font.FontSize = 14;
                 worksheet.Cell(1, 2).Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Right;
                 worksheet.Cell(1, 2).Style.Font.Bold = true;
@@ -1657,8 +1657,8 @@ namespace NormeRia.Controllers
             }
             catch (Exception e)
             {
-                rutadondeestaalojado = e.Message;
-                System.IO.File.WriteAllText(rutaservidor + "wow_error", rutadondeestaalojado);
+                mensajeerror = e.Message;
+                System.IO.File.WriteAllText(rutaservidor + "wow_error", mensajeerror);
                 return null;
             }
         }
@@ -1718,7 +1718,7 @@ namespace NormeRia.Controllers
                 int margeninf = 25;
 
                 iTextSharp.text.Rectangle pagesize = new iTextSharp.text.Rectangle(ancho, alto);
-                iTextSharp.text.Document doc = new iTextSharp.text.Document(pagesize, margender, margeniz, margensup, margeninf);
+                iTextSharp.text.Document doc = new iTextSharp.text.Document(pagesize, margeniz, margender, margensup, margeninf);
 
 
                 //se obtiene el footer y encabezado desde la bd para ser pegado en la pagina
@@ -1886,12 +1886,12 @@ namespace NormeRia.Controllers
                 cellHeader = new PdfPCell();
                 NormalFont = FontFactory.GetFont("Arial", 6, iTextSharp.text.Font.BOLD, new iTextSharp.text.BaseColor(0, 0, 0));
 
-                iTextSharp.text.Font exc_1 = FontFactory.GetFont("Helvetica-Bold", 9, new iTextSharp.text.BaseColor(16, 28, 68)); //azul
-                iTextSharp.text.Font exc_2 = FontFactory.GetFont("Helvetica", 9, new iTextSharp.text.BaseColor(1, 6, 26));
+                iTextSharp.text.Font _letranegritas = FontFactory.GetFont("Helvetica-Bold", 9, new iTextSharp.text.BaseColor(16, 28, 68)); //azul
+                iTextSharp.text.Font _letranormal = FontFactory.GetFont("Helvetica", 9, new iTextSharp.text.BaseColor(1, 6, 26));
                 iTextSharp.text.Phrase phrase = new iTextSharp.text.Phrase();
                 phrase.Leading = 1.5f * 9;//espacio entre lineas parrafo con un nivel de parrafo en 0
-                phrase.Add(new iTextSharp.text.Chunk("IMPORTANTE: ", exc_1));
-                phrase.Add(new iTextSharp.text.Chunk("Respecto a cada producto se deberá especificar el corte deseado. Señalando: Con piel, Sin piel, Tronco, Medallones. También agregar si desea incluir subproductos.", exc_2));
+                phrase.Add(new iTextSharp.text.Chunk("IMPORTANTE: ", _letranegritas));
+                phrase.Add(new iTextSharp.text.Chunk("Respecto a cada producto se deberá especificar el corte deseado. Señalando: Con piel, Sin piel, Tronco, Medallones. También agregar si desea incluir subproductos.", _letranormal));
                 cellHeader.BackgroundColor = BaseColor.White;
                 cellHeader.Border = 0;
                 cellHeader.AddElement(phrase);
@@ -1903,7 +1903,7 @@ namespace NormeRia.Controllers
                 pic.ScaleAbsolute(70f, 10f);
                 pic.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
                 cellHeader.AddElement(pic);
-                cellHeader.Border = 15;
+                cellHeader.Border = iTextSharp.text.Rectangle.BOX;
                 cellHeader.BackgroundColor = BaseColor.White;
                 cellHeader.Border = 0;
                 tblHeader.AddCell(cellHeader);
@@ -1969,7 +1969,7 @@ namespace NormeRia.Controllers
                 int margeninf = 25;
 
                 iTextSharp.text.Rectangle pagesize = new iTextSharp.text.Rectangle(ancho, alto);
-                iTextSharp.text.Document doc = new iTextSharp.text.Document(pagesize, margender, margeniz, margensup, margeninf);
+                iTextSharp.text.Document doc = new iTextSharp.text.Document(pagesize, margeniz, margender, margensup, margeninf);
 
 
                 //se obtiene el footer y encabezado desde la bd para ser pegado en la pagina
@@ -2202,7 +2202,7 @@ namespace NormeRia.Controllers
                     pic.ScaleAbsolute(70f, 10f);
                     pic.Alignment = iTextSharp.text.Element.ALIGN_RIGHT;
                     cellHeader.AddElement(pic);
-                    cellHeader.Border = 15;
+                    cellHeader.Border = iTextSharp.text.Rectangle.BOX;
                     cellHeader.BackgroundColor = BaseColor.White;
                     cellHeader.Border = 0;
                     tblHeader.AddCell(cellHeader);
