@@ -445,8 +445,8 @@ namespace NormeRia.Clases
             cell.BorderWidthBottom = 0;
             cell.AddElement(pr);
             Col_23.AddCell(cell);
-            float tExento = 0;
-            float tIva = 0;
+            float altura_filas_afecto = 0;
+            float altura_filas_detalle = 0;
 
             pr = new Paragraph();
             pr.Add(new Chunk("Afecto", FontFactory.GetFont("Arial", 8, iTextSharp.text.Font.BOLD, BaseColor.Black)));
@@ -560,13 +560,13 @@ namespace NormeRia.Clases
 
 
 
-            // tExento and tIva are both 0 at this point, so the totals table's top is placed 30
+            // Both heights are 0 at this point, so the totals table's top is placed 30
             // points below the body's bottom margin line.
             tableTotales.WriteSelectedRows(
                       0,// first row
                       -1,  // last row
                       document.LeftMargin,
-                      writer.PageSize.GetBottom(document.BottomMargin) + tExento + tIva - 30,
+                      writer.PageSize.GetBottom(document.BottomMargin) + altura_filas_afecto + altura_filas_detalle - 30,
                       writer.DirectContent
           );
 
